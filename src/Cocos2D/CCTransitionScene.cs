@@ -1,0 +1,10 @@
+using Cocos2D;
+namespace Cocos2D
+{
+	/// <summary>
+	/// Adds nothing to CCScene.
+	/// </summary>
+	public class CCTransitionScene : CCScene
+	{
+	}
+}

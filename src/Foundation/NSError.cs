@@ -1,0 +1,8 @@
+namespace Foundation{
+    /// <summary>
+    /// Empty type carrying no error details.
+    /// </summary>
+    public class NSError:NSObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace OSServices
+{
+	/// <summary>
+	/// Empty placeholder type.
+	/// </summary>
+	public class Power
+	{
+	}
+}
