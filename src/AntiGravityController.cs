@@ -11,8 +11,7 @@ public class AntiGravityController : PhysicsSystemController
    
    public AntiGravityController (float antiGravityMagnitude)
    {
-      // This constructor sets only the force vector; antiGravityMagnitude stays 0 unless it is set
-      // elsewhere, and step reads that field.
+      this.antiGravityMagnitude = antiGravityMagnitude;
       antiGravityForce.Set(0f, antiGravityMagnitude);
    }
    

@@ -3,7 +3,6 @@ using System;
 using Cocos2D;
 using Box2D.Dynamics;
 using Box2D.Collision;
-using Box2D.Collision.Shapes;
 using Box2D.Common;
 using Foundation;
 using ApplicationServices;

@@ -5,7 +5,6 @@ using ApplicationServices;
 using UIKit;
 using Box2D.Common;
 using Box2D.Collision;
-using Box2D.Collision.Shapes;
 using Box2D.Dynamics;
 
 public class Balloon : BLGameObject {

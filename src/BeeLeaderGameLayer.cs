@@ -3,7 +3,6 @@ using UnityEngine;
 using Foundation;
 using Cocos2D;
 using Box2D.Dynamics;
-using Box2D.Collision.Shapes;
 using GameKit;
 using UIKit;
 using ApplicationServices;

@@ -3,9 +3,8 @@ using Foundation;
 using UnityEngine;
 using ObjectAL;
 using Cocos2D;
+using static Cocos2D.CGPointExtension;
 using UIKit;
-using XMLMapper.Tiled;
-using CB;
 using GameKit;
 
 using System;

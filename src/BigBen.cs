@@ -1,7 +1,6 @@
 using System.Resources;
 using UnityEngine;
 using Cocos2D;
-using CocosDenshion;
 using ApplicationServices;
 using Foundation;
 	

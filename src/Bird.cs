@@ -6,9 +6,7 @@ using Box2D.Dynamics;
 using Cocos2D;
 using Foundation;
 using ApplicationServices;
-using Core;
 using System.Collections.Generic;
-using Facebook.MiniJSON;
 
 /// <summary>
 /// Enemy bird: builds its sprite and physics body from game data, follows an optional movement
@@ -211,7 +209,7 @@ public class Bird : BLGameObject, GameObjectProtocol, EnemyProtocol
 		}
 		
 		NSDictionary contactEffectorData = (NSDictionary)gameObjectData.objectForKey("contact_effector");
-		if( contactEffectData != null ) {
+		if( contactEffectorData != null ) {
 			contactEffector_ = SimpleEffector.simpleEffectorWithDictionary( contactEffectorData );
 		}
 		
@@ -309,8 +307,8 @@ public class Bird : BLGameObject, GameObjectProtocol, EnemyProtocol
 		// turret
 		string turretImageName = (string)gameObjectData.objectForKey("turret_image_name");
 		if( turretImageName != null ) {
-			Vector2 turretPosition = (Vector2)gameObjectData.objectForKey("turret_position");
-			Vector2 turretAnchorPoint = (Vector2)gameObjectData.objectForKey("turret_anchor_point");
+			Vector2 turretPosition = CGGeometry.CGPointFromString((string)gameObjectData.objectForKey("turret_position"));
+			Vector2 turretAnchorPoint = CGGeometry.CGPointFromString((string)gameObjectData.objectForKey("turret_anchor_point"));
 			CCAnimation turretAnimation = AnimationUtils.createSimpleAnimation_animationData_baseImageName( turretImageName, (NSDictionary)gameObjectData.objectForKey("turret_animation"), turretImageName );
 			if( turretAnimation == null ) { turretSprite_ = CCSprite.spriteWithSpriteFrameName( string.Format("{0}.png", turretImageName) ); }
 			else { turretSprite_ = CCSprite.spriteWithSpriteFrame( ((CCAnimationFrame)turretAnimation.frames.objectAtIndex(0)).spriteFrame ); }

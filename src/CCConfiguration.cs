@@ -1,5 +1,6 @@
 using Foundation;
 using UnityEngine;
+using Cocos2D;
 
 /// <summary>
 /// The first call to sharedConfiguration creates the shared instance, and every later call returns

@@ -142,6 +142,7 @@ public class CCLayerColor : CCLayer, CCRGBAProtocol, CCBlendProtocol
 		}
 
 		initRendering();
+		setContentSize(CGGeometry.CGSizeMake(w, h));
 	}
 	
 	protected virtual void initWithColor(ccColor4B color)
@@ -188,6 +189,8 @@ public class CCLayerColor : CCLayer, CCRGBAProtocol, CCBlendProtocol
 			// side faces the camera.
 			int[] triangles = { 2, 1, 0, 1, 2, 3 };
 			filter_.mesh.triangles = triangles;
+			// Clear dropped the vertex colours too.
+			updateMeshColors();
 		}
 		
 		base.setContentSize(value);

@@ -140,6 +140,17 @@ public class ccTex2F {
 	public float v;
 }
 
+/// <summary>
+/// One vertex of a quad: position, colour and texture coordinates.
+/// </summary>
+[Serializable]
+public struct ccV3F_C4B_T2F {
+	
+	public ccVertex3F vertices;
+	public ccColor4B colors;
+	public ccTex2F texCoords;
+}
+
 [Serializable]
 public class ccV3F_C4B_T2F_Quad {
 	

@@ -3,8 +3,6 @@ using System;
 using Box2D.Common;
 using Box2D.Dynamics;
 using Box2D.Collision;
-using Box2D.Collision.Shapes;
-using Box2D.Dynamics.Joints;
 using ApplicationServices;
 using Cocos2D;
 using Foundation;
@@ -198,8 +196,7 @@ public class Crane : BLGameObject
 		hookPoint = localToGlobalPosition(hookPoint, initBasic.position, initBasic.rotation);
 		platformPoint = localToGlobalPosition(platformPoint, initBasic.position, initBasic.rotation);
 		
-		// Each missing image name falls back to a name built from imageName_; for wire, hook and
-		// platform the fallback is also the "_holder" name.
+		// Each missing image name falls back to a name built from imageName_.
 		string	imageNameHolder = (string)holderObjectData.objectForKey("image_name");
 		if (imageNameHolder == null)
 		{
@@ -207,13 +204,13 @@ public class Crane : BLGameObject
 		}
 		string	imageNameWire = (string)wireObjectData.objectForKey("image_name");
 		if (imageNameWire == null)
-			imageNameWire = string.Format("{0}_holder", imageName_);
+			imageNameWire = string.Format("{0}_wire", imageName_);
 		string	imageNameHook = (string)hookObjectData.objectForKey("image_name");
 		if (imageNameHook == null)
-			imageNameHook = string.Format("{0}_holder", imageName_);
+			imageNameHook = string.Format("{0}_hook", imageName_);
 		string	imageNamePlatform = (string)platformObjectData.objectForKey("image_name");
 		if (imageNamePlatform == null)
-			imageNamePlatform = string.Format("{0}_holder", imageName_);
+			imageNamePlatform = string.Format("{0}_platform", imageName_);
 		string	imageNameWall = (string)platformObjectData.objectForKey("wire_image_name");
 		if (imageNameWall == null)
 			imageNameWall = string.Format("{0}_wire", imageName_);

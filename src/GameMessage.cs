@@ -400,9 +400,8 @@ public class GameMessage : CCNode, GameMessagePositionProtocol
             
             if (childMessage_ != null)
             {
-                // The child's opacity comes from this message's scale, not its opacity, which
-                // keeps opacity in step with the 0.8 per level shrink.
-                childMessage_.MessageOpacity = (byte) (messageScale_ * 255);
+                // The child's opacity follows its own scale, as in the ParentMessage setter.
+                childMessage_.MessageOpacity = (byte) (childMessage_.MessageScale * 255);
             }
         }
     }

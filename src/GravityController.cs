@@ -10,8 +10,7 @@ public class GravityController : PhysicsSystemController
    
    public GravityController (float gravityMagnitude)
    {
-      // This constructor sets only the force vector; gravityMagnitude stays 0 unless it is set
-      // elsewhere, and step reads that field.
+      this.gravityMagnitude = gravityMagnitude;
       gravityForce.Set(0f, gravityMagnitude);
    }
    

@@ -8,7 +8,6 @@ using Box2D.Dynamics;
 
 using Cocos2D;
 using ApplicationServices;
-using CoreAnimation;
 
 /*
  doc: GroundEnemy

@@ -6,7 +6,6 @@ using Box2D.Dynamics;
 
 using Cocos2D;
 using ApplicationServices;
-using CoreAnimation;
 
 /*
  doc: Hive

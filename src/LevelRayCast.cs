@@ -3,7 +3,6 @@ using UnityEngine;
 using Box2D.Common;
 using Box2D.Collision;
 using Box2D.Dynamics;
-using Box2D.Collision.Shapes;
 
 public class LevelCameraRayCast : b2RayCastCallback
 {
@@ -35,7 +34,7 @@ public class LevelCameraRayCast : b2RayCastCallback
         m_fraction = -1;
 	}
 	
-	public override float ReportFixture(b2Fixture fixture, Vector2 point, Vector2 normal, float fraction)
+	public float ReportFixture(b2Fixture fixture, Vector2 point, Vector2 normal, float fraction)
 	{
 		m_fixture = fixture;
 		m_point = point;
@@ -76,13 +75,8 @@ public class LevelRayCastClosest : b2RayCastCallback
         m_fraction = -1;
 	}
 	
-	public override float ReportFixture(b2Fixture fixture, Vector2 point, Vector2 normal, float fraction)
+	public float ReportFixture(b2Fixture fixture, Vector2 point, Vector2 normal, float fraction)
 	{
-		m_fixture = fixture;
-		m_point = point;
-        m_normal = normal;
-        m_fraction = fraction;
-		
 		if (!m_findsensors && fixture.IsSensor())
 		{
 			// The is a return value to Box2D's raycast function, namely the following:
@@ -91,6 +85,11 @@ public class LevelRayCastClosest : b2RayCastCallback
 			// so we here simply return -1.0f to discard this fixture and continue with the raycast.
 			return -1.0f;
 		}
+		
+		m_fixture = fixture;
+		m_point = point;
+        m_normal = normal;
+        m_fraction = fraction;
 		
 		// Clipping here makes later reports nearer, so the final stored hit is the closest one.
 		return fraction;

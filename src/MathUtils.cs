@@ -22,7 +22,7 @@ public static class MathUtils
 
 	/// MBRANDOM
 
-	public static uint MBRANDOM_0_N (uint N) { return (uint)(UnityEngine.Random.Range (0, N)); }
+	public static uint MBRANDOM_0_N (uint N) { return (uint)(UnityEngine.Random.Range (0, (int)N + 1)); }
 	public static float MBRANDOM_0_1 () { return UnityEngine.Random.value; }
 	public static float MBRANDOM_MINUS1_1 () { return UnityEngine.Random.Range (-1.0f, 1.0f); }
 

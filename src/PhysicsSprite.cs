@@ -179,7 +179,7 @@ public class PhysicsSprite : CCSprite, PhysicsSystemSynchronisable {
 			Vector2 pos = body_.GetPosition();
 			
 			body_.SetTransform(new Vector2(value, pos.y), body_.GetAngle());
-			previousPosition_ = smoothedPosition_ = pos;
+			previousPosition_ = smoothedPosition_ = body_.GetPosition();
 		}
 	}
 
@@ -191,7 +191,7 @@ public class PhysicsSprite : CCSprite, PhysicsSystemSynchronisable {
 			Vector2 pos = body_.GetPosition();
 			
 			body_.SetTransform(new Vector2(pos.x, value), body_.GetAngle());
-			previousPosition_ = smoothedPosition_ = pos;
+			previousPosition_ = smoothedPosition_ = body_.GetPosition();
 		}
 	}
 

@@ -4,7 +4,6 @@ using Foundation;
 using Cocos2D;
 using Box2D;
 using Box2D.Dynamics;
-using BeeLeaderEvents;
 
 /// <summary>
 /// Hazard that hits the bee or another game object once, then destroys itself: each hit path ends

@@ -83,11 +83,10 @@ public class Raft : BLGameObject
 	
 	public void createRaftGeneric()
     {
-        // With no keys set, the flag and the mast both fall back to the same "<image>_mast" frame.
         string flagImageName = (string)gameObjectData.objectForKey("flag_image_name");
         if (flagImageName == null)
         {
-            flagImageName = string.Format("{0}_mast", imageName_);
+            flagImageName = string.Format("{0}_flag", imageName_);
         }
         string mastImageName = (string)gameObjectData.objectForKey("mast_image_name");
         if (mastImageName == null)

@@ -59,7 +59,7 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
     // Vision sensor
     //
     protected bool hasVisionSensor_;
-    protected PhysicsSystemBinding physicsVisionBinding_;
+    protected PhysicsSystemBinding physicsVisionBinding_ = new PhysicsSystemBinding();
 
     //
     // Turret
@@ -160,15 +160,15 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
         // Contact delay
         if (gameObjectData.objectForKey("contact_delay") != null)
         {
-            contactDelayMin_ = ((NSNumber)gameObjectData.objectForKey("contact_delay")).floatValue();
+            contactDelayMin_ = gameObjectData.objectForKey("contact_delay").floatValue();
             contactDelayMax_ = contactDelayMin_;
             contactDelayRange_ = 0.0f;
         }
         else if (gameObjectData.objectForKey("contact_delay_min") != null &&
                  gameObjectData.objectForKey("contact_delay_max") != null)
         {
-            contactDelayMin_ = ((NSNumber)gameObjectData.objectForKey("contact_delay_min")).floatValue();
-            contactDelayMax_ = ((NSNumber)gameObjectData.objectForKey("contact_delay_max")).floatValue();
+            contactDelayMin_ = gameObjectData.objectForKey("contact_delay_min").floatValue();
+            contactDelayMax_ = gameObjectData.objectForKey("contact_delay_max").floatValue();
             contactDelayRange_ = contactDelayMax_ - contactDelayMin_;
         }
         else
@@ -192,7 +192,7 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
         nectarDropletsPenalty_ = 0;
         if (gameObjectData.objectForKey("nectar_penalty") != null)
         {
-            float nectarPenalty = ((NSNumber)gameObjectData.objectForKey("nectar_penalty")).floatValue();
+            float nectarPenalty = gameObjectData.objectForKey("nectar_penalty").floatValue();
             // Only a positive penalty is converted to droplets, so zero or negative values leave
             // the penalty at 0.
             if (nectarPenalty > 0.0f)
@@ -291,7 +291,7 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
             physicsSprite_.addChild(turretSprite_);
 
             flipTurret_ = gameObjectData.objectForKey("turret_flip_y") != null ?
-                ((NSNumber)gameObjectData.objectForKey("turret_flip_y")).boolValue() : false;
+                gameObjectData.objectForKey("turret_flip_y").boolValue() : false;
         }
 
         // Body definition

@@ -4,14 +4,10 @@ using ApplicationServices;
 using Foundation;
 
 using Box2D.Collision;
-using Box2D.Collision.Shapes;
 using Box2D.Common;
 using Box2D.Dynamics;
-using Box2D.Dynamics.Contacts;
-using Box2D.Dynamics.Joints;
 
 using Cocos2D;
-using CocosDenshion;
 
 public class Rooster : BLGameObject, GameObjectProtocol, EnemyProtocol
 {

@@ -3,7 +3,6 @@ using ApplicationServices;
 using Box2D.Dynamics;
 using Box2D.Collision;
 using Box2D.Common;
-using RubeLoader;
 using Cocos2D;
 using Foundation;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using Foundation;
 using UIKit;
-using Facebook;
-using twitter;
 
 /// <summary>
 /// Notification name is the only value; both static methods do nothing.

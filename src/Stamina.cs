@@ -58,9 +58,7 @@ public class Stamina : NSObject
 		recoveryMin_ = recoveryMin;
 		recoveryMax_ = recoveryMax;
 		recoveryRange_ = recoveryMax_ - recoveryMin_;
-		// The current stamina and recovery values are not drawn here and stay 0. An active start
-		// therefore switches to recovery on the first update.
-		active_ = active;
+		this.active = active;
 		wasActive_ = active;
 	}
 
@@ -77,7 +75,7 @@ public class Stamina : NSObject
 		recoveryMin_ = recoveryMin;
 		recoveryMax_ = recoveryMax;
 		recoveryRange_ = recoveryMax_ - recoveryMin_;
-		active_ = active;
+		this.active = active;
 		wasActive_ = active;
 	}
 

@@ -17,4 +17,12 @@ public static class TrialUtility
 		if(FullGamePurchased != null)
 			FullGamePurchased();
 	}
+
+	/// <summary>
+	/// Would ask the store for the full game. There is no store here, so the purchase never
+	/// happens: the game stays unpaid, no licence changes and FullGamePurchased is not raised.
+	/// </summary>
+	public static void PurchaseFullGame()
+	{
+	}
 }

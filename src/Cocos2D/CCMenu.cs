@@ -376,7 +376,7 @@ namespace Cocos2D
 			}
 			set {
 				if(value != this.normalImage_) {
-					if( value is CCNode && normalImage is CCNode ) {
+					if( value is CCNode ) {
 						var normal_ = value as CCNode;
 						var previous = normalImage as CCNode;
 						// The image is anchored at its corner so it fills the item's content box
@@ -399,7 +399,7 @@ namespace Cocos2D
 			}
 			set {
 				if(value != selectedImage_) {
-					if( value is CCNode && selectedImage is CCNode ) {
+					if( value is CCNode ) {
 						var normal_ = value as CCNode;
 						var previous = selectedImage as CCNode;
 						normal_.anchorPoint = CGPointExtension.ccp(0, 0);
@@ -418,7 +418,7 @@ namespace Cocos2D
 			}
 			set {
 				if(value != disabledImage_) {
-					if( value is CCNode && disabledImage is CCNode ) {
+					if( value is CCNode ) {
 						var normal_ = value as CCNode;
 						var previous = disabledImage as CCNode;
 						normal_.anchorPoint = CGPointExtension.ccp(0, 0);

@@ -1,5 +1,4 @@
 using System;
-using Cocos2D.Extensions;
 using ApplicationServices;
 using UnityEngine;
 using Foundation;

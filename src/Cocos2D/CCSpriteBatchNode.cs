@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cocos2D.Extensions;
 using ApplicationServices;
 using UnityEngine;
 using Foundation;

@@ -8,8 +8,8 @@ using Foundation;
 namespace Cocos2D
 {
 	/// <summary>
-	/// Maps a selector flag to the names of its multi-touch and single-touch handlers; the flag
-	/// value is also the index into handlerHelperData.
+	/// Maps a selector flag to the names of its multi-touch and single-touch handlers; its entry
+	/// in handlerHelperData is at the phase index (kCCTouch, 0..3), not at the flag value.
 	/// </summary>
 	[Serializable]
 	class ccTouchHandlerHelperData
@@ -76,7 +76,7 @@ namespace Cocos2D
 		PointerType currTouchType;
 
 		/// <summary>
-		/// Indexed by ccTouchSelectorFlag values, which therefore must stay in 0..3.
+		/// Indexed by phase (kCCTouch, 0..3); touchesWithEvent turns its flag into that index.
 		/// </summary>
 		[SerializeField] ccTouchHandlerHelperData[] handlerHelperData = new ccTouchHandlerHelperData[4];
 
@@ -478,7 +478,7 @@ namespace Cocos2D
 			int standardHandlersCount = standardHandlers.count();
 			bool bothExist = targetedHandlersCount > 0 && standardHandlersCount > 0;
 			
-			ccTouchHandlerHelperData data = handlerHelperData[idx];
+			ccTouchHandlerHelperData data = handlerHelperData[System.Numerics.BitOperations.Log2((uint) idx)];
 			
 			// iterate over delegates
 			if (targetedHandlersCount > 0)

@@ -237,7 +237,7 @@ namespace Cocos2D
 		public CGSize contentSize()	{	return (CGSize)contentSize_;	}
 		public void setContentSize(float width, float height)
 		{
-			if( width != contentSize_.width && height != contentSize_.height)
+			if( width != contentSize_.width || height != contentSize_.height)
 			{
 				contentSize_.width  = width;
 				contentSize_.height = height;

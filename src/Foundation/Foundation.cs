@@ -78,15 +78,39 @@ namespace Foundation
 		{
 			return ToString();
 		}
+
+		/// <summary>
+		/// Shallow copy: fields are copied, objects they refer to are shared.
+		/// </summary>
+		public virtual object copy()
+		{
+			return MemberwiseClone();
+		}
+
+		/// <summary>
+		/// Runs aSelector once after delay seconds, on an NSTimer.
+		/// </summary>
+		public void performSelector(System.Action aSelector, float delay)
+		{
+			NSTimer.scheduledTimerWithTimeInterval(delay, this, timer => aSelector(), null, false);
+		}
+
+		/// <summary>
+		/// True when the class has a public member of that name.
+		/// </summary>
+		public bool respondsToSelector(string aSelector)
+		{
+			return GetType().GetMember(aSelector).Length > 0;
+		}
 	}
 
 	public static class NSPathUtilities
 	{
 		/// <summary>
-		/// Joins the base data path to the folder name; the folder names below still contain '/'
-		/// inside them.
+		/// Joins the base data path to the folder name with '/', the separator every platform
+		/// accepts, as the folder names below use it too.
 		/// </summary>
-		public const char DirectorySeparatorChar = '\\';
+		public const char DirectorySeparatorChar = '/';
 		private static readonly string BaseDataPath = Application.persistentDataPath;
 
 		private static string FolderInBaseDataFolder(string folder)
@@ -186,9 +210,9 @@ namespace Foundation
 
 		public static string substringToIndex(this string s, uint anIndex)
 		{
-			// Indexes at or past Length - 1 return the whole string, e.g. for "abc" an index of 2
-			// returns "abc", not "ab".
-			if (anIndex >= s.Length - 1)
+			// Indexes at or past Length return the whole string, e.g. for "abc" an index of 2
+			// returns "ab".
+			if (anIndex >= s.Length)
 			{
 				return s;
 			}
@@ -678,8 +702,12 @@ namespace Foundation
 				{
 					value = string.Empty;
 				}
-				// Registering overwrites stored values, unlike defaults that only apply when a key
-				// is unset.
+				// A registered default applies only to a key that was never set; a stored value
+				// wins.
+				if (PlayerPrefs.HasKey(key))
+				{
+					continue;
+				}
 				if (value is bool)
 				{
 					setBool((bool)value, key);

@@ -31,5 +31,22 @@ namespace Foundation{
         internal bool fileExistsAtPath(string path) {
             return System.IO.File.Exists(path);
         }
+
+        /// <summary>
+        /// Moves a file; false when the source is missing, the destination already exists or the
+        /// destination folder is missing. error is ignored.
+        /// </summary>
+        public bool moveItemAtURL(NSURL srcURL, NSURL dstURL, NSError error) {
+            if (!System.IO.File.Exists(srcURL.path) || System.IO.File.Exists(dstURL.path)) {
+                return false;
+            }
+            try {
+                System.IO.File.Move(srcURL.path, dstURL.path);
+            }
+            catch (System.IO.IOException) {
+                return false;
+            }
+            return true;
+        }
     }
 }

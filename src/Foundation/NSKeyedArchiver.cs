@@ -3,9 +3,13 @@ using Foundation;
 namespace Foundation
 {
     /// <summary>
-    /// Empty NSCoder subclass with no members.
+    /// Archives are written as XML property lists, so only property-list values can be archived.
     /// </summary>
     public class NSKeyedArchiver:NSCoder
     {
+        public static bool archiveRootObject(object rootObject, string path)
+        {
+            return PropertyListSerializer.SavePlistToFile(path, rootObject);
+        }
     }
 }

@@ -3,9 +3,16 @@ using Foundation;
 namespace Foundation
 {
     /// <summary>
-    /// Empty NSCoder subclass with no members.
+    /// Reads back what NSKeyedArchiver wrote: a property list file.
     /// </summary>
     public class NSKeyedUnarchiver:NSCoder
     {
+        /// <summary>
+        /// Null when the file does not exist.
+        /// </summary>
+        public static object unarchiveObjectWithFile(string path)
+        {
+            return PropertyListSerializer.LoadPlistFromFile(path);
+        }
     }
 }

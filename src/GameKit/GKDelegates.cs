@@ -16,4 +16,17 @@ namespace GameKit
 	public delegate void ResetAchievementCompletionHandler (NSError error);
 	public delegate void LeaderboardCompletionHandler (NSArray scores, NSError error);
 
+	// Marker interfaces: the view controllers are never shown, so nothing is called through them.
+	public interface GKGameCenterControllerDelegate
+	{
+	}
+
+	public interface GKAchievementViewControllerDelegate
+	{
+	}
+
+	public interface GKLeaderboardViewControllerDelegate
+	{
+	}
+
 }

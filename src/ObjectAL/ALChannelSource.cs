@@ -173,9 +173,8 @@ namespace ObjectAL
 				expectedFadeCallbackCount = sourcePool.sources.count();
 
 				foreach (ALSoundSource source in sourcePool.sources) {
-					// Each source's completion goes to that source's own onFadeComplete, not to
-					// this channel's counter.
-					source.fadeTo(value, duration, this, new Action<object>(source.onFadeComplete));
+					// Each source's completion goes to this channel's counter.
+					source.fadeTo(value, duration, this, new Action<object>(onFadeComplete));
 				}
 			}
 		}

@@ -127,7 +127,7 @@ namespace ObjectAL
 				player.loop = numberOfLoops == -1;
 				player.pan  = pan;
 				currentTime = seekTime;
-				paused = false;
+				m_Paused = false;
 				player.playOnAwake = false;
 
 				return true;
@@ -168,7 +168,7 @@ namespace ObjectAL
 				player.time = currentTime;
 				player.volume = muted ? 0 : gain;
 				player.loop = numberOfLoops == -1;
-				paused = false;
+				m_Paused = false;
 				player.Play();
 				
 				return playing;
@@ -182,7 +182,7 @@ namespace ObjectAL
 				player.Stop();
 				currentTime = 0;
 				player.time = 0;
-				paused = false;
+				m_Paused = false;
 			}
 		}
 
@@ -232,7 +232,7 @@ namespace ObjectAL
 				currentlyLoadedUrl = null;
 				player.Stop();
 				m_Player = null;
-				paused = false;
+				m_Paused = false;
 				muted = false;
 				currentTime = 0;
 			}

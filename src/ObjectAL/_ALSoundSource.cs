@@ -40,9 +40,4 @@ namespace ObjectAL
 		/// </summary>
 		void onFadeComplete(object source);
 	}
-
-	public interface OALActionTarget
-	{
-		float gain { get; set; }
-	}
 }

@@ -15,7 +15,18 @@ namespace UIKit
 
 	public class UIAccelerometer : NSObject
 	{
+		private static UIAccelerometer sharedAccelerometer_;
+
 		public double UpdateInterval { get; set; }
+
+		public static UIAccelerometer sharedAccelerometer()
+		{
+			if (sharedAccelerometer_ == null)
+			{
+				sharedAccelerometer_ = new UIAccelerometer();
+			}
+			return sharedAccelerometer_;
+		}
 
 		public UIAccelerometerDelegate Delegate { get; set; }
 	}
@@ -132,8 +143,33 @@ namespace UIKit
 	{
 	}
 
+	/// <summary>
+	/// A font by name and size. No font files are installed here, so text is measured with a fixed
+	/// advance of half the point size per character and lines one point size tall.
+	/// </summary>
 	public class UIFont : NSObject
 	{
+		private UIFont(string fontName, float pointSize)
+		{
+			this.fontName = fontName;
+			this.pointSize = pointSize;
+		}
+
+		public string fontName { get; private set; }
+
+		public float pointSize { get; private set; }
+
+		/// <summary>
+		/// Null for an empty name, as no font answers to it.
+		/// </summary>
+		public static UIFont fontWithName(string fontName, float fontSize)
+		{
+			if (string.IsNullOrEmpty(fontName))
+			{
+				return null;
+			}
+			return new UIFont(fontName, fontSize);
+		}
 	}
 
 	public static class UIGeometry
@@ -229,8 +265,43 @@ namespace UIKit
 		}
 	}
 
-	public static class NSStringExtensions
+	/// <summary>
+	/// String measuring and drawing with a UIFont.
+	/// </summary>
+	public static class UIStringDrawing
 	{
+		/// <summary>
+		/// Each '\n' starts a line; with word or char wrapping a line wider than the constraint takes
+		/// as many rows as it needs. The result is clipped to the constraint.
+		/// </summary>
+		public static ApplicationServices.CGSize sizeWithFont(this string s, UIFont font, ApplicationServices.CGSize constrainedSize, NSLineBreakMode lineBreakMode)
+		{
+			float advance = font.pointSize * 0.5f;
+			bool wraps = lineBreakMode == NSLineBreakMode.WordWrapping || lineBreakMode == NSLineBreakMode.CharWrapping;
+			float width = 0f;
+			float height = 0f;
+			foreach (string line in s.Split('\n'))
+			{
+				float lineWidth = line.Length * advance;
+				int rows = 1;
+				if (wraps && lineWidth > constrainedSize.width && constrainedSize.width > 0f)
+				{
+					rows = (int)System.Math.Ceiling(lineWidth / constrainedSize.width);
+				}
+				width = System.Math.Max(width, System.Math.Min(lineWidth, constrainedSize.width));
+				height += rows * font.pointSize;
+			}
+			return new ApplicationServices.CGSize(width, System.Math.Min(height, constrainedSize.height));
+		}
+
+		/// <summary>
+		/// There is no graphics context to draw into here (UIGraphics keeps none), so nothing is
+		/// drawn; returns the size the text takes in rect.
+		/// </summary>
+		public static ApplicationServices.CGSize drawInRect(this string s, Rect rect, UIFont font, NSLineBreakMode lineBreakMode, NSTextAlignment alignment)
+		{
+			return sizeWithFont(s, font, new ApplicationServices.CGSize(rect.width, rect.height), lineBreakMode);
+		}
 	}
 
 	public class UITouch : NSObject
