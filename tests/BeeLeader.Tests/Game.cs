@@ -1,11 +1,12 @@
 using System;
+using System.Diagnostics;
 using System.IO;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Runs the program as host/ does, from EntryPoint, and returns what it printed.</summary>
+/// <summary>Runs the program from its start, host/ and EntryPoint, as a process of its own so that no
+/// state is left over between tests, and returns what it printed.</summary>
 public static class Game
 {
 	public static string NewDataFolder()
@@ -15,22 +16,35 @@ public static class Game
 		return data;
 	}
 
-	/// <summary>Host options as on the command line; input lines as in an --input script.</summary>
+	/// <summary>Runs the given frames with the input lines of an --input script; the run must end well.</summary>
 	public static string Run(string data, int frames, params string[] input)
 	{
-		EngineHost.Reset();
+		return Run(data, new string[] { "--frames", frames.ToString() }, input);
+	}
+
+	public static string Run(string data, string[] options, params string[] input)
+	{
 		string script = Path.Combine(data, "input.txt");
 		File.WriteAllLines(script, input);
-		StringWriter log = new StringWriter();
-		TextWriter stdout = Console.Out;
-		Console.SetOut(log);
-		int code;
-		try {
-			code = Program.Main(new string[] { "--data", data, "--frames", frames.ToString(), "--input", script });
-		} finally {
-			Console.SetOut(stdout);
+		ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+		start.ArgumentList.Add(typeof(Program).Assembly.Location);
+		foreach (string option in new string[] { "--data", data, "--input", script })
+			start.ArgumentList.Add(option);
+		foreach (string option in options)
+			start.ArgumentList.Add(option);
+		using (Process host = Process.Start(start)) {
+			string log = host.StandardOutput.ReadToEnd() + host.StandardError.ReadToEnd();
+			host.WaitForExit();
+			Assert.True(host.ExitCode == 0, log);
+			return log;
 		}
-		Assert.True(code == 0, log.ToString());
-		return log.ToString();
+	}
+
+	/// <summary>The last dump of a log.</summary>
+	public static string LastDump(string log)
+	{
+		int at = log.LastIndexOf("== dump");
+		Assert.True(at >= 0, log);
+		return log.Substring(at);
 	}
 }

@@ -8,7 +8,7 @@ public class StartTests
 		string log = Game.Run(Game.NewDataFolder(), 300, "0 dump", "299 dump");
 		int menu = log.IndexOf("BeeLeaderIntroLayer load menu");
 		Assert.True(menu > log.IndexOf("BeeLeaderIntroLayer ("), log);
-		string end = log.Substring(log.LastIndexOf("== dump"));
+		string end = Game.LastDump(log);
 		Assert.Contains("BeeLeaderMenuLayer (", end);
 		Assert.DoesNotContain("BeeLeaderIntroLayer (", end);
 		Assert.Contains("Menu screen title at index", log);
