@@ -100,7 +100,8 @@ public static class Program
 		}
 	}
 
-	/// <summary>Prints the active objects: name, world position, a label's text, an AudioSource's clip.</summary>
+	/// <summary>Prints the active objects: name, world position, a label's text, a renderer turned off, an
+	/// AudioSource's clip and pan.</summary>
 	public static void Dump()
 	{
 		Console.WriteLine("== dump at frame " + EngineHost.FrameCount);
@@ -117,9 +118,13 @@ public static class Program
 		Cocos2D.CCLabelProtocol label = t.gameObject.GetComponent(typeof(Cocos2D.CCLabelProtocol)) as Cocos2D.CCLabelProtocol;
 		if (label != null)
 			line += " text=\"" + label.String + "\"";
+		Renderer renderer = t.gameObject.GetComponent<Renderer>();
+		if (renderer != null && !renderer.enabled)
+			line += " hidden";
 		AudioSource audio = t.gameObject.GetComponent<AudioSource>();
 		if (audio != null)
-			line += " audio=" + (audio.clip != null ? audio.clip.name : "none") + (audio.isPlaying ? " playing" : " stopped");
+			line += " audio=" + (audio.clip != null ? audio.clip.name : "none") + (audio.isPlaying ? " playing" : " stopped") +
+				(audio.pan != 0 ? " pan=" + audio.pan : "");
 		Console.WriteLine(line);
 		foreach (Transform child in t)
 			Dump(child, depth + 1);

@@ -158,6 +158,9 @@ public class BeeLeaderAudio : NSObject
 	{
 		this.gamePaused_ = false;
 		this.trackPaused_ = false;
+		// A source stays marked paused through a stop, and the next level's resume would restart
+		// it, so the paused ones are resumed first and then everything stops.
+		this.setChannelPaused(this.generalChannel, false);
 		this.generalChannel.stop();
 	}
 }

@@ -811,6 +811,7 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 		// Any tint still running is cancelled first, so a quick second move cannot be overridden
 		// by an older fade finishing later.
 		stopTintGradientBackground ();
+		ccMacros.CCLOG (System.String.Format ("Menu tint background to top {0},{1},{2} bottom {3},{4},{5} over {6}s", topColour.r, topColour.g, topColour.b, bottomColour.r, bottomColour.g, bottomColour.b, fadeTime), new object[0]);
 		
 		// A fade time of zero or near zero sets the colours at once. createMainMenu relies on this
 		// to match the title screen without any animation.
@@ -1509,6 +1510,7 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 		
 		// Rank holder
 		int rankedId = rank.getSavedRank ();
+		ccMacros.CCLOG (System.String.Format ("Menu flight log rank {0}, new rank? {1}", rankedId, BeeLeaderGlobal.sharedInstance ().lastLevelHasNewRank ? "YES" : "NO"), new object[0]);
 		var rankSpriteHolder = CCNode.node ();
 		screen.CentreNode.addChild (rankSpriteHolder);
 		rankSpriteHolder.position = screen.ScreenNode.position;
@@ -2359,6 +2361,7 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 			var levelData = (NSDictionary)sprite.userData;
 			var levelId = (string)levelData.objectForKey("id");
 			float fillPerc = levels.getFillPercForLevelId(levelId);
+			ccMacros.CCLOG(System.String.Format("Menu fill hive {0} to {1:0.00}", levelId, fillPerc), new object[0]);
 			sprite.stopAllActions();
 			// Only the Y scale changes, so honey rises from the sprite's zero anchor at the
 			// bottom. fillPerc is used as the target Y scale directly.
@@ -2369,6 +2372,7 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 	
 	void drainHives()
 	{
+		ccMacros.CCLOG(System.String.Format("Menu drain {0} hives", hivesHoney.count()), new object[0]);
 		foreach (CCSprite sprite in hivesHoney)
 		{
 			sprite.stopAllActions();

@@ -154,7 +154,7 @@ public class Raft : BLGameObject
         localAnchorB.Normalize();
 
         b2BodyDef bodyDefA = b2BodyDef.Allocate();
-        bodyDef.type = b2BodyType.b2_dynamicBody;
+        bodyDefA.type = b2BodyType.b2_dynamicBody;
         bodyDefA.angle = MathUtils.angleRadsAtPoint(initBasic.position);
 
 		b2Body bodyA = BeeLeaderGameLayer.currentPhysicsWorld().CreateBody(bodyDefA);

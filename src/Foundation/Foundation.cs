@@ -566,7 +566,8 @@ namespace Foundation
 	}
 
 	/// <summary>
-	/// Each timer is a component on one shared "NSTimers" object that is created on demand.
+	/// Each timer is a component on one shared "NSTimers" object that is created on demand and,
+	/// like a run loop, outlives scene loads.
 	/// </summary>
 	public class NSTimer : NSBehaviour
 	{
@@ -583,6 +584,7 @@ namespace Foundation
 				if (m_GameObjectInstance == null)
 				{
 					m_GameObjectInstance = new GameObject(GameObjectName);
+					Object.DontDestroyOnLoad(m_GameObjectInstance);
 				}
 				return m_GameObjectInstance;
 			}

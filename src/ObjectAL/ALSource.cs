@@ -119,7 +119,7 @@ namespace ObjectAL
 		public float rolloffFactor { get; set; } // Does nothing, AudioSource does not have rolloff factor properties.
 
 		/// <summary>
-		/// A busy source that is not interruptible refuses and returns null; panIn is not applied.
+		/// A busy source that is not interruptible refuses and returns null.
 		/// </summary>
 		public ALSoundSource play(ALBuffer bufferIn, float gainIn, float pitchIn,
 		                            float panIn, bool loopIn)
@@ -141,6 +141,7 @@ namespace ObjectAL
 				buffer = bufferIn;
 				gain = gainIn;
 				pitch = pitchIn;
+				wrapper.pan = panIn;
 				looping = loopIn;
 
 				wrapper.Play();

@@ -38,7 +38,7 @@ namespace ObjectAL {
 		public static OALActionManager sharedInstance() {
 
 			if (sharedInstance_ == null)
-				sharedInstance_ = GameObjectExtension.InstantiateAndAddTo<OALActionManager> (SingletonName, false);
+				sharedInstance_ = GameObjectExtension.InstantiateAndAddTo<OALActionManager> (SingletonName, true);
 			return sharedInstance_;
 		}
 

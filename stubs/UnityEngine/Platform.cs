@@ -128,8 +128,9 @@ namespace UnityEngine
 
 		public static string persistentDataPath { get { return persistentDataPath_; } }
 
-		// The player settings' bundle version; no settings exist here, so Unity's default.
-		public static string version { get { return "1.0"; } }
+		// The player settings' bundle version; no settings exist here, so one later than every version
+		// ApplicationPreferences migrates from (1.0, 1.1, 1.1.1).
+		public static string version { get { return "1.2"; } }
 
 		// Ends the run once the frame is over (EngineHost.QuitRequested).
 		public static void Quit()

@@ -27,6 +27,8 @@ public static class Game
 		string script = Path.Combine(data, "input.txt");
 		File.WriteAllLines(script, input);
 		ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+		// The game finds Assets/Resources above its folder or the working one, wherever the tests were built.
+		start.WorkingDirectory = Path.GetFullPath(Path.Combine(CallerFolder(), "..", ".."));
 		start.ArgumentList.Add(typeof(Program).Assembly.Location);
 		foreach (string option in new string[] { "--data", data, "--input", script })
 			start.ArgumentList.Add(option);
@@ -38,6 +40,11 @@ public static class Game
 			Assert.True(host.ExitCode == 0, log);
 			return log;
 		}
+	}
+
+	static string CallerFolder([System.Runtime.CompilerServices.CallerFilePath] string path = "")
+	{
+		return Path.GetDirectoryName(path);
 	}
 
 	/// <summary>The last dump of a log.</summary>
