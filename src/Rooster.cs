@@ -200,8 +200,8 @@ public class Rooster : BLGameObject, GameObjectProtocol, EnemyProtocol
 		string turretImageName = (string)gameObjectData.objectForKey("turret_image_name");
 		if (turretImageName != null)
 		{
-			Vector2 turretPosition  = (Vector2)gameObjectData.objectForKey("turret_position");
-			Vector2 turretAnchorPoint = (Vector2)gameObjectData.objectForKey("turret_anchor_point");
+			Vector2 turretPosition  = CGGeometry.CGPointFromString((string)gameObjectData.objectForKey("turret_position"));
+			Vector2 turretAnchorPoint = CGGeometry.CGPointFromString((string)gameObjectData.objectForKey("turret_anchor_point"));
 			CCAnimation turretAnimation = AnimationUtils.createSimpleAnimation_animationData_baseImageName(turretImageName,
 				(NSDictionary)gameObjectData.objectForKey("turret_animation"), turretImageName);
 			

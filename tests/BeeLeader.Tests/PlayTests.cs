@@ -95,16 +95,17 @@ public class PlayTests
 	[Fact]
 	public void TheBeeDrinksFromAFlowerOnlyWhileOverIt()
 	{
-		// right past the first daisy, falling back onto it, then up and away
-		string log = Game.Run(Game.NewDataFolder(), 1001, Script("700 down 1000 350", "762 up 1000 350", "699 dump", "835 dump",
-			"850 down 512 700", "870 up 512 700", "880 dump", "1000 dump"));
+		// right through the first daisy's head, falling back onto it, then up and away
+		string log = Game.Run(Game.NewDataFolder(), 1001, Script("700 down 1000 350", "762 up 1000 350", "699 dump", "800 dump",
+			"835 dump", "850 down 512 700", "900 up 512 700", "880 dump", "1000 dump"));
 		Assert.Equal("0", Hud(DumpAt(log, 699))[0]);
+		int passed = int.Parse(Hud(DumpAt(log, 800))[0]);
 		string drinking = DumpAt(log, 835);
-		Assert.NotEqual("0", Hud(drinking)[0]);
+		Assert.True(passed > 0 && int.Parse(Hud(drinking)[0]) > passed, log);
 		AssertMessage(drinking, Hud(drinking)[0], "BEE LEADER\nNECTAR");
-		string away = Hud(DumpAt(log, 880))[0];
-		Assert.NotEqual("0", away);
-		Assert.Equal(away, Hud(DumpAt(log, 1000))[0]);
+		string away = DumpAt(log, 1000);
+		Assert.True(Bee(away)[1] > 1080, log);
+		Assert.Equal(Hud(DumpAt(log, 880))[0], Hud(away)[0]);
 	}
 
 	[Fact]
@@ -152,7 +153,11 @@ public class PlayTests
 	{
 		// a nectar drop above the hive, then down into the hive
 		string log = Game.Run(Game.NewDataFolder(), 1001, Script("700 down 620 512", "780 up 620 512", "782 down 300 355",
-			"880 up 300 355", "882 down 700 300", "960 up 700 300", "930 dump", "1000 dump"));
+			"880 up 300 355", "882 down 700 300", "960 up 700 300", "699 dump", "930 dump", "1000 dump"));
+		// waiting in the hive with no nectar makes no honey
+		string empty = DumpAt(log, 699);
+		Assert.Equal("0", Hud(empty)[1]);
+		Assert.DoesNotContain("HIVE\nHONEY", Scene(empty));
 		string carrying = DumpAt(log, 930), delivered = DumpAt(log, 1000);
 		Assert.Equal(new string[] { "5", "0" }, new string[] { Hud(carrying)[0], Hud(carrying)[1] });
 		Assert.Equal(new string[] { "0", "5" }, new string[] { Hud(delivered)[0], Hud(delivered)[1] });
