@@ -9,12 +9,12 @@ public static class BeeLeader
 	/// <summary>
 	/// Nectar is counted in whole droplets, this many to one unit of nectar.
 	/// </summary>
-	public const float BEELEADER_DROPLETS_PER_NECTAR = 100.0f;
+	private const float BEELEADER_DROPLETS_PER_NECTAR = 100.0f;
 
 	/// <summary>
 	/// The iPhone layouts are made for a 480 point wide screen; an iPhone 5 is 568 wide.
 	/// </summary>
-	public const float BEELEADER_IPHONE5_LAYOUT_OFFSET = 0.5f * (568.0f - 480.0f);
+	private const float BEELEADER_IPHONE5_LAYOUT_OFFSET = 0.5f * (568.0f - 480.0f);
 
 	/// <summary>
 	/// The large layouts are made for the iPad's 1024 point wide screen.

@@ -31,7 +31,7 @@ public class BeeLeaderAudio : NSObject
 	public OALSimpleAudio simpleAudio { get; private set; }
 	public ALChannelSource generalChannel { get; private set; }
 	public ALChannelSource interfaceChannel { get; private set; }
-	private OALAudioTrack track;
+	private OALAudioTrack track_;
 
 	private bool gamePaused_;
 	private bool trackPaused_;
@@ -48,7 +48,7 @@ public class BeeLeaderAudio : NSObject
 		this.interfaceChannel = ALChannelSource.channelWithSources(INTERFACE_CHANNEL_SOURCES);
 		this.interfaceChannel.interruptible = true;
 
-		this.track = OALAudioTrack.Instantiate();
+		this.track_ = OALAudioTrack.Instantiate();
 	}
 
 	// MUSIC
@@ -61,10 +61,10 @@ public class BeeLeaderAudio : NSObject
 	{
 		ccMacros.CCLOG(string.Format("Audio play track {0}", filePath));
 
-		this.track.stopFade();
-		this.track.gain = fadeIn ? 0.0f : gain;
+		this.track_.stopFade();
+		this.track_.gain = fadeIn ? 0.0f : gain;
 
-		if (!this.track.playFile(filePath, loop ? -1 : numberOfLoops))
+		if (!this.track_.playFile(filePath, loop ? -1 : numberOfLoops))
 		{
 			ccMacros.CCLOGWARN(string.Format("Audio could not play track {0}", filePath));
 			return false;
@@ -72,7 +72,7 @@ public class BeeLeaderAudio : NSObject
 
 		if (fadeIn)
 		{
-			this.track.fadeTo(gain, TRACK_FADE_TIME, this, this.onTrackFadeComplete);
+			this.track_.fadeTo(gain, TRACK_FADE_TIME, this, this.onTrackFadeComplete);
 		}
 		return true;
 	}
@@ -82,14 +82,14 @@ public class BeeLeaderAudio : NSObject
 	/// </summary>
 	public void fadeTrackAndStop()
 	{
-		if (this.track.playing)
+		if (this.track_.playing)
 		{
-			this.track.fadeTo(0.0f, TRACK_FADE_TIME, this, this.onTrackFadedOut);
+			this.track_.fadeTo(0.0f, TRACK_FADE_TIME, this, this.onTrackFadedOut);
 		}
 		else
 		{
 			// e.g. left paused: nothing to hear, so it stops at once
-			this.track.stop();
+			this.track_.stop();
 		}
 	}
 
@@ -99,7 +99,7 @@ public class BeeLeaderAudio : NSObject
 
 	private void onTrackFadedOut(object sender)
 	{
-		this.track.stop();
+		this.track_.stop();
 	}
 
 	// EFFECTS
@@ -129,10 +129,10 @@ public class BeeLeaderAudio : NSObject
 			this.gamePaused_ = true;
 			this.setChannelPaused(this.generalChannel, true);
 			// Only a playing track is paused, so resuming never starts a stopped one.
-			this.trackPaused_ = this.track.playing;
+			this.trackPaused_ = this.track_.playing;
 			if (this.trackPaused_)
 			{
-				this.track.paused = true;
+				this.track_.paused = true;
 			}
 		}
 	}
@@ -146,7 +146,7 @@ public class BeeLeaderAudio : NSObject
 			if (this.trackPaused_)
 			{
 				this.trackPaused_ = false;
-				this.track.paused = false;
+				this.track_.paused = false;
 			}
 		}
 	}

@@ -7,12 +7,11 @@ using GameKit;
 /// The game's protocols, with the members their callers use.
 
 /// <summary>
-/// Every game object; the level steps them and tells them when the day is over.
+/// Every game object. The protocols the code only declares and never calls through (the level
+/// steps its objects through BLGameObject) carry no members.
 /// </summary>
 public interface GameObjectProtocol
 {
-	void update(float dt);
-	void onDayIsOver();
 }
 
 /// <summary>
@@ -53,22 +52,18 @@ public interface DestructableProtocol
 	bool CanBeDamaged { get; }
 	float AccumulatedImpulse { get; set; }
 	void applyDamage();
-	void destroy();
 }
 
 public interface StructureProtocol
 {
-	void destroy();
 }
 
 public interface PickupProtocol
 {
-	void consume();
 }
 
 public interface FlowerProtocol
 {
-	int consumeDroplets(int amount);
 }
 
 /// <summary>

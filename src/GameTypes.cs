@@ -9,30 +9,6 @@
 /// </summary>
 public static class GameObjectType
 {
-	// pickups (100-199)
-	public const int Pickup_Type_Generic = 100;
-	public const int Pickup_Type_Generic_Life = 101;
-	public const int Pickup_Type_Generic_Nectar = 102;
-	public const int Pickup_Type_Generic_Honey = 103;
-	public const int Pickup_Type_Generic_Time = 104;
-	public const int Pickup_Type_Generic_Buddy = 105;
-	public const int Pickup_Type_Destroyable_Nectar = 110;
-	public const int Pickup_Type_Destroyable_Honey = 111;
-	public const int Pickup_Type_Destroyable_Gem_Cocoon = 112;
-	public const int Pickup_Type_Destroyable_Stick = 113;
-	public const int Pickup_Type_Moving_Platform_Lock = 120;
-	public const int Pickup_Type_Moving_Platform_Unlock = 121;
-	public const int Pickup_Type_Dynamic_Exploding_Seed_Box = 130;
-	public const int Pickup_Type_Dynamic_Discovery_Tome = 131;
-
-	// projectiles (300-399)
-	public const int Projectile_Type_Radynic = 300;
-	public const int Projectile_Type_Lighting = 301;
-	public const int Projectile_Type_Snail = 302;
-	public const int Projectile_Type_Stone = 303;
-	public const int Projectile_Type_Asteroid = 304;
-	public const int Projectile_Type_BossDotsPre = 305;
-
 	// destructables (400-499)
 	public const int Destructable_Type_RockRound_Scaleable = 400;
 	public const int Destructable_Type_RockSquare_Scaleable = 401;
@@ -46,52 +22,53 @@ public static class GameObjectType
 	public const int Destructable_Type_Streetlight = 416;
 
 	// unique objects, as GameObjectFactory makes them
-	public const int Rotator_Type_WindTurbine = 1001;
 	public const int Crane_Type_Default = 1003;
-	public const int Rotator_Type_WindTurbineBase = 1004;
-	public const int Raft_Type_Wooden = 1007;
-	public const int Rotator_Type_WaterTowerTurbine = 1050;
-	public const int Rotator_Type_WoodCross = 1051;
 }
 
 /// <summary>
-/// Other names of GameObjectType ids.
+/// Projectile (300-399) and raft type ids.
 /// </summary>
 public static class BLGameObjectTypes
 {
-	public const int BLProjectileTypeRadynic = GameObjectType.Projectile_Type_Radynic;
-	public const int BLProjectileTypeLighting = GameObjectType.Projectile_Type_Lighting;
-	public const int BLProjectileTypeSnail = GameObjectType.Projectile_Type_Snail;
-	public const int BLProjectileTypeStone = GameObjectType.Projectile_Type_Stone;
-	public const int BLProjectileTypeAsteroid = GameObjectType.Projectile_Type_Asteroid;
-	public const int BLProjectileTypeBossDotsPre = GameObjectType.Projectile_Type_BossDotsPre;
-	public const int BLRaftTypeWooden = GameObjectType.Raft_Type_Wooden;
+	public const int BLProjectileTypeRadynic = 300;
+	public const int BLProjectileTypeLighting = 301;
+	public const int BLProjectileTypeSnail = 302;
+	public const int BLProjectileTypeStone = 303;
+	public const int BLProjectileTypeAsteroid = 304;
+	public const int BLProjectileTypeBossDotsPre = 305;
+	public const int BLRaftTypeWooden = 1007;
 }
 
+/// <summary>
+/// Rotator type ids.
+/// </summary>
 public enum BLGameObjectType
 {
-	GameObjectTypeWindTurbine = GameObjectType.Rotator_Type_WindTurbine,
-	GameObjectTypeWindTurbineBase = GameObjectType.Rotator_Type_WindTurbineBase,
-	GameObjectTypeWaterTowerTurbine = GameObjectType.Rotator_Type_WaterTowerTurbine,
-	GameObjectTypeWoodCross = GameObjectType.Rotator_Type_WoodCross,
+	GameObjectTypeWindTurbine = 1001,
+	GameObjectTypeWindTurbineBase = 1004,
+	GameObjectTypeWaterTowerTurbine = 1050,
+	GameObjectTypeWoodCross = 1051,
 }
 
+/// <summary>
+/// Pickup type ids (100-199).
+/// </summary>
 public enum BLPickupType
 {
-	BL_PICKUP_TYPE_GENERIC = GameObjectType.Pickup_Type_Generic,
-	BL_PICKUP_TYPE_GENERIC_LIFE = GameObjectType.Pickup_Type_Generic_Life,
-	BL_PICKUP_TYPE_GENERIC_NECTAR = GameObjectType.Pickup_Type_Generic_Nectar,
-	BL_PICKUP_TYPE_GENERIC_HONEY = GameObjectType.Pickup_Type_Generic_Honey,
-	BL_PICKUP_TYPE_GENERIC_TIME = GameObjectType.Pickup_Type_Generic_Time,
-	BL_PICKUP_TYPE_GENERIC_BUDDY = GameObjectType.Pickup_Type_Generic_Buddy,
-	BL_PICKUP_TYPE_DESTROYABLE_NECTAR = GameObjectType.Pickup_Type_Destroyable_Nectar,
-	BL_PICKUP_TYPE_DESTROYABLE_HONEY = GameObjectType.Pickup_Type_Destroyable_Honey,
-	BL_PICKUP_TYPE_DESTROYABLE_GEM_COCOON = GameObjectType.Pickup_Type_Destroyable_Gem_Cocoon,
-	BL_PICKUP_TYPE_DESTROYABLE_STICK = GameObjectType.Pickup_Type_Destroyable_Stick,
-	BL_PICKUP_TYPE_MOVING_PLATFORM_LOCK = GameObjectType.Pickup_Type_Moving_Platform_Lock,
-	BL_PICKUP_TYPE_MOVING_PLATFORM_UNLOCK = GameObjectType.Pickup_Type_Moving_Platform_Unlock,
-	BL_PICKUP_TYPE_DYNAMIC_EXPLODING_SEED_BOX = GameObjectType.Pickup_Type_Dynamic_Exploding_Seed_Box,
-	BL_PICKUP_TYPE_DYNAMIC_DISCOVERY_TOME = GameObjectType.Pickup_Type_Dynamic_Discovery_Tome,
+	BL_PICKUP_TYPE_GENERIC = 100,
+	BL_PICKUP_TYPE_GENERIC_LIFE = 101,
+	BL_PICKUP_TYPE_GENERIC_NECTAR = 102,
+	BL_PICKUP_TYPE_GENERIC_HONEY = 103,
+	BL_PICKUP_TYPE_GENERIC_TIME = 104,
+	BL_PICKUP_TYPE_GENERIC_BUDDY = 105,
+	BL_PICKUP_TYPE_DESTROYABLE_NECTAR = 110,
+	BL_PICKUP_TYPE_DESTROYABLE_HONEY = 111,
+	BL_PICKUP_TYPE_DESTROYABLE_GEM_COCOON = 112,
+	BL_PICKUP_TYPE_DESTROYABLE_STICK = 113,
+	BL_PICKUP_TYPE_MOVING_PLATFORM_LOCK = 120,
+	BL_PICKUP_TYPE_MOVING_PLATFORM_UNLOCK = 121,
+	BL_PICKUP_TYPE_DYNAMIC_EXPLODING_SEED_BOX = 130,
+	BL_PICKUP_TYPE_DYNAMIC_DISCOVERY_TOME = 131,
 }
 
 /// <summary>

@@ -171,8 +171,8 @@ public class Hud : NSBehaviour
 	/// </summary>
 	private void placeOnIndicator(CCSprite marker, Vector2 worldPosition)
 	{
-		float angle = MathUtils.atan2f(worldPosition.y, worldPosition.x);
-		marker.position = CGPointExtension.ccpAdd(this.indicatorPlanet_.position, CGPointExtension.ccp(HUD_INDICATOR_RADIUS * Mathf.Cos(angle), HUD_INDICATOR_RADIUS * Mathf.Sin(angle)));
+		float angle = MathUtils.angleRadsAtPoint(worldPosition);
+		marker.position = CGPointExtension.ccpAdd(this.indicatorPlanet_.position, CGPointExtension.ccpMult(MathUtils.upAtAngleRads(angle), HUD_INDICATOR_RADIUS));
 		marker.rotation = BeeLeader.WORLD_TO_NODE_ROTATION(ccMacros.CC_RADIANS_TO_DEGREES(angle) - 90.0f);
 	}
 

@@ -250,7 +250,7 @@ public partial class Level : NSObject
 			}
 			float angle = MathUtils.MBRANDOM_0_1() * 2.0f * Mathf.PI;
 			float radius = GroundRadius + MathUtils.MBRANDOM_0_1() * 1.5f * (SkyRadius - GroundRadius);
-			star.position = CGPointExtension.ccp(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle));
+			star.position = CGPointExtension.ccpMult(MathUtils.upAtAngleRads(angle), radius);
 			star.scale = 0.5f + 0.5f * MathUtils.MBRANDOM_0_1();
 			star.opacity = 0;
 			batchNode.addChild(star);
@@ -336,7 +336,7 @@ public partial class Level : NSObject
 		for (int i = 0; i < LEVEL_GROUND_CHAIN_SEGMENTS; i++)
 		{
 			float angle = (2.0f * Mathf.PI * i) / LEVEL_GROUND_CHAIN_SEGMENTS;
-			vertices[i] = new Vector2(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle));
+			vertices[i] = CGPointExtension.ccpMult(MathUtils.upAtAngleRads(angle), radius);
 		}
 
 		b2ChainShape chainShape = new b2ChainShape();
@@ -345,9 +345,9 @@ public partial class Level : NSObject
 		b2FixtureDef fixtureDef = new b2FixtureDef();
 		fixtureDef.shape = chainShape;
 		fixtureDef.friction = 0.5f;
-		fixtureDef.filter.groupIndex = 0;
-		fixtureDef.filter.categoryBits = 1;
-		fixtureDef.filter.maskBits = 0xFFFF;
+		fixtureDef.filter.groupIndex = (short)CollisionType.CollisionTypeLevelGeometry;
+		fixtureDef.filter.categoryBits = (ushort)CollisionCategory.CollisionCategoryLevelGeometry;
+		fixtureDef.filter.maskBits = (ushort)CollisionCategory.CollisionCategoryAll;
 		BeeLeaderGameLayer.currentPhysicsSystem().GroundBody.CreateFixture(fixtureDef);
 	}
 
@@ -359,7 +359,7 @@ public partial class Level : NSObject
 		NSArray geometry = (NSArray)levelData_.objectForKey("geometry");
 		if (geometry != null)
 		{
-			PhysicsUtils.parseFixturesForBody(BeeLeaderGameLayer.currentPhysicsSystem().GroundBody, geometry, null, 1.0f, 0.5f, 0.0f, (short)0, (ushort)1, (ushort)0xFFFF);
+			PhysicsUtils.parseFixturesForBody(BeeLeaderGameLayer.currentPhysicsSystem().GroundBody, geometry, null, 1.0f, 0.5f, 0.0f, (short)CollisionType.CollisionTypeLevelGeometry, (ushort)CollisionCategory.CollisionCategoryLevelGeometry, (ushort)CollisionCategory.CollisionCategoryAll);
 		}
 	}
 
@@ -402,9 +402,9 @@ public partial class Level : NSObject
 		b2FixtureDef fixtureDef = new b2FixtureDef();
 		fixtureDef.shape = circleShape;
 		fixtureDef.isSensor = true;
-		fixtureDef.filter.groupIndex = 0;
-		fixtureDef.filter.categoryBits = 1;
-		fixtureDef.filter.maskBits = 0xFFFF;
+		fixtureDef.filter.groupIndex = (short)CollisionType.CollisionTypeLevelGeometry;
+		fixtureDef.filter.categoryBits = (ushort)CollisionCategory.CollisionCategoryLevelGeometry;
+		fixtureDef.filter.maskBits = (ushort)CollisionCategory.CollisionCategoryAll;
 		b2Fixture fixture = BeeLeaderGameLayer.currentPhysicsSystem().GroundBody.CreateFixture(fixtureDef);
 		fixture.SetUserData(BeeLeaderGameLayer.currentGameLayer().hiveSensor.PhysicsSystemBinding);
 	}

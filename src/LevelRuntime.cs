@@ -132,10 +132,7 @@ public partial class Level
 		ccColor3B top = lerpColour(skyColourTops_[from], skyColourTops_[to], perc);
 		ccColor3B bottom = lerpColour(skyColourBottoms_[from], skyColourBottoms_[to], perc);
 
-		ccColor3B oldTop = SkyColourCurrentTop;
-		ccColor3B oldBottom = SkyColourCurrentBottom;
-		SkyColourRequiresUpdate = top.r != oldTop.r || top.g != oldTop.g || top.b != oldTop.b ||
-			bottom.r != oldBottom.r || bottom.g != oldBottom.g || bottom.b != oldBottom.b;
+		SkyColourRequiresUpdate = !top.Equals(SkyColourCurrentTop) || !bottom.Equals(SkyColourCurrentBottom);
 		SkyColourCurrentTop = top;
 		SkyColourCurrentBottom = bottom;
 	}
@@ -386,16 +383,11 @@ public partial class Level
 
 	/// <summary>
 	/// The camera floor (a radius) at the position's angle, interpolated between the level's
-	/// samples and wrapping round the planet.
+	/// samples and wrapping round the planet; only for a level with samples (HasCameraInfo).
 	/// </summary>
 	public float getCameraBottomAtPosition(Vector2 position)
 	{
-		if (!HasCameraInfo)
-		{
-			return GroundRadius;
-		}
-
-		float angle = Mathf.Repeat(Mathf.Atan2(position.y, position.x) * Mathf.Rad2Deg, 360.0f);
+		float angle = MathUtils.normaliseAngleDegs(MathUtils.angleDegsAtPoint(position));
 		int count = cameraInfoAngles_.Length;
 		int next = 0;
 		while (next < count && cameraInfoAngles_[next] < angle)
@@ -405,8 +397,8 @@ public partial class Level
 		int prev = (next + count - 1) % count;
 		next %= count;
 
-		float span = Mathf.Repeat(cameraInfoAngles_[next] - cameraInfoAngles_[prev], 360.0f);
-		float perc = (span > 0.0f) ? Mathf.Repeat(angle - cameraInfoAngles_[prev], 360.0f) / span : 0.0f;
+		float span = MathUtils.normaliseAngleDegs(cameraInfoAngles_[next] - cameraInfoAngles_[prev]);
+		float perc = (span > 0.0f) ? MathUtils.normaliseAngleDegs(angle - cameraInfoAngles_[prev]) / span : 0.0f;
 		return Mathf.Lerp(cameraInfoBottoms_[prev], cameraInfoBottoms_[next], perc);
 	}
 	#endregion

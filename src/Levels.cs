@@ -73,13 +73,11 @@ public class Levels : NSObject
 	}
 
 	/// <summary>
-	/// Application Support plus the bundle id, where the other archives are kept.
+	/// Kept beside the stats archive.
 	/// </summary>
-	public static string scoresFilePath()
+	private static string scoresFilePath()
 	{
-		NSArray dirPaths = NSPathUtilities.NSSearchPathForDirectoriesInDomains(NSSearchPathDirectory.ApplicationSupport, NSSearchPathDomainMask.User, true);
-		string directory = ((NSURL)dirPaths.objectAtIndex(0)).path.stringByAppendingPathComponent(NSBundle.mainBundle().bundleIdentifier());
-		return directory.stringByAppendingPathComponent(LEVELS_SCORES_FILE_NAME);
+		return Stats.cacheDirectory().stringByAppendingPathComponent(LEVELS_SCORES_FILE_NAME);
 	}
 
 	protected void saveScores()
@@ -241,7 +239,7 @@ public class Levels : NSObject
 		return total / LevelCount;
 	}
 
-	public long getGlobalScore()
+	private long getGlobalScore()
 	{
 		long total = 0;
 		foreach (string levelId in levelIds_)

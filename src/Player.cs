@@ -32,7 +32,7 @@ public class Player : NSBehaviour
 	/// fixtures never meet), category 8 on the flower sensor, which only looks for flowers (256).
 	/// </summary>
 	private const short PLAYER_GROUP_INDEX											= -1;
-	private const ushort PLAYER_BODY_CATEGORY										= 2;
+	private const ushort PLAYER_BODY_CATEGORY										= (ushort)ContactCategoryBits.CCB_BEE_LEADER;
 	private const ushort PLAYER_BODY_MASK											= 0xFFFF;
 	private const ushort PLAYER_SENSOR_CATEGORY										= 8;
 	private const ushort PLAYER_SENSOR_MASK											= 256;
@@ -198,7 +198,7 @@ public class Player : NSBehaviour
 
 		// The bee starts at its hive, upright on the planet.
 		Vector2 startPosition = Level.currentLevel().Hive.position;
-		float startAngle = MathUtils.atan2f(startPosition.y, startPosition.x) - (Mathf.PI / 2.0f);
+		float startAngle = MathUtils.angleRadsAtPoint(startPosition) - (Mathf.PI / 2.0f);
 		this.beeLeaderFacingRight = true;
 
 		b2BodyDef bodyDef = b2BodyDef.Allocate();
@@ -569,10 +569,8 @@ public class Player : NSBehaviour
 	private void updateFacing()
 	{
 		// Local right at the bee is the planet's tangent, clockwise from up.
-		Vector2 up = CGPointExtension.ccpNormalize(this.beeLeaderSprite_.position);
-		Vector2 right = CGPointExtension.ccp(up.y, -up.x);
-		float angle = this.beeLeaderSprite_.body.GetAngle();
-		float heading = Mathf.Cos(angle) * right.x + Mathf.Sin(angle) * right.y;
+		Vector2 right = MathUtils.rightAtPoint(this.beeLeaderSprite_.position);
+		float heading = CGPointExtension.ccpDot(MathUtils.upAtAngleRads(this.beeLeaderSprite_.body.GetAngle()), right);
 
 		if (this.beeLeaderFacingRight && heading < -PLAYER_FACING_HYSTERESIS)
 		{
@@ -595,7 +593,7 @@ public class Player : NSBehaviour
 		}
 
 		Vector2 position = this.beeLeaderSprite_.position;
-		this.distanceTravelled_ += PhysicsSystem.PIXELS_TO_PHYSICS(CGPointExtension.ccpLength(CGPointExtension.ccpSub(position, this.lastPosition_)));
+		this.distanceTravelled_ += PhysicsSystem.PIXELS_TO_PHYSICS(CGPointExtension.ccpDistance(position, this.lastPosition_));
 		this.lastPosition_ = position;
 
 		this.playerMotionStreak_.position = position;

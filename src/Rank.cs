@@ -12,8 +12,8 @@ public class Rank : NSObject
 {
 	private const string PREF_RANK = "rank_preference";
 
-	public const int RANK_MIN = 0;
-	public const int RANK_MAX = 10;
+	private const int RANK_MIN = 0;
+	private const int RANK_MAX = 10;
 
 	private static readonly string[] RankDescriptions = new string[] {
 		"Bee Egg",
@@ -44,7 +44,7 @@ public class Rank : NSObject
 	/// <summary>
 	/// The rank the level scores give now; a full set of hives is the top rank.
 	/// </summary>
-	public int getCurrentRank()
+	private int getCurrentRank()
 	{
 		float fillPerc = (float)Levels.sharedInstance().getGlobalFillPerc();
 		return Mathf.Clamp(Mathf.FloorToInt(fillPerc * RANK_MAX), RANK_MIN, RANK_MAX);

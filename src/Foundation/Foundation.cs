@@ -210,8 +210,8 @@ namespace Foundation
 
 		public static string substringToIndex(this string s, uint anIndex)
 		{
-			// Indexes at or past Length return the whole string, e.g. for "abc" an index of 2
-			// returns "ab".
+			// Indexes at or past Length return the whole string, e.g. for "abc" an index of 3
+			// returns "abc" and 2 returns "ab".
 			if (anIndex >= s.Length)
 			{
 				return s;

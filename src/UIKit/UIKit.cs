@@ -144,18 +144,16 @@ namespace UIKit
 	}
 
 	/// <summary>
-	/// A font by name and size. No font files are installed here, so text is measured with a fixed
-	/// advance of half the point size per character and lines one point size tall.
+	/// A font of a size. No font files are installed here, so every name gives the same font: text
+	/// is measured with a fixed advance of half the point size per character and lines one point
+	/// size tall.
 	/// </summary>
 	public class UIFont : NSObject
 	{
-		private UIFont(string fontName, float pointSize)
+		private UIFont(float pointSize)
 		{
-			this.fontName = fontName;
 			this.pointSize = pointSize;
 		}
-
-		public string fontName { get; private set; }
 
 		public float pointSize { get; private set; }
 
@@ -168,7 +166,7 @@ namespace UIKit
 			{
 				return null;
 			}
-			return new UIFont(fontName, fontSize);
+			return new UIFont(fontSize);
 		}
 	}
 
@@ -296,11 +294,10 @@ namespace UIKit
 
 		/// <summary>
 		/// There is no graphics context to draw into here (UIGraphics keeps none), so nothing is
-		/// drawn; returns the size the text takes in rect.
+		/// drawn.
 		/// </summary>
-		public static ApplicationServices.CGSize drawInRect(this string s, Rect rect, UIFont font, NSLineBreakMode lineBreakMode, NSTextAlignment alignment)
+		public static void drawInRect(this string s, Rect rect, UIFont font, NSLineBreakMode lineBreakMode, NSTextAlignment alignment)
 		{
-			return sizeWithFont(s, font, new ApplicationServices.CGSize(rect.width, rect.height), lineBreakMode);
 		}
 	}
 

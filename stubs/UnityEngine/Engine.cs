@@ -23,7 +23,7 @@ namespace UnityEngine
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		internal enum Wait { NextFrame, Seconds, FixedUpdate, EndOfFrame, Other }
+		internal enum Wait { NextFrame, Seconds, FixedUpdate, EndOfFrame }
 
 		internal readonly MonoBehaviour owner;
 		internal readonly IEnumerator routine;
@@ -32,7 +32,6 @@ namespace UnityEngine
 		internal int resumeFrame;
 		internal double resumeTime;
 		internal int resumeFixedStep;
-		List<Coroutine> waiters;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
@@ -51,45 +50,29 @@ namespace UnityEngine
 
 		internal void Step()
 		{
-			while (!done)
+			bool more;
+			try { more = routine.MoveNext(); }
+			catch (Exception e) { Engine.LogException(e); more = false; }
+			if (done) return;
+			if (!more)
 			{
-				bool more;
-				try { more = routine.MoveNext(); }
-				catch (Exception e) { Engine.LogException(e); more = false; }
-				if (done) return;
-				if (!more)
-				{
-					Stop();
-					if (waiters != null)
-						foreach (Coroutine w in waiters.ToArray()) w.Step();
-					return;
-				}
-				object y = routine.Current;
-				if (y is IEnumerator) y = owner.StartCoroutine((IEnumerator)y);
-				Coroutine child = y as Coroutine;
-				if (child != null)
-				{
-					if (child.done) continue;
-					wait = Wait.Other;
-					if (child.waiters == null) child.waiters = new List<Coroutine>();
-					child.waiters.Add(this);
-					return;
-				}
-				resumeFrame = Time.frameCount + 1;
-				if (y is WaitForSeconds)
-				{
-					wait = Wait.Seconds;
-					resumeTime = Engine.time + ((WaitForSeconds)y).seconds;
-				}
-				else if (y is WaitForFixedUpdate)
-				{
-					wait = Wait.FixedUpdate;
-					resumeFixedStep = Engine.fixedSteps + 1;
-				}
-				else if (y is WaitForEndOfFrame) wait = Wait.EndOfFrame;
-				else wait = Wait.NextFrame;
+				Stop();
 				return;
 			}
+			object y = routine.Current;
+			resumeFrame = Time.frameCount + 1;
+			if (y is WaitForSeconds)
+			{
+				wait = Wait.Seconds;
+				resumeTime = Engine.time + ((WaitForSeconds)y).seconds;
+			}
+			else if (y is WaitForFixedUpdate)
+			{
+				wait = Wait.FixedUpdate;
+				resumeFixedStep = Engine.fixedSteps + 1;
+			}
+			else if (y is WaitForEndOfFrame) wait = Wait.EndOfFrame;
+			else wait = Wait.NextFrame;
 		}
 	}
 
@@ -258,7 +241,7 @@ namespace UnityEngine
 				case Coroutine.Wait.NextFrame: due = c.resumeFrame <= frameCount; break;
 				case Coroutine.Wait.FixedUpdate: due = c.resumeFixedStep <= fixedSteps; break;
 				case Coroutine.Wait.Seconds: due = c.resumeFrame <= frameCount && c.resumeTime <= time; break;
-				default: due = true; break;
+				default: due = true; break;	// end of frame
 				}
 				if (due) c.Step();
 			}
@@ -267,7 +250,7 @@ namespace UnityEngine
 		internal static void RunFrame()
 		{
 			frameCount++;
-			double dt = Math.Min(FrameTime, Time.maximumDeltaTime) * Time.timeScale;
+			double dt = Math.Min(FrameTime, Time.maximumDeltaTime);
 			Time.deltaTime_ = (float)dt;
 			time += dt;
 			unscaledTime += FrameTime;
@@ -366,32 +349,9 @@ namespace UnityEngine
 				if (!go.destroyed && (object)go.transform.parent_ == null) roots.Add(go);
 			return roots;
 		}
-
-		internal static void Reset()
-		{
-			foreach (GameObject go in Roots()) Object.Destroy(go);
-			ProcessDestroys();
-			gameObjects.Clear();
-			behaviours.Clear();
-			coroutines.Clear();
-			pendingDestroys.Clear();
-			levelToLoad = null;
-			quitRequested = false;
-			frameCount = exceptionCount = 0;
-			time = unscaledTime = fixedTime = levelLoadTime = 0;
-			fixedSteps = 0;
-			inFixedStep = false;
-			Time.Reset();
-			Input.Reset();
-			Random.Reset();
-			PlayerPrefs.Reset();
-			Resources.Reset();
-			AudioListener.volume = 1f;
-			Screen.sleepTimeout = 0;
-		}
 	}
 
-	/// <summary>What host/ (and the tests) use to drive the stand-in engine.</summary>
+	/// <summary>What host/ uses to drive the stand-in engine.</summary>
 	public static class EngineHost
 	{
 		static string resourcesPath;
@@ -406,7 +366,6 @@ namespace UnityEngine
 					resourcesPath = FindResources(AppContext.BaseDirectory) ?? FindResources(Directory.GetCurrentDirectory());
 				return resourcesPath;
 			}
-			set { resourcesPath = value; }
 		}
 
 		static string FindResources(string dir)
@@ -420,7 +379,7 @@ namespace UnityEngine
 		}
 
 		public static void SetScreenSize(int width, int height) { Screen.width_ = width; Screen.height_ = height; }
-		public static void SetPersistentDataPath(string path) { Application.persistentDataPath_ = path; PlayerPrefs.Reset(); }
+		public static void SetPersistentDataPath(string path) { Application.persistentDataPath_ = path; }
 		public static void SetDebugBuild(bool debugBuild) { Debug.isDebugBuild_ = debugBuild; }
 
 		/// <summary>One frame: the fixed steps due, Update, coroutines, LateUpdate, end-of-frame destroys.</summary>
@@ -437,12 +396,8 @@ namespace UnityEngine
 		public static void KeyDown(KeyCode key) { if (Input.keysHeld.Add(key)) Input.keysDown.Add(key); }
 		public static void KeyUp(KeyCode key) { Input.keysHeld.Remove(key); }
 		public static void Scroll(float delta) { Input.scroll += delta; }
-		public static void SetAcceleration(Vector3 v) { Input.acceleration_ = v; Input.accelerationEventCount_ = 1; }
 
 		/// <summary>The root GameObjects alive, in creation order.</summary>
 		public static GameObject[] RootObjects() { return Engine.Roots().ToArray(); }
-
-		/// <summary>Destroys everything and clears the stand-in's statics (for tests).</summary>
-		public static void Reset() { Engine.Reset(); }
 	}
 }

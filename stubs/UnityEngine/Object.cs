@@ -43,7 +43,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj)
 		{
 			if (!IsAlive(obj) || obj.destroyPending) return;
-			if (obj is Transform) { Debug.LogError("Can't destroy Transform component of '" + obj.name + "'."); return; }
 			obj.destroyPending = true;
 			Engine.pendingDestroys.Add(obj);
 		}
@@ -57,14 +56,11 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
+			// A component is copied with its whole GameObject.
 			if (original is GameObject) return ((GameObject)original).Clone();
-			if (original is Component)
-			{
-				Component c = (Component)original;
-				int index = c.gameObject.components.IndexOf(c);
-				return c.gameObject.Clone().components[index];
-			}
-			return original.CloneObject();
+			Component c = (Component)original;
+			int index = c.gameObject.components.IndexOf(c);
+			return c.gameObject.Clone().components[index];
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
@@ -86,22 +82,18 @@ namespace UnityEngine
 		Transform transform_;
 
 		public int layer { get; set; }
-		public string tag { get; set; }
 
 		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
 		{
 			this.name = name;
-			tag = "Untagged";
 			Engine.gameObjects.Add(this);
 			transform_ = (Transform)AddComponent(typeof(Transform));
 		}
 
 		public Transform transform { get { return transform_; } }
 		public GameObject gameObject { get { return this; } }
-		public Renderer renderer { get { return GetComponent<Renderer>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
 
 		public bool activeSelf { get { return activeSelf_; } }
 
@@ -114,9 +106,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-
-		// Unity 4's older name.
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
 		public void SetActive(bool value)
 		{
@@ -157,14 +146,6 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> found = new List<Component>();
-			foreach (Component c in components)
-				if (!c.destroyed && type.IsInstanceOfType(c)) found.Add(c);
-			return found.ToArray();
-		}
-
 		// The first active object with this name.
 		public static GameObject Find(string name)
 		{
@@ -177,7 +158,6 @@ namespace UnityEngine
 		{
 			GameObject copy = new GameObject(name + "(Clone)");
 			copy.layer = layer;
-			copy.tag = tag;
 			copy.activeSelf_ = activeSelf_;
 			Transform t = copy.transform_;
 			t.localPosition_ = transform_.localPosition_;
@@ -208,11 +188,8 @@ namespace UnityEngine
 		public Camera camera { get { return gameObject_.GetComponent<Camera>(); } }
 
 		public override string name { get { return gameObject_.name; } set { gameObject_.name = value; } }
-		public string tag { get { return gameObject_.tag; } set { gameObject_.tag = value; } }
 
 		public T GetComponent<T>() where T : class { return gameObject_.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return gameObject_.GetComponent(type); }
-		public T[] GetComponents<T>() where T : class { return gameObject_.GetComponents<T>(); }
 
 		internal virtual Component CloneFor(GameObject go)
 		{
@@ -236,7 +213,6 @@ namespace UnityEngine
 				Engine.EnabledChanged(this);
 			}
 		}
-
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -260,14 +236,6 @@ namespace UnityEngine
 			c.Step();
 			return c;
 		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in coroutines.ToArray())
-				if (c.routine == routine) c.Stop();
-		}
-
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
 
 		public void StopAllCoroutines()
 		{

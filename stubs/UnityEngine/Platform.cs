@@ -11,19 +11,8 @@ namespace UnityEngine
 	public static class Time
 	{
 		internal static float deltaTime_;
-		public static float fixedDeltaTime { get; set; }
-		public static float maximumDeltaTime { get; set; }
-		public static float timeScale { get; set; }
-
-		static Time() { Reset(); }
-
-		internal static void Reset()
-		{
-			deltaTime_ = 0f;
-			fixedDeltaTime = 0.02f;
-			maximumDeltaTime = 0.3333333f;
-			timeScale = 1f;
-		}
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
 		// Inside FixedUpdate, the fixed step and the fixed time.
 		public static float deltaTime { get { return Engine.inFixedStep ? fixedDeltaTime : deltaTime_; } }
@@ -58,14 +47,10 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public TouchPhase phase { get; set; }
 	}
 
-	// The pointer is the mouse (button 0 and mousePosition); no touches reach the game.
+	// The pointer is the mouse (button 0 and mousePosition); no touches or tilt reach the game.
 	public static class Input
 	{
 		internal static bool mouseButton0;
@@ -73,8 +58,6 @@ namespace UnityEngine
 		internal static float scroll, scrollThisFrame;
 		internal static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-		internal static Vector3 acceleration_;
-		internal static int accelerationEventCount_;
 
 		public static bool simulateMouseWithTouches { get; set; }
 		public static bool multiTouchEnabled { get; set; }
@@ -83,8 +66,8 @@ namespace UnityEngine
 		public static int touchCount { get { return 0; } }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
 		public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Unknown; } }
-		public static Vector3 acceleration { get { return acceleration_; } }
-		public static int accelerationEventCount { get { return accelerationEventCount_; } }
+		public static Vector3 acceleration { get { return Vector3.zero; } }
+		public static int accelerationEventCount { get { return 0; } }
 
 		public static bool GetMouseButton(int button) { return button == 0 && mouseButton0; }
 		public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }
@@ -106,19 +89,6 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			keysDown.Clear();
-		}
-
-		internal static void Reset()
-		{
-			mouseButton0 = false;
-			mousePosition_ = Vector3.zero;
-			scroll = scrollThisFrame = 0;
-			keysHeld.Clear();
-			keysDown.Clear();
-			acceleration_ = Vector3.zero;
-			accelerationEventCount_ = 0;
-			simulateMouseWithTouches = false;
-			multiTouchEnabled = false;
 		}
 	}
 
@@ -156,8 +126,6 @@ namespace UnityEngine
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.xml"); } }
 
-		internal static void Reset() { prefs = null; }
-
 		static Dictionary<string, object> Prefs
 		{
 			get
@@ -182,7 +150,6 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) { Prefs[key] = value; }
 		public static void SetString(string key, string value) { Prefs[key] = value; }
 		public static int GetInt(string key) { return GetInt(key, 0); }
-		public static string GetString(string key) { return GetString(key, string.Empty); }
 
 		public static int GetInt(string key, int defaultValue)
 		{
@@ -190,10 +157,10 @@ namespace UnityEngine
 			return Prefs.TryGetValue(key, out v) && v is int ? (int)v : defaultValue;
 		}
 
-		public static string GetString(string key, string defaultValue)
+		public static string GetString(string key)
 		{
 			object v;
-			return Prefs.TryGetValue(key, out v) && v is string ? (string)v : defaultValue;
+			return Prefs.TryGetValue(key, out v) && v is string ? (string)v : string.Empty;
 		}
 
 		public static void Save()

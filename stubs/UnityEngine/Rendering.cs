@@ -59,7 +59,7 @@ namespace UnityEngine
 		public static Shader Find(string name)
 		{
 			Shader s;
-			if (!shaders.TryGetValue(name, out s) || !s)
+			if (!shaders.TryGetValue(name, out s))
 			{
 				s = new Shader();
 				s.name = name;
@@ -71,8 +71,6 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-
 		public Shader shader { get; set; }
 		public Texture mainTexture { get; set; }
 
@@ -82,15 +80,8 @@ namespace UnityEngine
 			name = shader != null ? shader.name : string.Empty;
 		}
 
-		public Material(Material source)
-		{
-			shader = source.shader;
-			mainTexture = source.mainTexture;
-			name = source.name;
-			foreach (KeyValuePair<string, Color> p in source.colors) colors[p.Key] = p.Value;
-		}
-
-		public void SetColor(string propertyName, Color color) { colors[propertyName] = color; }
+		// Nothing reads a colour back.
+		public void SetColor(string propertyName, Color color) { }
 	}
 
 	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
@@ -154,7 +145,6 @@ namespace UnityEngine
 		{
 			volume = 1f;
 			pitch = 1f;
-			playOnAwake = true;
 			maxDistance = 500f;
 		}
 

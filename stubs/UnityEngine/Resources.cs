@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Resources.Load serving the files of Assets/Resources by Unity's
 // rules (path without extension, matched whatever the case), and the assets it gives: TextAsset (.xml,
-// .txt, .bytes), Texture2D (.png, .jpg, size read from the file) and AudioClip (.wav, .mp3, .ogg, name and
-// length). No prefabs exist, so a GameObject load gives null.
+// .txt), Texture2D (.png, size read from the file) and AudioClip (.wav, .mp3, name and length). No
+// prefabs exist, so a GameObject load gives null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,24 +12,20 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
-		static string indexedPath;
 		static Dictionary<string, List<string>> index;
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
-		static readonly string[] TextExtensions = { ".xml", ".txt", ".bytes" };
-		static readonly string[] TextureExtensions = { ".png", ".jpg", ".jpeg" };
-		static readonly string[] AudioExtensions = { ".wav", ".mp3", ".ogg" };
+		static readonly string[] TextExtensions = { ".xml", ".txt" };
+		static readonly string[] TextureExtensions = { ".png" };
+		static readonly string[] AudioExtensions = { ".wav", ".mp3" };
 
 		// Resources path without extension, lower case -> files with that path.
 		static List<string> Files(string path)
 		{
-			string root = EngineHost.ResourcesPath;
-			if (root == null) return null;
-			if (index == null || indexedPath != root)
+			if (index == null)
 			{
+				string root = EngineHost.ResourcesPath;
 				index = new Dictionary<string, List<string>>();
-				indexedPath = root;
-				loaded.Clear();
 				foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
 				{
 					string rel = Path.GetRelativePath(root, file).Replace('\\', '/');
@@ -66,7 +62,7 @@ namespace UnityEngine
 				Type t = AssetTypeOf(file);
 				if (t == null || !systemTypeInstance.IsAssignableFrom(t)) continue;
 				Object asset;
-				if (loaded.TryGetValue(file, out asset) && asset) return asset;
+				if (loaded.TryGetValue(file, out asset)) return asset;
 				string name = Path.GetFileNameWithoutExtension(file);
 				byte[] data = File.ReadAllBytes(file);
 				if (t == typeof(TextAsset)) asset = new TextAsset(data);
@@ -87,12 +83,6 @@ namespace UnityEngine
 		}
 
 		public static void UnloadUnusedAssets() { }
-
-		internal static void Reset()
-		{
-			index = null;
-			loaded.Clear();
-		}
 	}
 
 	public class TextAsset : Object
@@ -100,8 +90,6 @@ namespace UnityEngine
 		readonly byte[] bytes_;
 
 		internal TextAsset(byte[] data) { bytes_ = data; }
-
-		public byte[] bytes { get { return bytes_; } }
 
 		public string text
 		{
@@ -136,28 +124,8 @@ namespace UnityEngine
 
 		internal static Texture2D FromFile(byte[] d)
 		{
-			int w = 0, h = 0;
-			if (d.Length >= 24 && d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
-			{
-				w = BigEndian(d, 16, 4);
-				h = BigEndian(d, 20, 4);
-			}
-			else if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xD8)
-			{
-				// JPEG: the first start-of-frame segment gives the size.
-				for (int i = 2; i + 9 < d.Length && d[i] == 0xFF;)
-				{
-					int marker = d[i + 1];
-					if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
-					{
-						h = BigEndian(d, i + 5, 2);
-						w = BigEndian(d, i + 7, 2);
-						break;
-					}
-					i += 2 + BigEndian(d, i + 2, 2);
-				}
-			}
-			return new Texture2D(w, h, TextureFormat.RGBA32, false);
+			// The PNG header's width and height.
+			return new Texture2D(BigEndian(d, 16, 4), BigEndian(d, 20, 4), TextureFormat.RGBA32, false);
 		}
 
 		static int BigEndian(byte[] d, int at, int count)
@@ -221,13 +189,7 @@ namespace UnityEngine
 		internal static AudioClip FromFile(byte[] d, string extension)
 		{
 			AudioClip clip = new AudioClip();
-			try
-			{
-				if (extension == ".wav") clip.length = WavLength(d);
-				else if (extension == ".ogg") clip.length = OggLength(d);
-				else clip.length = Mp3Length(d);
-			}
-			catch (IndexOutOfRangeException) { clip.length = 0; }
+			clip.length = extension == ".wav" ? WavLength(d) : Mp3Length(d);
 			return clip;
 		}
 
@@ -249,19 +211,6 @@ namespace UnityEngine
 				else if (id == "data") return byteRate > 0 ? (float)size / byteRate : 0;
 				i += 8 + size + (size & 1);
 			}
-			return 0;
-		}
-
-		// Last page's granule position over the sample rate of the Vorbis identification header.
-		static float OggLength(byte[] d)
-		{
-			int rate = LittleEndian(d, 28 + 12, 4);
-			for (int i = d.Length - 14; i >= 0; i--)
-				if (d[i] == 'O' && d[i + 1] == 'g' && d[i + 2] == 'g' && d[i + 3] == 'S')
-				{
-					long granule = (long)(uint)LittleEndian(d, i + 6, 4) | ((long)LittleEndian(d, i + 10, 4) << 32);
-					return rate > 0 ? (float)granule / rate : 0;
-				}
 			return 0;
 		}
 

@@ -52,8 +52,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Transform root { get { Transform t = this; while (t.parent_ != null) t = t.parent_; return t; } }
-
 		public void DetachChildren()
 		{
 			foreach (Transform child in children.ToArray()) child.parent = null;
@@ -75,8 +73,6 @@ namespace UnityEngine
 		internal void SetParentKeepLocal(Transform newParent)
 		{
 			if (ReferenceEquals(newParent, parent_)) return;
-			for (Transform t = newParent; (object)t != null; t = t.parent_)
-				if (ReferenceEquals(t, this)) { Debug.LogError("Can't make a transform the parent of itself or of its ancestors."); return; }
 			bool wasActive = gameObject.activeInHierarchy;
 			if ((object)parent_ != null) parent_.children.Remove(this);
 			parent_ = newParent;

@@ -17,11 +17,7 @@ public class tk2dCamera : MonoBehaviour
 	/// </summary>
 	public static tk2dCamera Instance
 	{
-		get
-		{
-			enabledCameras.RemoveAll(c => c == null);
-			return enabledCameras.Count > 0 ? enabledCameras[enabledCameras.Count - 1] : null;
-		}
+		get { return enabledCameras.Count > 0 ? enabledCameras[enabledCameras.Count - 1] : null; }
 	}
 
 	public Vector2 NativeResolution

@@ -5,7 +5,6 @@ using UnityEngine;
 
 public class tk2dSpriteDefinition
 {
-	public string name;
 	public Material material;
 	// The quad in local units around the anchor: lower left, lower right, upper left, upper right.
 	public Vector3[] positions;
@@ -56,7 +55,6 @@ public class tk2dSpriteCollectionData
 			float v0 = 1 - (r.y + r.height) / h, v1 = 1 - r.y / h;
 
 			tk2dSpriteDefinition def = new tk2dSpriteDefinition();
-			def.name = names[i];
 			def.material = material;
 			def.positions = new Vector3[] { new Vector3(left, bottom, 0), new Vector3(right, bottom, 0), new Vector3(left, top, 0), new Vector3(right, top, 0) };
 			def.uvs = new Vector2[] { new Vector2(u0, v0), new Vector2(u1, v0), new Vector2(u0, v1), new Vector2(u1, v1) };

@@ -70,37 +70,19 @@ public class AudioTests
 	}
 
 	[Fact]
-	public void ButtonsPlayTheInterfaceSoundAndANewHighScoreSparkles()
+	public void ButtonsPlayTheInterfaceSound()
 	{
-		string log = Game.Run(Game.NewDataFolder(), 2400, Input(new[] {
+		string log = Game.Run(Game.NewDataFolder(), 1000, Input(new[] {
 			"200 down 1010 384", "202 up 1010 384", "203 dump",		// right arrow
 			"300 down 14 384", "302 up 14 384", "303 dump",			// left arrow
 			"400 down 1010 384", "402 up 1010 384",
 			"500 down 1010 384", "502 up 1010 384",
 			"650 down 249 212", "652 up 249 212", "653 dump",		// the first hive's play button
-			// fly right along the ground past a flower, then back to the hive with its nectar
-			"900 down 1000 100", "1300 move 24 100", "1700 up 24 100",
-			"1800 key Escape", "1802 keyup Escape",
-			"1850 down 584 384", "1852 up 584 384", "1853 dump",	// the pause menu's quit button
-		}, Dumps(1900, 2400, 3)));
-		foreach (int frame in new[] { 203, 303, 653, 1853 })
+			"900 key Escape", "902 keyup Escape",
+			"950 down 584 384", "952 up 584 384", "953 dump",		// the pause menu's quit button
+		}));
+		foreach (int frame in new[] { 203, 303, 653, 953 })
 			Assert.Contains("audio=interface playing", DumpAt(log, frame));
-		Assert.Contains("Levels new high score", log);
-		Assert.True(AnyDumpPlays(log, 1900, 2400, 3, "sparkle_big"), log);
-	}
-
-	[Fact]
-	public void TheTrackFadesAndStopsBeforeTheSceneChanges()
-	{
-		string log = Game.Run(Game.NewDataFolder(), 600, Input(PlayFirstHive, new[] { "451 dump", "480 dump", "560 dump" }));
-		Assert.Contains(Track + "BeeLeader playing", DumpAt(log, 451));
-		// Fading out while the transition comes in, then stopped before the level is loaded.
-		string fading = DumpAt(log, 480);
-		Assert.Contains("BeeLeaderTransitionLayer (", fading);
-		Assert.Contains(Track + "BeeLeader playing", fading);
-		string stopped = DumpAt(log, 560);
-		Assert.Contains("BeeLeaderTransitionLayer (", stopped);
-		Assert.Contains(Track + "BeeLeader stopped", stopped);
 	}
 
 	[Fact]

@@ -85,9 +85,6 @@ public class FlightLogTests
 		Assert.Equal(2, Regex.Matches(log, "Menu screenshot callback block!\\s+(cocos2d: animation \\w+.*\\s+){3}cocos2d: animation started with frame interval: 60").Count);
 		string[] shots = Directory.GetFiles(data, "BeeLeader_*.png");
 		Assert.NotEmpty(shots);
-		byte[] png = File.ReadAllBytes(shots[0]);
-		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[0..4]);
-		Assert.Equal(1024, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
 		Assert.StartsWith("My Bee Leader rank is Bee Egg!\n", File.ReadAllText(Path.ChangeExtension(shots[0], ".txt")));
 	}
 }

@@ -35,7 +35,8 @@ public static class Game
 		foreach (string option in options)
 			start.ArgumentList.Add(option);
 		using (Process host = Process.Start(start)) {
-			string log = host.StandardOutput.ReadToEnd() + host.StandardError.ReadToEnd();
+			System.Threading.Tasks.Task<string> errors = host.StandardError.ReadToEndAsync();
+			string log = host.StandardOutput.ReadToEnd() + errors.Result;
 			host.WaitForExit();
 			Assert.True(host.ExitCode == 0, log);
 			return log;

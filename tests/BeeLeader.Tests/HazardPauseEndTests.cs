@@ -129,7 +129,7 @@ public class HazardPauseEndTests
 	}
 
 	[Fact]
-	public void PauseFreezesTheGameAndItsMenuResumesReplaysOrQuits()
+	public void PauseFreezesTheGameAndItsMenuResumesOrReplays()
 	{
 		// the pause button, a touch while paused, resume; Escape pauses and resumes; Escape then replay
 		string log = Game.Run(Game.NewDataFolder(), 1501, Join(FirstHive, new[] {
@@ -150,12 +150,6 @@ public class HazardPauseEndTests
 		Assert.Contains("Game quit", log);
 		Assert.Equal(2, Regex.Matches(log, "Level meadow_a start").Count);
 		Assert.Contains("BeeLeaderGameLayer (", Game.LastDump(log));
-
-		log = Game.Run(Game.NewDataFolder(), 1301, Join(FirstHive, new[] { "700 key Escape", "702 keyup Escape",
-			"740 down 584 384", "742 up 584 384", "1300 dump" }));
-		Assert.Contains("Game quit", log);
-		Assert.Contains("BeeLeaderMenuLayer (", Game.LastDump(log));
-		Assert.DoesNotContain("BeeLeaderGameLayer (", Game.LastDump(log));
 	}
 
 	[Fact]

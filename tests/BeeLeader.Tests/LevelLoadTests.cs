@@ -57,36 +57,17 @@ public class LevelLoadTests
 	}
 
 	[Fact]
-	public void AfterALevelWithANewHighScoreItsHivePulsesWithTheHighScoreTab()
+	public void TheTransitionFadesTheMusicFliesTheBeeInWithAFactLoadsTheGameWithoutAnAdAndFliesOut()
 	{
-		// fly right into the honey jar, pause (Escape) and quit
-		string log = Game.Run(Game.NewDataFolder(), 1410, With(PlayFirstHive,
-			"700 down 900 340", "880 up 900 340", "890 key Escape", "892 keyup Escape", "940 down 584 384", "942 up 584 384", "1400 dump"));
-		// 5 of the reference 60 fills the hive to 0.08
-		InOrder(log, "Game quit", "Levels new high score 5 for meadow_a", "Menu createLevels meadow", "Menu fill hive meadow_a to 0.08");
-		string dump = DumpAt(log, 1400);
-		Assert.Contains("CCSprite (menu_hive_a_title) (290, 503)", dump);
-		Assert.Equal(1, Count(dump, "CCSprite (menu_hive_selected)"));
-		Assert.Equal(1, Count(dump, "CCSprite (menu_highscore_tab)"));
-		Assert.DoesNotContain("menu_hive_open_tab", dump);
-		Assert.Contains("CCLabelBMFont (289, 247) text=\"5\"", dump);
-	}
-
-	[Fact]
-	public void PlayStartsTheLevelFadesTheMusicOutAndShowsTheTransition()
-	{
-		string log = Game.Run(Game.NewDataFolder(), 560, With(PlayFirstHive, "454 dump", "555 dump"));
+		string log = Game.Run(Game.NewDataFolder(), 700, With(PlayFirstHive, "454 dump", "470 dump", "530 dump", "555 dump", "625 dump", "699 dump"));
 		InOrder(log, "Menu start game level meadow_a", "Transition init", "== dump at frame 454");
+		// the music fades out over the transition and has stopped before the level is loaded
 		string early = DumpAt(log, 454);
 		Assert.Contains("BeeLeaderTransitionLayer (", early);
 		Assert.Contains("audio=BeeLeader playing", early);
-		Assert.Contains("audio=BeeLeader stopped", DumpAt(log, 555));
-	}
-
-	[Fact]
-	public void TheTransitionFliesTheBeeInWithAFactLoadsTheGameWithoutAnAdAndFliesOut()
-	{
-		string log = Game.Run(Game.NewDataFolder(), 700, With(PlayFirstHive, "470 dump", "530 dump", "625 dump", "699 dump"));
+		string stopped = DumpAt(log, 555);
+		Assert.Contains("BeeLeaderTransitionLayer (", stopped);
+		Assert.Contains("audio=BeeLeader stopped", stopped);
 		InOrder(log, "Transition transitionIn", "== dump at frame 470", "Transition onTransitionInComplete",
 			"Transition allowed to show ad or crosspromo...", "== dump at frame 530", "Transition loading requested scene 'BeeLeaderGameLayer'",
 			"Game init done!", "Transition transitionOut", "== dump at frame 625", "Transition running requested scene 'BeeLeaderGameLayer'",
@@ -137,6 +118,7 @@ public class LevelLoadTests
 		log = Game.Run(data, new[] { "--frames", "1400", "--development" }, "200 key LeftControl", "202 key End", "204 keyup End",
 			"206 keyup LeftControl", "750 key RightArrow", "752 keyup RightArrow", "850 key RightArrow", "852 keyup RightArrow",
 			"990 dump", "1000 down 736 212", "1002 up 736 212", "1390 dump");
+		Assert.Contains("Transition loading requested scene 'BeeLeaderMenuLayer'", log);
 		string menu = DumpAt(log, 990);
 		Assert.Equal(3, Count(menu, "CCSprite (menu_play_button)"));
 		Assert.Equal(0, Count(menu, "CCSprite (menu_locked)"));

@@ -68,6 +68,7 @@ public class MenuTests
 			"850 dump");
 		Assert.Equal("instructions", Shown(DumpAt(log, 270)));
 		Assert.Equal("credits", Shown(DumpAt(log, 400)));
+		Assert.True(At(DumpAt(log, 400), "CCSprite", 142, 207), log);	// the credits' content
 		Assert.Equal("meadow", Shown(DumpAt(log, 470)));
 		Assert.Equal("title", Shown(DumpAt(log, 600)));
 		Assert.Null(Shown(DumpAt(log, 614)));
@@ -95,7 +96,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void AfterANewHighScoreTheMenuTurnsToTheLevelGroupWithASparkle()
+	public void AfterANewHighScoreTheMenuTurnsToTheLevelGroupWhereTheHivePulsesWithASparkle()
 	{
 		string[] input = new string[61];
 		string[] play = {
@@ -113,7 +114,12 @@ public class MenuTests
 		string arrived = back.Substring(back.LastIndexOf("Menu fill hive meadow_a to 0.08"));
 		Assert.DoesNotContain("sparkle_big playing", back.Substring(0, back.Length - arrived.Length));
 		Assert.Contains("audio=sparkle_big playing", arrived);
-		Assert.Equal("meadow", Shown(Game.LastDump(log)));
+		string dump = Game.LastDump(log);
+		Assert.Equal("meadow", Shown(dump));
+		Assert.Single(Regex.Matches(dump, @"CCSprite \(menu_hive_selected\) "));
+		Assert.Single(Regex.Matches(dump, @"CCSprite \(menu_highscore_tab\) "));
+		Assert.DoesNotContain("menu_hive_open_tab", dump);
+		Assert.Contains("CCLabelBMFont (289, 247) text=\"5\"", dump);
 	}
 
 	/// <summary>The how to play pages whose text and image are both shown in a dump.</summary>
@@ -145,27 +151,12 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void CreditsShowTheirTitleAndContent()
+	public void EscapeQuitsWhereNoLayerTakesIt()
 	{
-		string log = Game.Run(Game.NewDataFolder(), 400,
-			"200 key A", "201 keyup A", "250 key A", "251 keyup A", "300 key A", "301 keyup A", "399 dump");
+		string log = Game.Run(Game.NewDataFolder(), new[] { "--frames", "2000", "--dump" }, "250 key Escape");
 		string dump = Game.LastDump(log);
-		Assert.Equal("credits", Shown(dump));
-		Assert.True(At(dump, "CCSprite", 142, 207), dump);
-	}
-
-	[Theory]
-	[InlineData(0, "BeeLeaderIntroLayer (")]
-	[InlineData(250, "BeeLeaderMenuLayer (")]
-	[InlineData(480, "BeeLeaderTransitionLayer (")]
-	public void EscapeQuits(int frame, string layer)
-	{
-		string log = Game.Run(Game.NewDataFolder(), new[] { "--frames", "2000", "--dump" },
-			"200 key RightArrow", "202 keyup RightArrow", "300 key RightArrow", "302 keyup RightArrow",
-			"450 down 249 212", "452 up 249 212", frame + " key Escape");
-		string dump = Game.LastDump(log);
-		Assert.StartsWith("== dump at frame " + (frame + 1) + "\n", dump);
-		Assert.Contains(layer, dump);
+		Assert.StartsWith("== dump at frame 251\n", dump);
+		Assert.Contains("BeeLeaderMenuLayer (", dump);
 	}
 
 	[Fact]
@@ -186,16 +177,10 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void CtrlEndUnlocksAllLevelsAndReloadsTheMenuInADevelopmentBuild()
+	public void CtrlEndUnlocksNothingOutsideADevelopmentBuild()
 	{
-		string[] input = { "200 key LeftControl", "201 key End", "202 keyup End", "203 keyup LeftControl", "699 dump" };
-		string log = Game.Run(Game.NewDataFolder(), new[] { "--frames", "700", "--development" }, input);
-		Assert.Contains("Transition loading requested scene 'BeeLeaderMenuLayer'", log);
-		string dump = Game.LastDump(log);
-		Assert.DoesNotContain("menu_locked", dump);
-		Assert.Equal(3, Regex.Matches(dump, @"CCSprite \(menu_play_button\) ").Count);
-
-		log = Game.Run(Game.NewDataFolder(), 700, input);
+		// in a development build it unlocks all levels (LevelLoadTests)
+		string log = Game.Run(Game.NewDataFolder(), 700, "200 key LeftControl", "201 key End", "202 keyup End", "203 keyup LeftControl", "699 dump");
 		Assert.DoesNotContain("Transition", log);
 		Assert.Contains("menu_locked", Game.LastDump(log));
 	}

@@ -109,16 +109,19 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void PickupsAreTakenOnContactAndACrateOnlyOnceItIsBroken()
+	public void PickupsAreTakenOnContactNectarBecomesHiveHoneyAndACrateOpensOnlyOnceBroken()
 	{
 		// up right to the clock, left through the buddy to the nectar drop, down to the hive, right along the
 		// ground over the honey jar into the crate
 		string log = Game.Run(Game.NewDataFolder(), 1231, Script("700 down 620 512", "780 up 620 512", "782 down 300 355",
 			"880 up 300 355", "882 down 700 300", "960 up 700 300", "962 down 1000 330", "1060 up 1000 330", "1062 down 1000 250",
-			"699 dump", "790 dump", "870 dump", "890 dump", "1070 dump", "1190 dump", "1230 dump"));
-		string[] hud = Hud(DumpAt(log, 699));
+			"699 dump", "790 dump", "870 dump", "890 dump", "930 dump", "961 dump", "1070 dump", "1190 dump", "1230 dump"));
+		// waiting in the hive with no nectar makes no honey
+		string start = DumpAt(log, 699);
+		string[] hud = Hud(start);
 		int time = int.Parse(hud[2]);
 		Assert.Equal(new string[] { "0", "0", "0/1" }, new string[] { hud[0], hud[1], hud[3] });
+		Assert.DoesNotContain("HIVE\nHONEY", Scene(start));
 
 		string clock = DumpAt(log, 790);
 		AssertMessage(clock, "+10", "TIME\nBONUS!");
@@ -134,6 +137,12 @@ public class PlayTests
 		Assert.Equal("5", Hud(nectar)[0]);
 		AssertMessage(nectar, "+5", "NECTAR\nBONUS!");
 
+		// the nectar brought into the hive becomes its honey
+		string carrying = DumpAt(log, 930), delivered = DumpAt(log, 961);
+		Assert.Equal(new string[] { "5", "0" }, new string[] { Hud(carrying)[0], Hud(carrying)[1] });
+		Assert.Equal(new string[] { "0", "5" }, new string[] { Hud(delivered)[0], Hud(delivered)[1] });
+		AssertMessage(delivered, "5", "HIVE\nHONEY");
+
 		string honey = DumpAt(log, 1070);
 		Assert.Equal("10", Hud(honey)[1]);
 		// the buddy found above the hive follows the bee all the way
@@ -146,21 +155,5 @@ public class PlayTests
 		Assert.Contains("PhysicsSprite (crate) (", beforeCrate);
 		Assert.Equal(int.Parse(Hud(beforeCrate)[0]) + 5, int.Parse(Hud(crate)[0]));
 		Assert.DoesNotContain("PhysicsSprite (crate) (", crate);
-	}
-
-	[Fact]
-	public void NectarBroughtToTheHiveBecomesHiveHoney()
-	{
-		// a nectar drop above the hive, then down into the hive
-		string log = Game.Run(Game.NewDataFolder(), 1001, Script("700 down 620 512", "780 up 620 512", "782 down 300 355",
-			"880 up 300 355", "882 down 700 300", "960 up 700 300", "699 dump", "930 dump", "1000 dump"));
-		// waiting in the hive with no nectar makes no honey
-		string empty = DumpAt(log, 699);
-		Assert.Equal("0", Hud(empty)[1]);
-		Assert.DoesNotContain("HIVE\nHONEY", Scene(empty));
-		string carrying = DumpAt(log, 930), delivered = DumpAt(log, 1000);
-		Assert.Equal(new string[] { "5", "0" }, new string[] { Hud(carrying)[0], Hud(carrying)[1] });
-		Assert.Equal(new string[] { "0", "5" }, new string[] { Hud(delivered)[0], Hud(delivered)[1] });
-		AssertMessage(delivered, "5", "HIVE\nHONEY");
 	}
 }
