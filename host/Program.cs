@@ -100,8 +100,8 @@ public static class Program
 		}
 	}
 
-	/// <summary>Prints the active objects: name, world position, a label's text, a renderer turned off, an
-	/// AudioSource's clip and pan.</summary>
+	/// <summary>Prints the active objects: name, world position, a label's text, a camera's zoom, a renderer
+	/// turned off, an AudioSource's clip and pan.</summary>
 	public static void Dump()
 	{
 		Console.WriteLine("== dump at frame " + EngineHost.FrameCount);
@@ -118,6 +118,9 @@ public static class Program
 		Cocos2D.CCLabelProtocol label = t.gameObject.GetComponent(typeof(Cocos2D.CCLabelProtocol)) as Cocos2D.CCLabelProtocol;
 		if (label != null)
 			line += " text=\"" + label.String + "\"";
+		tk2dCamera camera = t.gameObject.GetComponent<tk2dCamera>();
+		if (camera != null)
+			line += string.Format(" zoom={0:0.##}", camera.ZoomFactor);
 		Renderer renderer = t.gameObject.GetComponent<Renderer>();
 		if (renderer != null && !renderer.enabled)
 			line += " hidden";

@@ -42,6 +42,13 @@ public class PlayTests
 		return new float[] { float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) };
 	}
 
+	static float Zoom(string dump)
+	{
+		Match m = Regex.Match(dump, @"Camera.World \(2DToolkit\) \([-\d., ]+\) zoom=([\d.]+)");
+		Assert.True(m.Success, dump);
+		return float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+	}
+
 	/// <summary>The bee's world position (its motion streak follows it; the world sits at the screen centre).</summary>
 	static float[] Bee(string dump)
 	{
@@ -73,7 +80,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void TouchAndJoystickSteerTheBeeTheSoftLimitHoldsItAndTheCameraFollows()
+	public void TouchAndJoystickSteerTheBeeTheSoftLimitHoldsItAndTheCameraFollowsAndZooms()
 	{
 		// touch above the bee and hold: it climbs until the top of the band pushes it back
 		string log = Game.Run(Game.NewDataFolder(), 1301, Script("699 dump", "700 down 512 760", "1000 dump", "1300 dump", "1300 up 512 760"));
@@ -82,6 +89,7 @@ public class PlayTests
 		Assert.True(start[1] < 1100 && high[1] > 2000, start[1] + " " + high[1]);
 		Assert.True(held[1] > 2000 && held[1] < 2150, "held at " + held[1]);
 		Assert.True(Point(DumpAt(log, 1300), "Camera.World (2DToolkit)")[1] > Point(DumpAt(log, 699), "Camera.World (2DToolkit)")[1] + 500);
+		Assert.True(Zoom(DumpAt(log, 1300)) < Zoom(DumpAt(log, 699)), log);
 
 		// the stored setting "Joystick Left": dragging the stick to the right flies the bee round the planet
 		string data = Game.NewDataFolder();
