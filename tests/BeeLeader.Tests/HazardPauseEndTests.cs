@@ -208,5 +208,7 @@ public class HazardPauseEndTests
 		Assert.Contains("Rank saved 1 (was 0)", log);
 		Assert.Contains("Menu flight log rank 1, new rank? YES", log);
 		Assert.Contains("CCSprite (rank_star_glow)", Game.LastDump(log));
+		// the unlocked hive carries its hive-open tab on the level screen
+		Assert.Contains("CCSprite (menu_hive_open_tab)", Game.LastDump(log));
 	}
 }
