@@ -65,8 +65,8 @@ public static class Program
 	}
 
 	/// <summary>
-	/// What the scene does in the editor: the camera prefab that EntryPoint's inspector field holds, and
-	/// EntryPoint on an object whose Awake runs once the field is set.
+	/// What the scene does in the editor: the camera prefab that EntryPoint's inspector field holds, the
+	/// SnapScreen prefab that Resources holds, and EntryPoint on an object whose Awake runs once the field is set.
 	/// </summary>
 	public static void Start(int width, int height)
 	{
@@ -76,13 +76,24 @@ public static class Program
 		camera.nativeResolutionWidth = width;
 		camera.nativeResolutionHeight = height;
 
+		// SnapScreen with its camera and one child, the snap marker (a blank placeholder). It stands under an
+		// inactive object, so that like an asset it gets no messages.
+		GameObject assets = new GameObject("Assets");
+		assets.SetActive(false);
+		GameObject snapPrefab = new GameObject("SnapScreen");
+		snapPrefab.transform.parent = assets.transform;
+		snapPrefab.AddComponent<SnapScreen>()._snapCamera = snapPrefab.AddComponent<Camera>();
+		new GameObject("Snap marker").transform.parent = snapPrefab.transform;
+		EngineHost.AddPrefab("QUAVIREX/SnapScreen", snapPrefab);
+
 		GameObject scene = new GameObject("EntryPoint");
 		scene.SetActive(false);
 		EntryPoint entryPoint = scene.AddComponent<EntryPoint>();
 		typeof(EntryPoint).GetField("cameraPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(entryPoint, camera);
 		scene.SetActive(true);
-		// A prefab is an asset, not a scene object: only EntryPoint's copy stays.
+		// A prefab is an asset, not a scene object: only the copies stay.
 		UnityEngine.Object.Destroy(cameraPrefab);
+		UnityEngine.Object.Destroy(assets);
 	}
 
 	static void Feed(string[] e)
@@ -100,11 +111,12 @@ public static class Program
 		}
 	}
 
-	/// <summary>Prints the active objects: name, world position, a label's text, a camera's zoom, a renderer
-	/// turned off, an AudioSource's clip and pan.</summary>
+	/// <summary>Prints the listener's volume and the active objects: name, world position, a label's text, a
+	/// camera's zoom, a renderer turned off, an AudioSource's clip and pan.</summary>
 	public static void Dump()
 	{
 		Console.WriteLine("== dump at frame " + EngineHost.FrameCount);
+		Console.WriteLine("AudioListener volume=" + AudioListener.volume);
 		foreach (GameObject root in EngineHost.RootObjects())
 			Dump(root.transform, 0);
 	}

@@ -381,6 +381,8 @@ namespace UnityEngine
 		public static void SetScreenSize(int width, int height) { Screen.width_ = width; Screen.height_ = height; }
 		public static void SetPersistentDataPath(string path) { Application.persistentDataPath_ = path; }
 		public static void SetDebugBuild(bool debugBuild) { Debug.isDebugBuild_ = debugBuild; }
+		/// <summary>The prefab that Resources.Load gives for a path, as the editor's Resources folder would hold it.</summary>
+		public static void AddPrefab(string path, GameObject prefab) { Resources.prefabs[Resources.Key(path)] = prefab; }
 
 		/// <summary>One frame: the fixed steps due, Update, coroutines, LateUpdate, end-of-frame destroys.</summary>
 		public static void RunFrame() { Engine.RunFrame(); }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -56,11 +57,20 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			// A component is copied with its whole GameObject.
-			if (original is GameObject) return ((GameObject)original).Clone();
-			Component c = (Component)original;
-			int index = c.gameObject.components.IndexOf(c);
-			return c.gameObject.Clone().components[index];
+			// A component is copied with its whole GameObject; a script's references into the copied
+			// hierarchy point at the copies before the copies get their messages.
+			Dictionary<Object, Object> copies = new Dictionary<Object, Object>();
+			(original is GameObject ? (GameObject)original : ((Component)original).gameObject).Clone(copies);
+			foreach (Object copy in copies.Values)
+				for (Type t = copy.GetType(); copy is MonoBehaviour && t != typeof(MonoBehaviour); t = t.BaseType)
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						Object value = f.GetValue(copy) as Object, mapped;
+						if ((object)value != null && copies.TryGetValue(value, out mapped)) f.SetValue(copy, mapped);
+					}
+			foreach (Object copy in copies.Values)
+				if (copy is Component) Engine.Added((Component)copy);
+			return copies[original];
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
@@ -154,9 +164,11 @@ namespace UnityEngine
 			return null;
 		}
 
-		internal GameObject Clone()
+		internal GameObject Clone(Dictionary<Object, Object> copies)
 		{
 			GameObject copy = new GameObject(name + "(Clone)");
+			copies[this] = copy;
+			copies[transform_] = copy.transform_;
 			copy.layer = layer;
 			copy.activeSelf_ = activeSelf_;
 			Transform t = copy.transform_;
@@ -167,11 +179,11 @@ namespace UnityEngine
 			{
 				if (c is Transform || c.destroyed) continue;
 				Component cc = c.CloneFor(copy);
+				copies[c] = cc;
 				copy.components.Add(cc);
-				Engine.Added(cc);
 			}
 			foreach (Transform child in transform_.children.ToArray())
-				child.gameObject.Clone().transform.SetParentKeepLocal(t);
+				child.gameObject.Clone(copies).transform.SetParentKeepLocal(t);
 			return copy;
 		}
 	}

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): Resources.Load serving the files of Assets/Resources by Unity's
 // rules (path without extension, matched whatever the case), and the assets it gives: TextAsset (.xml,
-// .txt), Texture2D (.png, size read from the file) and AudioClip (.wav, .mp3, name and length). No
-// prefabs exist, so a GameObject load gives null.
+// .txt), Texture2D (.png, size read from the file) and AudioClip (.wav, .mp3, name and length). A GameObject
+// load gives the prefab the host built for that path (EngineHost.AddPrefab), else null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +14,7 @@ namespace UnityEngine
 	{
 		static Dictionary<string, List<string>> index;
 		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+		internal static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
 
 		static readonly string[] TextExtensions = { ".xml", ".txt" };
 		static readonly string[] TextureExtensions = { ".png" };
@@ -36,9 +37,11 @@ namespace UnityEngine
 				}
 			}
 			List<string> found;
-			index.TryGetValue(path.Replace('\\', '/').Trim('/').ToLowerInvariant(), out found);
+			index.TryGetValue(Key(path), out found);
 			return found;
 		}
+
+		internal static string Key(string path) { return path.Replace('\\', '/').Trim('/').ToLowerInvariant(); }
 
 		static Type AssetTypeOf(string file)
 		{
@@ -55,6 +58,8 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
+			GameObject prefab;
+			if (systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && prefabs.TryGetValue(Key(path), out prefab)) return prefab;
 			List<string> files = Files(path);
 			if (files == null) return null;
 			foreach (string file in files)

@@ -177,6 +177,20 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void ANarrowWindowShowsTheSnapMarkerMutesStopsInputAndPausesTheDay()
+	{
+		// the Right at 220 is ignored, so the two after the window is wide again reach the meadow group
+		string log = Game.Run(Game.NewDataFolder(), 781, "200 size 800 768", "210 dump", "220 key RightArrow",
+			"222 keyup RightArrow", "240 size 1024 768", "250 dump", "260 key RightArrow", "262 keyup RightArrow",
+			"360 key RightArrow", "362 keyup RightArrow", "510 down 249 212", "512 up 249 212", "760 size 800 768", "780 dump");
+		Assert.Contains("AudioListener volume=0\nSnapScreen(Clone) (0, 0)\n  Snap marker", DumpAt(log, 210));
+		Assert.Contains("AudioListener volume=1\nSnapScreen(Clone) (0, 0)\n", DumpAt(log, 250));
+		Assert.DoesNotContain("Snap marker", DumpAt(log, 250));
+		Assert.Contains("Menu start game level meadow_a", log);
+		Assert.Contains("CCSprite (hud_paused_title)", DumpAt(log, 780));
+	}
+
+	[Fact]
 	public void CtrlEndUnlocksNothingOutsideADevelopmentBuild()
 	{
 		// in a development build it unlocks all levels (LevelLoadTests)
