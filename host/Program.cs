@@ -9,7 +9,7 @@ using UnityEngine;
 public static class Program
 {
 	const string Usage = "usage: host [--size WxH] [--data DIR] [--development] [--frames N] [--input FILE] [--dump]\n" +
-		"input lines: FRAME down|move|up X Y | FRAME key|keyup KEYCODE | FRAME scroll DELTA | FRAME size W H | FRAME dump";
+		"input lines: FRAME down|move|up X Y | FRAME key|keyup KEYCODE | FRAME scroll DELTA | FRAME tilt X Y Z | FRAME size W H | FRAME dump";
 
 	public static int Main(string[] args)
 	{
@@ -105,6 +105,7 @@ public static class Program
 		case "key": EngineHost.KeyDown((KeyCode) Enum.Parse(typeof(KeyCode), e[2])); break;
 		case "keyup": EngineHost.KeyUp((KeyCode) Enum.Parse(typeof(KeyCode), e[2])); break;
 		case "scroll": EngineHost.Scroll(float.Parse(e[2])); break;
+		case "tilt": EngineHost.Tilt(float.Parse(e[2]), float.Parse(e[3]), float.Parse(e[4])); break;
 		case "size": EngineHost.SetScreenSize(int.Parse(e[2]), int.Parse(e[3])); break;
 		case "dump": Dump(); break;
 		default: throw new FormatException("unknown input event: " + string.Join(" ", e));

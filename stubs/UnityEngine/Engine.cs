@@ -398,6 +398,8 @@ namespace UnityEngine
 		public static void KeyDown(KeyCode key) { if (Input.keysHeld.Add(key)) Input.keysDown.Add(key); }
 		public static void KeyUp(KeyCode key) { Input.keysHeld.Remove(key); }
 		public static void Scroll(float delta) { Input.scroll += delta; }
+		/// <summary>The device's acceleration in g: from the first tilt on, each frame has one event with the last value.</summary>
+		public static void Tilt(float x, float y, float z) { Input.acceleration_ = new Vector3(x, y, z); Input.accelerationEventCount_ = 1; }
 
 		/// <summary>The root GameObjects alive, in creation order.</summary>
 		public static GameObject[] RootObjects() { return Engine.Roots().ToArray(); }

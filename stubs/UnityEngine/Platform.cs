@@ -50,12 +50,14 @@ namespace UnityEngine
 		public Vector2 position { get; set; }
 	}
 
-	// The pointer is the mouse (button 0 and mousePosition); no touches or tilt reach the game.
+	// The pointer is the mouse (button 0 and mousePosition); no touches reach the game; the host feeds the tilt (EngineHost.Tilt).
 	public static class Input
 	{
 		internal static bool mouseButton0;
 		internal static Vector3 mousePosition_;
 		internal static float scroll, scrollThisFrame;
+		internal static Vector3 acceleration_;
+		internal static int accelerationEventCount_;
 		internal static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 
@@ -66,8 +68,8 @@ namespace UnityEngine
 		public static int touchCount { get { return 0; } }
 		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
 		public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Unknown; } }
-		public static Vector3 acceleration { get { return Vector3.zero; } }
-		public static int accelerationEventCount { get { return 0; } }
+		public static Vector3 acceleration { get { return acceleration_; } }
+		public static int accelerationEventCount { get { return accelerationEventCount_; } }
 
 		public static bool GetMouseButton(int button) { return button == 0 && mouseButton0; }
 		public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }

@@ -20,6 +20,14 @@ public class PlayTests
 		return all;
 	}
 
+	/// <summary>A new data folder holding the stored control scheme.</summary>
+	static string Stored(int controls)
+	{
+		string data = Game.NewDataFolder();
+		File.WriteAllText(Path.Combine(data, "PlayerPrefs.xml"), "<prefs><int key=\"game_controls_preference\">" + controls + "</int></prefs>");
+		return data;
+	}
+
 	static string DumpAt(string log, int frame)
 	{
 		int at = log.IndexOf("== dump at frame " + frame + "\n");
@@ -92,12 +100,27 @@ public class PlayTests
 		Assert.True(Zoom(DumpAt(log, 1300)) < Zoom(DumpAt(log, 699)), log);
 
 		// the stored setting "Joystick Left": dragging the stick to the right flies the bee round the planet
-		string data = Game.NewDataFolder();
-		File.WriteAllText(Path.Combine(data, "PlayerPrefs.xml"), "<prefs><int key=\"game_controls_preference\">4</int></prefs>");
-		log = Game.Run(data, 801, Script("699 dump", "700 down 40 40", "702 move 100 40", "704 move 140 40", "800 dump"));
+		log = Game.Run(Stored(4), 801, Script("699 dump", "700 down 40 40", "702 move 100 40", "704 move 140 40", "800 dump"));
 		Assert.Contains("joystick?YES touch?NO", log);
 		Assert.Contains("CCSprite (joystick_bg)", DumpAt(log, 800));
 		Assert.True(Bee(DumpAt(log, 800))[0] > Bee(DumpAt(log, 699))[0] + 200, log);
+	}
+
+	[Fact]
+	public void TiltSteersTheBeeByTheStoredTiltSchemesRotationAndSignAndNotUnderTouch()
+	{
+		// "Tilt Horizontal" (0): tilted right the bee flies right round the planet, tilted left it turns back
+		string log = Game.Run(Stored(0), 1001, Script("699 dump", "700 tilt 0.3 0 -0.95", "800 dump", "801 tilt -0.3 0 -0.95", "1000 dump"));
+		float[] start = Bee(DumpAt(log, 699)), right = Bee(DumpAt(log, 800)), back = Bee(DumpAt(log, 1000));
+		Assert.True(right[0] > start[0] + 200 && back[0] < right[0] - 400, log);
+
+		// "Tilt Look Up" (3), the same tilt: its sign turns the bee left, its 135 degrees make the device's z climb
+		log = Game.Run(Stored(3), 901, Script("700 tilt 0.3 0 -0.95", "900 dump"));
+		Assert.True(Bee(DumpAt(log, 900))[0] < start[0] - 200 && Bee(DumpAt(log, 900))[1] > start[1] + 400, log);
+
+		// the touch scheme does not read the tilt: the bee stays at its hive
+		log = Game.Run(Stored(7), 901, Script("700 tilt 0.3 0 -0.95", "900 dump"));
+		Assert.True(Math.Abs(Bee(DumpAt(log, 900))[0] - start[0]) < 5, log);
 	}
 
 	[Fact]
