@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -98,6 +100,23 @@ public class HazardPauseEndTests
 		Assert.True(before > 40 && after < 0.6f * before, before + " then " + after);
 		Assert.Contains("Game quit", log);
 		Assert.True(HornetHits(Game.LastDump(log)) >= 1, Game.LastDump(log));
+	}
+
+	[Fact]
+	public void TheRoosterStrikesABeeWithinItsReachTakingNectarKnockingItBackAndCountingTheHit()
+	{
+		// the second hive: up through the nectar drop, round the planet to the right, down beside the rooster
+		string data = Game.NewDataFolder();
+		string log = Game.Run(data, new[] { "--frames", "1701", "--development" }, Join(UnlockedHive(493),
+			new[] { "1160 down 512 700", "1200 move 1000 384", "1385 move 512 60", "1420 up 512 60", "1430 dump", "1500 dump",
+				"1600 down 1004 748", "1602 up 1004 748", "1640 down 584 384", "1642 up 584 384" }));
+		string near = DumpAt(log, 1430), struck = DumpAt(log, 1500);
+		Assert.Equal(new string[] { "5", "3" }, new string[] { Hud(near)[0], Hud(struck)[0] });
+		Assert.True(struck.IndexOf("text=\"NECTAR\nLOST!\"") < struck.IndexOf("\nGame Messages ("), struck);
+		// knocked back from the rooster, which stands at {886.8, 512} in a world centred on the screen
+		float[] before = Point(near, "CCMotionStreakLocal"), after = Point(struck, "CCMotionStreakLocal");
+		Assert.True(Math.Abs(after[0] - 1398.8f) + Math.Abs(after[1] - 896) > Math.Abs(before[0] - 1398.8f) + Math.Abs(before[1] - 896) + 30, log);
+		Assert.Matches("ground_hits&lt;/key&gt;\\s*&lt;string&gt;1&lt;", File.ReadAllText(Path.Combine(data, "PlayerPrefs.xml")));
 	}
 
 	[Fact]
