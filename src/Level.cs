@@ -316,11 +316,6 @@ public partial class Level : NSObject
 		system.angleVar = data.objectForKey("angle_var").floatValue();
 		system.speed = data.objectForKey("speed").floatValue();
 		system.speedVar = data.objectForKey("speed_var").floatValue();
-		system.startSize = data.objectForKey("start_size").floatValue();
-		system.endSize = data.objectForKey("end_size").floatValue();
-		ccColor4B colour = ColourUtils.ccColor4BFromString((string)data.objectForKey("colour"));
-		system.startColor = new ccColor4F(colour.r / 255.0f, colour.g / 255.0f, colour.b / 255.0f, colour.a / 255.0f);
-		system.endColor = new ccColor4F(colour.r / 255.0f, colour.g / 255.0f, colour.b / 255.0f, 0.0f);
 		system.stopSystem();
 		holder.addChild(system);
 		return system;

@@ -1,6 +1,6 @@
-// Stand-in for 2D Toolkit (tk2d): tk2dBaseSprite and tk2dSprite. A sprite shows one definition of its
-// collection as a quad mesh (scale and flips applied, tinted by its colour) on the MeshFilter and
-// MeshRenderer that tk2d requires; headless, the mesh is only kept.
+// Stand-in for 2D Toolkit (tk2d): tk2dBaseSprite and tk2dSprite. A sprite keeps the definition of its
+// collection that it shows, its colour, scale and flips, and puts the definition's material on the
+// MeshRenderer that tk2d requires (beside a MeshFilter); headless, no mesh is built.
 using UnityEngine;
 
 public abstract class tk2dBaseSprite : MonoBehaviour
@@ -23,21 +23,16 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 	Color color_ = Color.white;
 	Vector3 scale_ = Vector3.one;
 
-	public tk2dSpriteDefinition CurrentSprite
-	{
-		get { return collection.spriteDefinitions[spriteId_]; }
-	}
-
 	public Color color
 	{
 		get { return color_; }
-		set { color_ = value; Build(); }
+		set { color_ = value; }
 	}
 
 	public Vector3 scale
 	{
 		get { return scale_; }
-		set { scale_ = value; Build(); }
+		set { scale_ = value; }
 	}
 
 	/// <summary>
@@ -73,7 +68,7 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 	{
 		collection = newCollection;
 		spriteId_ = newSpriteId;
-		Build();
+		GetComponent<MeshRenderer>().material = collection.spriteDefinitions[spriteId_].material;
 		return true;
 	}
 
@@ -86,27 +81,6 @@ public abstract class tk2dBaseSprite : MonoBehaviour
 		T sprite = go.AddComponent<T>();
 		sprite.SetSprite(spriteCollection, spriteId);
 		return sprite;
-	}
-
-	void Build()
-	{
-		if (collection == null)
-			return;
-		tk2dSpriteDefinition def = CurrentSprite;
-		Vector3[] vertices = new Vector3[def.positions.Length];
-		Color32[] colors = new Color32[def.positions.Length];
-		for (int i = 0; i < vertices.Length; i++)
-		{
-			vertices[i] = new Vector3(def.positions[i].x * scale_.x, def.positions[i].y * scale_.y, def.positions[i].z * scale_.z);
-			colors[i] = color_;
-		}
-		Mesh mesh = GetComponent<MeshFilter>().mesh;
-		mesh.Clear();
-		mesh.vertices = vertices;
-		mesh.uv = def.uvs;
-		mesh.colors32 = colors;
-		mesh.triangles = new int[] { 0, 3, 1, 2, 3, 0 };
-		GetComponent<MeshRenderer>().material = def.material;
 	}
 }
 

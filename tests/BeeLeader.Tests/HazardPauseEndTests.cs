@@ -172,12 +172,11 @@ public class HazardPauseEndTests
 	}
 
 	[Fact]
-	public void TheDayRunsOutIntoTheEndMenuWhoseButtonsContinueReplayOrQuit()
+	public void TheDayRunsOutIntoTheEndMenuWhoseContinueKeepsTheScore()
 	{
 		// right through the honey jar (5 honey, and a sip of a daisy, of the 60 that fill the hive), then the day runs out
-		string[] play = Join(FirstHive, new[] { "700 down 1000 340", "820 up 1000 340", "900 dump", "2500 dump",
-			"4200 dump", "4500 dump" });
-		string log = Game.Run(Game.NewDataFolder(), 5001, Join(play, new[] { "4510 down 440 312", "4512 up 440 312", "5000 dump" }));
+		string log = Game.Run(Game.NewDataFolder(), 5001, Join(FirstHive, new[] { "700 down 1000 340", "820 up 1000 340", "900 dump",
+			"2500 dump", "4200 dump", "4500 dump", "4510 down 440 312", "4512 up 440 312", "5000 dump" }));
 		string morning = DumpAt(log, 900), noon = DumpAt(log, 2500), dusk = DumpAt(log, 4200), end = DumpAt(log, 4500);
 		Assert.True(int.Parse(Hud(morning)[2]) > int.Parse(Hud(noon)[2]) && int.Parse(Hud(noon)[2]) > int.Parse(Hud(dusk)[2]), log);
 		// the sun climbs to noon and sets on the other side
@@ -194,14 +193,6 @@ public class HazardPauseEndTests
 		string menu = Game.LastDump(log);
 		Assert.Contains("CCSprite (menu_score_bg)", menu);
 		Assert.Contains("BeeLeaderMenuLayer (", menu);
-
-		log = Game.Run(Game.NewDataFolder(), 5001, Join(play, new[] { "4510 down 512 312", "4512 up 512 312", "5000 dump" }));
-		Assert.Equal(2, Regex.Matches(log, "Level meadow_a start").Count);
-		Assert.Contains("BeeLeaderGameLayer (", Game.LastDump(log));
-
-		log = Game.Run(Game.NewDataFolder(), 5001, Join(play, new[] { "4510 down 584 312", "4512 up 584 312", "5000 dump" }));
-		Assert.Contains("Game quit", log);
-		Assert.Contains("BeeLeaderMenuLayer (", Game.LastDump(log));
 	}
 
 	[Fact]

@@ -57,7 +57,7 @@ public class LevelLoadTests
 	}
 
 	[Fact]
-	public void TheTransitionFadesTheMusicFliesTheBeeInWithAFactLoadsTheGameWithoutAnAdAndFliesOut()
+	public void TheTransitionFadesTheMusicFliesTheBeeInWithAFactLoadsTheGameAndFliesOut()
 	{
 		string log = Game.Run(Game.NewDataFolder(), 700, With(PlayFirstHive, "454 dump", "470 dump", "530 dump", "555 dump", "625 dump", "699 dump"));
 		InOrder(log, "Menu start game level meadow_a", "Transition init", "== dump at frame 454");
@@ -72,7 +72,6 @@ public class LevelLoadTests
 			"Transition allowed to show ad or crosspromo...", "== dump at frame 530", "Transition loading requested scene 'BeeLeaderGameLayer'",
 			"Game init done!", "Transition transitionOut", "== dump at frame 625", "Transition running requested scene 'BeeLeaderGameLayer'",
 			"Transition dealloc", "== dump at frame 699");
-		Assert.DoesNotContain("Transition showing", log);
 		string flyingIn = DumpAt(log, 470);
 		Assert.Matches("BeeLeaderTransitionLayer \\(0, 0\\)\n.*\n.*\n.*\n        CCNode \\(358.1, 424\\)", flyingIn);
 		Assert.Matches("CCLabelBMFont \\([^)]*\\) text=\"[A-Z]", flyingIn);

@@ -35,7 +35,7 @@ public class MenuTests
 	}
 
 	/// <summary>The menu screen shown in a dump.</summary>
-	static string Shown(string dump)
+	internal static string Shown(string dump)
 	{
 		foreach (string[] t in Titles)
 			if (At(dump, "CCSprite (" + t[1] + ")", float.Parse(t[2]), float.Parse(t[3])))
@@ -93,33 +93,6 @@ public class MenuTests
 		int fill = turn.IndexOf("Menu fill hive meadow_a to 0.50");
 		Assert.True(tint >= 0 && drain > tint && fill > drain, log);
 		Assert.Contains("Menu fill hive meadow_b to 0.00", turn.Substring(fill));
-	}
-
-	[Fact]
-	public void AfterANewHighScoreTheMenuTurnsToTheLevelGroupWhereTheHivePulsesWithASparkle()
-	{
-		string[] input = new string[61];
-		string[] play = {
-			"200 key RightArrow", "202 keyup RightArrow", "300 key RightArrow", "302 keyup RightArrow",
-			"450 down 249 212", "452 up 249 212",	// play the first hive
-			"700 down 800 340", "820 up 800 340",	// fly the bee through the honey jar
-			"850 key Escape", "851 keyup Escape", "900 down 584 384", "902 up 584 384" };	// pause, quit
-		play.CopyTo(input, 0);
-		for (int i = 0; i < 49; i++)
-			input[12 + i] = (1130 + i) + " dump";
-		string log = Game.Run(Game.NewDataFolder(), 1180, input);
-		Assert.Contains("Levels new high score 5 for meadow_a", log);
-		string back = log.Substring(log.IndexOf("Menu init", log.IndexOf("Levels new high score")));
-		Assert.Contains("Menu tint background to top 74,164,230 bottom 190,230,250 over 0.75s", back);
-		string arrived = back.Substring(back.LastIndexOf("Menu fill hive meadow_a to 0.08"));
-		Assert.DoesNotContain("sparkle_big playing", back.Substring(0, back.Length - arrived.Length));
-		Assert.Contains("audio=sparkle_big playing", arrived);
-		string dump = Game.LastDump(log);
-		Assert.Equal("meadow", Shown(dump));
-		Assert.Single(Regex.Matches(dump, @"CCSprite \(menu_hive_selected\) "));
-		Assert.Single(Regex.Matches(dump, @"CCSprite \(menu_highscore_tab\) "));
-		Assert.DoesNotContain("menu_hive_open_tab", dump);
-		Assert.Contains("CCLabelBMFont (289, 247) text=\"5\"", dump);
 	}
 
 	/// <summary>The how to play pages whose text and image are both shown in a dump.</summary>

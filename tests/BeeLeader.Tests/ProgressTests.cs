@@ -27,15 +27,31 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void APlayedLevelsScoreStatsAndRankAreShownOnTheNextRun()
+	public void AfterANewHighScoreTheMenuTurnsToTheHiveThatPulsesWithASparkleAndTheNextRunShowsScoreStatsAndRank()
 	{
 		string data = Game.NewDataFolder();
 		// The first hive, then the touch steers the bee through the honey jar (5 honey), pause and quit.
-		string log = Game.Run(data, 1000, "200 key RightArrow", "202 keyup RightArrow", "300 key RightArrow",
-			"302 keyup RightArrow", "450 down 249 212", "452 up 249 212", "700 down 1000 340", "820 up 1000 340",
-			"830 down 1004 748", "832 up 1004 748", "860 down 584 384", "862 up 584 384");
+		string[] input = new string[61];
+		new[] { "200 key RightArrow", "202 keyup RightArrow", "300 key RightArrow", "302 keyup RightArrow",
+			"450 down 249 212", "452 up 249 212", "700 down 800 340", "820 up 800 340",
+			"850 key Escape", "851 keyup Escape", "900 down 584 384", "902 up 584 384" }.CopyTo(input, 0);
+		for (int i = 0; i < 49; i++)
+			input[12 + i] = (1130 + i) + " dump";
+		string log = Game.Run(data, 1180, input);
 		Assert.Contains("Game quit", log);
 		Assert.Contains("Levels new high score 5 for meadow_a", log);
+		// The menu comes back on the meadow group, where the hive fills and sparkles once it is in view.
+		string back = log.Substring(log.IndexOf("Menu init", log.IndexOf("Levels new high score")));
+		Assert.Contains("Menu tint background to top 74,164,230 bottom 190,230,250 over 0.75s", back);
+		string arrived = back.Substring(back.LastIndexOf("Menu fill hive meadow_a to 0.08"));
+		Assert.DoesNotContain("sparkle_big playing", back.Substring(0, back.Length - arrived.Length));
+		Assert.Contains("audio=sparkle_big playing", arrived);
+		string dump = Game.LastDump(log);
+		Assert.Equal("meadow", MenuTests.Shown(dump));
+		Assert.Single(Regex.Matches(dump, @"CCSprite \(menu_hive_selected\) "));
+		Assert.Single(Regex.Matches(dump, @"CCSprite \(menu_highscore_tab\) "));
+		Assert.DoesNotContain("menu_hive_open_tab", dump);
+		Assert.Contains("CCLabelBMFont (289, 247) text=\"5\"", dump);
 
 		log = Game.Run(data, 801, MeadowThenFlightLog);
 		Assert.Contains("Menu fill hive meadow_a to 0.08", log);
