@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -26,6 +27,19 @@ public class LevelLoadTests
 	static int Count(string dump, string node)
 	{
 		return Regex.Matches(dump, "\n *" + Regex.Escape(node) + " \\(").Count;
+	}
+
+	/// <summary>A node's place in the world, whose centre is the planet's; the world sits at the screen centre.</summary>
+	static float[] At(string dump, string node)
+	{
+		Match m = Regex.Match(dump, Regex.Escape(node) + @" \((-?[\d.]+), (-?[\d.]+)\)");
+		Assert.True(m.Success, dump);
+		return new float[] { float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) - 512, float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) - 384 };
+	}
+
+	static float Apart(float[] a, float[] b)
+	{
+		return (float)Math.Sqrt((a[0] - b[0]) * (a[0] - b[0]) + (a[1] - b[1]) * (a[1] - b[1]));
 	}
 
 	static void InOrder(string log, params string[] lines)
@@ -124,5 +138,31 @@ public class LevelLoadTests
 		Assert.Equal(0, Count(menu, "CCSprite (menu_locked)"));
 		Assert.Contains("Level meadow_c loaded from meadow_c.plist", log);
 		Assert.Contains("BeeLeaderGameLayer (", DumpAt(log, 1390));
+	}
+
+	[Fact]
+	public void TheThirdHivesCraneAndBalloonHoldTogether()
+	{
+		// development build: Ctrl+End opens every hive; the third hive's game runs from about frame 1190, dumped 20 s later
+		string log = Game.Run(Game.NewDataFolder(), new[] { "--frames", "2401", "--development" }, "200 key LeftControl", "202 key End",
+			"204 keyup End", "206 keyup LeftControl", "750 key RightArrow", "752 keyup RightArrow", "850 key RightArrow",
+			"852 keyup RightArrow", "1000 down 736 212", "1002 up 736 212", "2400 dump");
+		string dump = DumpAt(log, 2400);
+		float[] centre = { 0, 0 }, holder = At(dump, "PhysicsSprite (crane_holder)"), hook = At(dump, "PhysicsSprite (crane_hook)"),
+			platform = At(dump, "CCSprite (crane_platform)"), rock = At(dump, "PhysicsSprite (balloon_rock)"),
+			basket = At(dump, "PhysicsSprite (balloon_basket)"), balloon = At(dump, "CCSprite (balloon_half)");
+		// the holder slides on its rail, a tangent 1230 from the centre; the hook hangs 110 under it, the platform 60 under the hook
+		Assert.InRange(Apart(holder, centre), 1229, 1233);
+		Assert.InRange(Apart(holder, hook), 105, 115);
+		Assert.InRange(Apart(holder, centre) - Apart(hook, centre), 100, 115);
+		Assert.InRange(Apart(hook, platform), 55, 65);
+		Assert.InRange(Apart(hook, centre) - Apart(platform, centre), 50, 65);
+		// the rock lies on the ground, the basket floats 100 over it on the wire and the balloon over the basket,
+		// its pickups still in the basket
+		Assert.InRange(Apart(rock, centre), 1014, 1018);
+		Assert.InRange(Apart(basket, centre) - Apart(rock, centre), 95, 105);
+		Assert.InRange(Apart(balloon, centre) - Apart(basket, centre), 80, 120);
+		Assert.InRange(Apart(basket, At(dump, "PhysicsSprite (honey_jar)")), 0, 30);
+		Assert.InRange(Apart(basket, At(dump, "PhysicsSprite (time_bonus)")), 0, 30);
 	}
 }
