@@ -1,5 +1,5 @@
 // Stand-in for 2D Toolkit (tk2d): sprite collections made at run time from a texture and regions of it
-// (tk2dSpriteCollectionData.CreateFromTexture), their sprite definitions and the size they are built at.
+// (tk2dSpriteCollectionData.CreateFromTexture), their sprite definitions (a material each) and the size they are built at.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,15 +8,12 @@ public class tk2dSpriteDefinition
 	public Material material;
 }
 
+// No mesh is built, so the size a collection is built at is not kept.
 public class tk2dSpriteCollectionSize
 {
-	internal float pixelsPerMeter;
-
 	public static tk2dSpriteCollectionSize PixelsPerMeter(float pixelsPerMeter)
 	{
-		tk2dSpriteCollectionSize size = new tk2dSpriteCollectionSize();
-		size.pixelsPerMeter = pixelsPerMeter;
-		return size;
+		return new tk2dSpriteCollectionSize();
 	}
 }
 
