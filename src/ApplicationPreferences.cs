@@ -430,7 +430,7 @@ public class ApplicationPreferences : NSBehaviour
         save();
         // Create application data directory.
         var appDataDirectory = getApplicationDataDirectory();
-        ccMacros.CCLOG("ApplicationPreferences app data directory is " + appDataDirectory.path);
+        ccMacros.CCLOG("ApplicationPreferences app data directory is " + (appDataDirectory != null ? appDataDirectory.path : "null"));
 
         // Check the app preferences version so migration tasks can proceed.
         oldVersion_ = userDefaults.stringForKey(PREF_VERSION);
@@ -494,7 +494,7 @@ public class ApplicationPreferences : NSBehaviour
         var paths = defaultManager.URLsForDirectoryInDomains(NSSearchPathDirectory.ApplicationSupport, NSSearchPathDomainMask.User);
         NSURL appSupportDirectory = null;
         // Returns null when no Application Support path is found, or when the directory cannot be
-        // created; the log line below then reads .path on the result.
+        // created; the caller's log line checks for null before reading .path.
         if (paths.count() > 0)
         {
             // ~/Library/Application Support/<Application Bundle Identifier>
