@@ -713,10 +713,9 @@ public abstract class BLGameObject : NSBehaviour, GameObjectProtocol
       // Instance data first.
       if (instancePathData != null)
       {
-          // When instance path data is given, movementData is still dereferenced here, so an
-          // object placed with its own path must also have a movement entry (inline, movement_id
-          // or movement_ids) to supply the behaviour.
-          NSDictionary linearPathBehaviourData = (NSDictionary)movementData.objectForKey("linear_path_behaviour");
+          // When instance path data is given, the behaviour comes from the movement entry (inline,
+          // movement_id or movement_ids) if there is one; otherwise an empty one gives the defaults.
+          NSDictionary linearPathBehaviourData = movementData != null ? (NSDictionary)movementData.objectForKey("linear_path_behaviour") : new NSDictionary();
           
             return MovementLinearPath.movementLinearPath(linearPathBehaviourData, instancePathData, node);
       } else if(movementData.objectForKey("linear_path_data") != null)
