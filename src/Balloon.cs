@@ -153,6 +153,7 @@ public class Balloon : BLGameObject {
 		// rope mode both anchors stay local for the rope joint.
 		if (!usesRope_) {
 			wireAnchor = CGPointExtension.ccpAdd(basketPos, wireAnchor);
+			rockWireAnchor = CGPointExtension.ccpAdd(rockPos, rockWireAnchor);
 		}
 		
 		Vector2 position = initBasic.position;
@@ -331,17 +332,17 @@ public class Balloon : BLGameObject {
 			// Create the body
 			wireBody = BeeLeaderGameLayer.currentPhysicsWorld().CreateBody(wireDef);
 			// Mass, centre of mass and rotational inertia come straight from the wire data and are
-			// set before the fixtures are added, which are parsed afterwards.
+			// set after the fixtures are added.
 			b2MassData massData = new b2MassData();
 			massData.mass = NSValueExtensions.floatValue(wireObjectData.objectForKey("mass"));
 			temp = CGGeometry.CGPointFromString((string)wireObjectData.objectForKey("centre_of_mass"));
 			massData.center.Set(temp.x, temp.y);
 			massData.I = NSValueExtensions.floatValue(wireObjectData.objectForKey("rotational_inertia"));
-			wireBody.SetMassData(massData);
 			physicsSpriteWire_.body = wireBody;
 			
 			NSArray wireFixtures = (NSArray)wireObjectData.objectForKey("fixtures");
 			PhysicsUtils.parseFixturesForBody(wireBody, wireFixtures, null, fixtureScale, fixtureWidth, initPhysicsWire.density, initPhysicsWire.friction, initPhysicsWire.restitution, 0, 1, 32531);
+			wireBody.SetMassData(massData);
 		}
 		
 		// link balloon to basket
