@@ -503,7 +503,9 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 
 		foreach (var node in createLevels())
 		{
-			screenNodes.addObject(node);
+			if (node != null) {
+				screenNodes.addObject(node);
+			}
 		}
 
 		// Screen positions
@@ -1858,6 +1860,7 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 	IEnumerator shareAndroid(UIImage screenshot)
 	{
 		if (screenshot == null) {
+			sharingComplete();
 			yield break;
 		}
 		
