@@ -335,6 +335,7 @@ public class Buddy : NSObject
 	
 	public void showEncouragementMessage()
 	{
+		Buddy.initSharedMessages();
 		// The count-1 bound is passed to the random helper.
 		message.Text = (string)(BuddyEncouragementMessages_.objectAtIndex( (int)MathUtils.MBRANDOM_0_N((uint)(BuddyEncouragementMessages_.count()-1)) ));
 		showMessage();
@@ -342,6 +343,7 @@ public class Buddy : NSObject
 	
 	public void showWarningMessage()
 	{
+		Buddy.initSharedMessages();
 		message.Text = (string)(BuddyWarningMessages_.objectAtIndex( (int)MathUtils.MBRANDOM_0_N((uint)(BuddyWarningMessages_.count()-1)) ));
 		showMessage();
 	}
