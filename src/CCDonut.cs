@@ -141,6 +141,8 @@ public class CCDonut : CCNode, CCRGBAProtocol, CCBlendProtocol, CCTextureProtoco
 		mesh_.triangles = triangles;
 
 		filter_.mesh = mesh_;
+
+		updateMeshColour();
 	}
 	
 	void updateRenderer(CCTexture2D tex)
