@@ -397,11 +397,17 @@ public class Cloud : BLGameObject, GameObjectProtocol, EnemyProtocol {
 		if(active_ == true && contactDelay_ <= 0.0f) {
 			resetContactDelay();
 			Player player = Player.currentPlayer();
-			// The contact effect, effector and sound are dereferenced without null checks, so a
-			// hostile cloud's data must define all three.
-			contactEffect_.showAtRotation(player.BeeLeaderSprite.position, physicsSprite_.rotation);
-			contactEffector_.applyFromBodyToBody(physicsSprite_.body, player.BeeLeaderBody);
-			contactSoundEffect_.play();
+			// The contact effect, effector and sound are each optional and skipped when the
+			// cloud's data does not define them.
+			if(contactEffect_ != null) {
+				contactEffect_.showAtRotation(player.BeeLeaderSprite.position, physicsSprite_.rotation);
+			}
+			if(contactEffector_ != null) {
+				contactEffector_.applyFromBodyToBody(physicsSprite_.body, player.BeeLeaderBody);
+			}
+			if(contactSoundEffect_ != null) {
+				contactSoundEffect_.play();
+			}
 			if(lightningEffect_ != null) {
 				Vector2 toPlayerVector = CGPointExtension.ccpSub(player.BeeLeaderSprite.position, physicsSprite_.position);
 				// When the player sits on the cloud's centre, the bolt defaults to pointing
