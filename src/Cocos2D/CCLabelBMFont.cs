@@ -149,6 +149,7 @@ namespace Cocos2D
 			
 			char[] newline = NSCharacterSet.newlineCharacterSet();
 			CCSprite lastChild = String.Length > 0 ? getCharacterSprite(String.Length - 1) : null;
+			string laidOut = String;
 			
 			// wrap only when the text holds line breaks or its last character runs past the width
 			if (width_ > 0 && (String.IndexOfAny(newline) >= 0 || (lastChild != null && lastChild.position.x + lastChild.contentSize().width * .5f > width_)))
@@ -252,7 +253,8 @@ namespace Cocos2D
 				
 				rString.Append(word.ToString());
 				// Only the layout uses the wrapped text; String keeps its original value.
-				createFontChars(rString.ToString());
+				laidOut = rString.ToString();
+				createFontChars(laidOut);
 			}
 			
 			if (alignment != CCTextAlignment.Left)
@@ -263,7 +265,7 @@ namespace Cocos2D
 				
 				// Each line is shifted by its own right edge so that all lines share one alignment
 				// axis.
-				foreach (string line in String.componentsSeparatedByCharactersInSet(newline))
+				foreach (string line in laidOut.componentsSeparatedByCharactersInSet(newline))
 				{
 					int lineWidth = 0;
 					
@@ -276,7 +278,7 @@ namespace Cocos2D
 					}
 					
 					CCSprite lastChar = getCharacterSprite(index);
-					lineWidth = (int)(lastChar.position.x + lastChar.contentSize().width / 2);
+					lineWidth = lastChar != null ? (int)(lastChar.position.x + lastChar.contentSize().width / 2) : 0;
 					
 					float offset = 0.0f;
 					switch (alignment)
