@@ -165,8 +165,9 @@ namespace Cocos2D
 					
 					// Update index of each sprite
 					uint curIndex = 0;
-					foreach(CCSprite child in children_) {
-						updateAtlasIndex(child, ref curIndex);
+					foreach(CCNode child in children_) {
+						if (child is CCSprite)
+							updateAtlasIndex((CCSprite)child, ref curIndex);
 					}
 				}
 				isReorderChildDirty_=false;
