@@ -344,6 +344,7 @@ namespace Cocos2D
         public void removeSpriteFrames()
         {
             spriteFrames_.removeAllObjects();
+            framesForTexture.removeAllObjects();
             loadedFilenames_.removeAllObjects();
 
         }
@@ -368,6 +369,7 @@ namespace Cocos2D
 
             if (removed)
             {
+                framesForTexture.removeAllObjects();
                 loadedFilenames_.removeAllObjects();
             }
         }
@@ -416,6 +418,7 @@ namespace Cocos2D
             }
 
             spriteFrames_.removeObjectsForKeys(framesToRemove);
+            framesForTexture.removeAllObjects();
         }
 
         public void removeSpriteFramesFromTexture(CCTexture2D texture)
@@ -433,6 +436,7 @@ namespace Cocos2D
             }
 
             spriteFrames_.removeObjectsForKeys(keysToRemove);
+            framesForTexture.removeAllObjects();
         }
 
         public CCSpriteFrame spriteFrameByName(string spriteName)
