@@ -109,11 +109,13 @@ namespace Cocos2D
 		
 		/// <summary>
 		/// Writes six indices per quad (0,1,2 then 3,2,1 in slots 3..5), e.g. quad 2 gives
-		/// 8,9,10,11,10,9. The list must already hold capacity*6 elements, since indexer assignment
+		/// 8,9,10,11,10,9. The list is first padded to capacity*6 elements, since indexer assignment
 		/// does not grow a List.
 		/// </summary>
 		public void setupIndices()
 		{
+			while (indices_.Count < capacity * 6)
+				indices_.Add(0);
 			for (int i=0; i < capacity;i++)
 			{
 				indices_[i*6+0] = (ushort) (i*4+0);
@@ -128,12 +130,14 @@ namespace Cocos2D
 		}
 		
 		/// <summary>
-		/// Grows totalQuads to cover n, e.g. n=4 with totalQuads 2 gives 5; quads_[n] must already
-		/// exist.
+		/// Grows totalQuads to cover n, e.g. n=4 with totalQuads 2 gives 5; missing slots up to n
+		/// are filled with null first.
 		/// </summary>
 		public void updateQuad(ccV3F_C4B_T2F_Quad quad, int n)
 		{
 			totalQuads = Mathf.Max(n+1, totalQuads);
+			while (quads_.Count <= n)
+				quads_.Add(null);
 			quads_[n] = quad;
 		}
 		
@@ -203,8 +207,8 @@ namespace Cocos2D
 		
 		/// <summary>
 		/// Always returns true. totalQuads is clamped to the new size, e.g. 10 quads resized to 6
-		/// leaves 6, but List.Capacity cannot go below the current element count, so shrinking a
-		/// fuller list throws.
+		/// leaves 6, and the lists are trimmed before List.Capacity is lowered, since it cannot go
+		/// below the current element count.
 		/// </summary>
 		public bool resizeCapacity(int newCapacity)
 		{
@@ -214,8 +218,12 @@ namespace Cocos2D
 			totalQuads = Mathf.Min(totalQuads, newCapacity);
 			capacity = newCapacity;
 
+			if (quads_.Count > capacity)
+				quads_.RemoveRange(capacity, quads_.Count - capacity);
 			quads_.Capacity = capacity;
-			indices_.Capacity = capacity;
+			if (indices_.Count > capacity * 6)
+				indices_.RemoveRange(capacity * 6, indices_.Count - capacity * 6);
+			indices_.Capacity = capacity * 6;
 
 			setupIndices();
 			return true;
@@ -240,12 +248,11 @@ namespace Cocos2D
 		}
 		
 		/// <summary>
-		/// Takes totalQuads-1 items from index, so it only fits the list when index is 0 or 1 less
-		/// than the remaining count.
+		/// Takes the totalQuads-index items from index onward.
 		/// </summary>
 		public void moveQuadsFromIndex(int index, int newIndex)
 		{
-			List<ccV3F_C4B_T2F_Quad> movedQuads = quads_.GetRange(index, totalQuads-1);
+			List<ccV3F_C4B_T2F_Quad> movedQuads = quads_.GetRange(index, totalQuads-index);
 			quads_.RemoveRange(index, movedQuads.Count);
 			quads.InsertRange(newIndex, movedQuads);
 		}
