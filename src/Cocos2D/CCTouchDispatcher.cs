@@ -131,16 +131,16 @@ namespace Cocos2D
 				
 				currTouches = setWithTouches(currTouch);
 				
-				touchesWithEvent(currTouches, new UIKit.UIEvent(), (int) ccTouchSelectorFlag.BeganBit);
+				touchesBeganWithEvent(currTouches, new UIKit.UIEvent());
 				
 				prevPointerPos = currPointerPos;
 			}
 			else if (currTouch != null && currTouchType == PointerType.None)
 			{
-				tk2dUITouch tk2dTouch = new tk2dUITouch(TouchPhase.Ended, 0, currPointerPos, deltaPos, Time.deltaTime);
+				tk2dUITouch tk2dTouch = new tk2dUITouch(TouchPhase.Ended, 0, prevPointerPos, deltaPos, Time.deltaTime);
 				currTouch.touch = tk2dTouch;
 				
-				touchesWithEvent(currTouches, new UIKit.UIEvent(), (int) ccTouchSelectorFlag.EndedBit);
+				touchesEndedWithEvent(currTouches, new UIKit.UIEvent());
 				
 				// prepare objects for new touches
 				currTouches.removeAllObjects();
@@ -151,7 +151,7 @@ namespace Cocos2D
 				tk2dUITouch tk2dTouch = new tk2dUITouch(TouchPhase.Moved, 0, currPointerPos, deltaPos, Time.deltaTime);
 				currTouch.touch = tk2dTouch;
 				
-				touchesWithEvent(currTouches, new UIKit.UIEvent(), (int) ccTouchSelectorFlag.MovedBit);
+				touchesMovedWithEvent(currTouches, new UIKit.UIEvent());
 				
 				prevPointerPos = currPointerPos;
 			}
