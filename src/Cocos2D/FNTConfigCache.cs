@@ -79,9 +79,9 @@ namespace Cocos2D
                 );
             }
             configurations.setObject(config, file);
-            // Dictionary.Add throws if this file already has an entry, which GetFrame creates on a
+            // This replaces any entry for this file that GetFrame created on a
             // miss.
-            fontFrames.Add(file, new Dictionary<char, CCSpriteFrame>());
+            fontFrames[file] = new Dictionary<char, CCSpriteFrame>();
         }
 
         public static CCSpriteFrame GetFrame(string fntFile, char charID)
