@@ -40,14 +40,16 @@ public class Dynamic : BLGameObject {
     public override void dealloc()  {
         // Unregisters the body only when PhysicsSprite reports automatic body destruction. The
         // sprite is detached from its parent either way.
-        if(PhysicsSprite.autoDestroyAllBodies()) {
+        if(physicsSprite_ != null && PhysicsSprite.autoDestroyAllBodies()) {
             BeeLeaderGameLayer.currentGameLayer().gravityController.removeBody(physicsSprite_.body);
             BeeLeaderGameLayer.currentPhysicsSystem().removeBodySync(physicsSprite_.body);
         }
         
         // Passing false keeps the sprite's own actions and scheduled callbacks intact. Only the
         // node is detached.
-        physicsSprite_.removeFromParentAndCleanup(false);
+        if(physicsSprite_ != null) {
+            physicsSprite_.removeFromParentAndCleanup(false);
+        }
         base.dealloc();
     }
     
@@ -109,7 +111,7 @@ public class Dynamic : BLGameObject {
             //Unsupported
             default:                
                 // An unsupported type gets a warning and is left with no sprite and no body.
-                // PhysicsSprite stays null, and dealloc would then fail on it.
+                // PhysicsSprite stays null, and dealloc then skips it.
                 ccMacros.CCLOGWARN(string.Format("Dynamic type {0} not supported!", type_));
                 break;
         }
