@@ -203,6 +203,9 @@ public class Flower : BLGameObject, GameObjectProtocol, FlowerProtocol {
 		priority_ = 2;
 		
 		frameCount = gameObjectData.objectForKey("frame_count").intValue();
+		if(frameCount <= 1){
+			frameCount = 1;
+		}
 		
 		particleTexture_ = CCTextureCache.sharedTextureCache().addImage((string)gameObjectData.objectForKey("particle_image"));
 		
