@@ -16,6 +16,7 @@ public class GameKitHelper : NSObject, GKAchievementViewControllerDelegate, GKGa
 
 	public GameKitHelper()
 	{
+		IsGameCenterAvailable = GKLocalPlayer.localPlayer() != null;
 		ccMacros.CCLOG(String.Format("GameKitHelper GameCenter available? {0}", (IsGameCenterAvailable ? "YES" : "NO")));
 		if (IsGameCenterAvailable)
 		{

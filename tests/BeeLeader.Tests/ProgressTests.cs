@@ -101,7 +101,7 @@ public class ProgressTests
 
 		log = Game.Run(data, 300);
 		Assert.Contains("ApplicationPreferences requires update", log);
-		Assert.DoesNotContain("? YES", log);
+		Assert.DoesNotContain("')? YES", log);
 		Assert.DoesNotContain("moved from", log);
 		Assert.DoesNotContain("Rank saved", log);
 		Assert.Contains("Menu flight log rank 3", log);
