@@ -543,8 +543,8 @@ public class MovementLinearPath : NSObject, MovementProtocol {
 
     public void calcPrevPosition(float dt) {
         // The offset is -(dt * speed), so with speed 60 and dt 1/60 this asks the path for the
-        // point at distance -1.
-        prevPosition_ = path_.positionAtDistance(-(dt * speed_));
+        // point one unit behind the current distance.
+        prevPosition_ = path_.positionAtDistance(pathPosition_.distance - (dt * speed_));
     }
 
     public void updateSystem(float dt) {
