@@ -68,6 +68,7 @@ public class MovementOrbit : NSObject, MovementProtocol {
 		get { return orientToPath_; }
 		set {
 			orientToPath_ = value;
+			isRotating_ = orientToPath_ || orientToOrbit_ || orientToGravity_;
 
 			// recalculate
 			calcPrevPosition(0.016666668f);
@@ -84,6 +85,7 @@ public class MovementOrbit : NSObject, MovementProtocol {
 		get { return orientToOrbit_; }
 		set {
 			orientToOrbit_ = value;
+			isRotating_ = orientToPath_ || orientToOrbit_ || orientToGravity_;
 
 			// recalculate
 			calcPrevPosition(0.016666668f);
@@ -100,6 +102,7 @@ public class MovementOrbit : NSObject, MovementProtocol {
 		get { return orientToGravity_; }
 		set {
 			orientToGravity_ = value;
+			isRotating_ = orientToPath_ || orientToOrbit_ || orientToGravity_;
 
 			if (orientToGravity_) {
 				// The offset is the angle of the vector (y, -x) of the centre point, which is
@@ -535,8 +538,8 @@ public class MovementOrbit : NSObject, MovementProtocol {
 		orientToPath_		= orientToPath;
 		orientToOrbit_		= orientToOrbit;
 		orientToGravity_	= orientToGravity;
-		// isRotating_ is only derived here. The OrientTo* property setters do not update it, so
-		// syncNode's rotation and flip writes depend on what setNode last saw.
+		// isRotating_ is derived here and again in the OrientTo* property setters, so
+		// syncNode's rotation and flip writes follow the current orientation flags.
 		isRotating_			= orientToPath_ || orientToOrbit_ || orientToGravity_;
 		allowFlip_			= allowFlip;
 		rotationOffset_		= rotationOffset;
