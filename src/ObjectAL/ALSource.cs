@@ -24,11 +24,12 @@ namespace ObjectAL
 				return wrapper_;
 			}
 			private set {
-				// Only null is handled; the stored reference is not cleared, and Unity's null
-				// check then reports it as missing.
+				// Only null is handled; the stored reference is cleared so the getter adds a
+				// fresh component.
 				if(value == null)
 				{
 					UnityEngine.Object.Destroy(wrapper_);
+					wrapper_ = null;
 				}
 			}
 		}
@@ -154,6 +155,7 @@ namespace ObjectAL
 			lock (this) {
 				stopActions();
 				wrapper.Stop();
+				paused_ = false;
 			}
 		}
 		
