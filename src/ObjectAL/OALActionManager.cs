@@ -157,9 +157,8 @@ namespace ObjectAL {
 			lock(this) {
 				// Add to actionsToAdd
 				actionsToAdd.addObject(action);
-				// A timer is scheduled only when no targets are managed and this is the first
-				// pending action.
-				if(targets.count() == 0 && actionsToAdd.count() == 1) {
+				// A timer is scheduled only when none is currently scheduled.
+				if(stepTimer == null) {
 					// Schedule stepTimer to step all actions
 					stepTimer = NSTimer.scheduledTimerWithTimeInterval(1.0f/30.0f, // step every 1/30th of second
 						this,
