@@ -58,6 +58,10 @@ namespace ObjectAL
     	public ALBuffer bufferFromFile(string filePath, bool reduceToMono)
 		{
 			var url = OALTools.urlForPath(filePath);
+			if (url == null) {
+				Debug.LogError(String.Format("Could not find file {0}", filePath));
+				return null;
+			}
     	    return bufferFromUrl(url, reduceToMono);
     	}
 		
