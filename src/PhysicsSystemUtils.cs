@@ -19,7 +19,7 @@ public class PhysicsSystemUtils : NSObject {
 		
 		if (groundBody == null) {
 			b2BodyDef bodyDef = b2BodyDef.Allocate();
-			bodyDef.position.Set(0, 0);
+			bodyDef.position.Set(left, bottom);
 			groundBody = world.CreateBody(bodyDef);
 		}
 		
