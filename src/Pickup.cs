@@ -583,7 +583,7 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
 
                 ((PhysicsSprite)(physicsSprite_)).setDisplayFrame(spriteFrame);
 
-                destructionSoundEffect_.play();
+                if (destructionSoundEffect_ != null) destructionSoundEffect_.play();
             }
             //Switch to damage image based on hitPointsPercentage of gameObject and play damage sound.
             else
@@ -599,7 +599,7 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
 
                 ((PhysicsSprite)(physicsSprite_)).setDisplayFrame(spriteFrame);
 
-                damageSoundEffect_.play();
+                if (damageSoundEffect_ != null) damageSoundEffect_.play();
             }
         }
 
@@ -646,7 +646,7 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
         buddies_                        = 0;
 
         //Play consumption sound in any case.
-        consumptionSoundEffect_.play();
+        if (consumptionSoundEffect_ != null) consumptionSoundEffect_.play();
 
         //Check if pickup should be removed from game.
         if (removeAfterConsumption_)
