@@ -500,7 +500,10 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
         Level.currentLevel().addProjectile(projectile);
 
         // Play effect
-        projectileEffect_.showAtRotation(projectilePosition, physicsSprite_.rotation);
+        if (projectileEffect_ != null)
+        {
+            projectileEffect_.showAtRotation(projectilePosition, physicsSprite_.rotation);
+        }
 
         // Apply velocity, offset
         b2Body beeLeaderBody = BeeLeaderGameLayer.currentGameLayer().beeLeader.body;
