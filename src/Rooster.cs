@@ -206,7 +206,7 @@ public class Rooster : BLGameObject, GameObjectProtocol, EnemyProtocol
 				(NSDictionary)gameObjectData.objectForKey("turret_animation"), turretImageName);
 			
 			if (turretAnimation == null)
-				turretSprite_ = CCSprite.spriteWithSpriteFrameName(NSString.stringWithFormat("%@.png", imageName_));
+				turretSprite_ = CCSprite.spriteWithSpriteFrameName(NSString.stringWithFormat("%@.png", turretImageName));
 			else
 				turretSprite_ = CCSprite.spriteWithSpriteFrame(((CCAnimationFrame)turretAnimation.frames.objectAtIndex(0)).spriteFrame);
 			
