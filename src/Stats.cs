@@ -95,9 +95,9 @@ public class Stats : NSObject
     public int getStatInt(string statName)
     {
         if (stats_.objectForKey(statName) != null) {
-            // This unboxes, so it throws InvalidCastException unless the stored object is a boxed
-            // int.
-            return (int)stats_.objectForKey(statName);
+            // This converts the stored object, so a boxed number or a numeric string (as reloaded
+            // from PlayerPrefs) is accepted.
+            return Convert.ToInt32(stats_.objectForKey(statName), CultureInfo.InvariantCulture);
         }
         
         return 0;
@@ -148,7 +148,7 @@ public class Stats : NSObject
     public float getStatFloat(string statName)
     {
         if (stats_.objectForKey(statName) != null) {
-            return (float)stats_.objectForKey(statName);
+            return Convert.ToSingle(stats_.objectForKey(statName), CultureInfo.InvariantCulture);
         }
         
         return 0.0f;
