@@ -85,7 +85,7 @@ public static class XmlUtils {
 		if (xelement != null) {
 			var text = new StringBuilder();
 			foreach (var descendantNode in xelement.DescendantNodes().Where(x => { return x.NodeType == XmlNodeType.Text; })) {
-				text.Append(descendantNode.ToString());
+				text.Append(((XText)descendantNode).Value);
 			}
 			return text.ToString();
 		}
