@@ -357,14 +357,12 @@ public class Crane : BLGameObject
 		bodyDefWire.angle = ccMacros.CC_DEGREES_TO_RADIANS(wireAngle);
 		b2Body	wireBody = BeeLeaderGameLayer.currentPhysicsWorld().CreateBody(bodyDefWire);
 		// Mass, centre and inertia come straight from the data and replace what the fixtures would
-		// give. Fixtures attached after SetMassData usually make Box2D recompute the mass from
-		// density.
+		// give, so they are set after the fixtures are added.
 		var	massData = new b2MassData();
 		massData.mass = wireObjectData.objectForKey("mass").floatValue();
 		Vector2	com = (CGGeometry.CGPointFromString((string)wireObjectData.objectForKey("centre_of_mass")));
 		massData.center.Set(com.x, com.y);
 		massData.I = wireObjectData.objectForKey("rotational_inertia").floatValue();
-		wireBody.SetMassData(massData);
 		physicsSpriteWire_.body = (wireBody);
 		NSArray	fixturesWire = (NSArray)wireObjectData.objectForKey("fixtures");
 		PhysicsUtils.parseFixturesForBody(wireBody,
@@ -378,6 +376,7 @@ public class Crane : BLGameObject
 			                              0,
 			                              1,
 			                              32531);
+		wireBody.SetMassData(massData);
 		
 		
 		// === now add joints ===
