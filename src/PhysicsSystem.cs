@@ -413,13 +413,13 @@ public class PhysicsSystem : NSBehaviour {
 	
 	/// <summary>
 	/// Adds four static (density 0) boxes just outside the rectangle, their positions relative to
-	/// the parent body's origin. Without a parent, a new body is created at the origin.
+	/// the parent body's origin. Without a parent, a new body is created at (left, bottom).
 	/// </summary>
 	public void createWorldWalls(b2Body parentBody, float left, float bottom, float right, float top, float thickness, bool useOverlap) {
 		
 		if (parentBody == null) {
 			b2BodyDef bodyDef = b2BodyDef.Allocate();
-			bodyDef.position.Set(0, 0);
+			bodyDef.position.Set(left, bottom);
 			parentBody = world_.CreateBody(bodyDef);
 		}
 		
