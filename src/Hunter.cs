@@ -341,7 +341,7 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
             // Create the sprite
         	if(turretAnimation == null)
         	{
-        		turretSprite_ = CCSprite.spriteWithSpriteFrameName(string.Format("{0}.png", imageName_));
+        		turretSprite_ = CCSprite.spriteWithSpriteFrameName(string.Format("{0}.png", turretImageName));
         	}
         	else
         	{
@@ -498,9 +498,11 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
         
         Level.currentLevel().addProjectile(projectile);
         
-        // projectileEffect_ is dereferenced with no null check, so any hunter given a projectile
-        // needs projectile_effect data.
-        projectileEffect_.showAtRotation(projectilePosition, physicsSprite_.rotation);
+        // The projectile effect is optional and skipped when there is no projectile_effect data.
+        if(projectileEffect_ != null)
+        {
+        	projectileEffect_.showAtRotation(projectilePosition, physicsSprite_.rotation);
+        }
         
         // Finally, need to set the Velocity of the projectile
         b2Body player = BeeLeaderGameLayer.currentGameLayer().beeLeader.body;
@@ -771,11 +773,20 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
             
             // Do the effect stuff
             Player player = Player.currentPlayer();
-            // The contact effect, effector and sound are used without null checks, so contact data
-            // must supply all three.
-            contactEffect_.showAtRotation(player.BeeLeaderSprite.position, physicsSprite_.rotation);
-            contactEffector_.applyFromBodyToBody(physicsSprite_.body, player.BeeLeaderBody);
-            contactSoundEffect_.play();
+            // The contact effect, effector and sound are each optional and skipped when the
+            // hunter's data does not define them.
+            if(contactEffect_ != null)
+            {
+            	contactEffect_.showAtRotation(player.BeeLeaderSprite.position, physicsSprite_.rotation);
+            }
+            if(contactEffector_ != null)
+            {
+            	contactEffector_.applyFromBodyToBody(physicsSprite_.body, player.BeeLeaderBody);
+            }
+            if(contactSoundEffect_ != null)
+            {
+            	contactSoundEffect_.play();
+            }
             
             // Only type 240 counts toward the player's hornet hit stat, not 241.
             if(type_ == 240)
@@ -804,9 +815,18 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
             
             // Do the effect stuff
             Player player = Player.currentPlayer();
-            contactEffect_.showAtRotation(player.BeeLeaderSprite.position, physicsSprite_.rotation);
-            contactEffector_.applyFromBodyToBody(physicsSprite_.body, player.BeeLeaderBody);
-            contactSoundEffect_.play();
+            if(contactEffect_ != null)
+            {
+            	contactEffect_.showAtRotation(player.BeeLeaderSprite.position, physicsSprite_.rotation);
+            }
+            if(contactEffector_ != null)
+            {
+            	contactEffector_.applyFromBodyToBody(physicsSprite_.body, player.BeeLeaderBody);
+            }
+            if(contactSoundEffect_ != null)
+            {
+            	contactSoundEffect_.play();
+            }
             
             if(type_ == 240)
             {
