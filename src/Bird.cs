@@ -470,7 +470,7 @@ public class Bird : BLGameObject, GameObjectProtocol, EnemyProtocol
 		Level.currentLevel().addProjectile( projectile );
 		
 		// fire effect
-		projectileEffect_.showAtRotation( projectilePosition, physicsSprite_.rotation );
+		if( projectileEffect_ != null ) { projectileEffect_.showAtRotation( projectilePosition, physicsSprite_.rotation ); }
 
 		// bee body & position
 		b2Body beeBody = BeeLeaderGameLayer.currentGameLayer().beeLeader.body;
@@ -601,9 +601,9 @@ public class Bird : BLGameObject, GameObjectProtocol, EnemyProtocol
 		if( active_ && contactDelay_ <= 0.0f ) {
 			resetContactDelay();
 			Player player = Player.currentPlayer();
-			contactEffect_.showAtRotation( player.BeeLeaderSprite.position, physicsSprite_.rotation );
-			contactEffector_.applyFromBodyToBody( physicsSprite_.body, player.BeeLeaderBody );
-			contactSoundEffect_.play();
+			if( contactEffect_ != null ) { contactEffect_.showAtRotation( player.BeeLeaderSprite.position, physicsSprite_.rotation ); }
+			if( contactEffector_ != null ) { contactEffector_.applyFromBodyToBody( physicsSprite_.body, player.BeeLeaderBody ); }
+			if( contactSoundEffect_ != null ) { contactSoundEffect_.play(); }
 			playContactAnimation();
 			player.StatBirdHits++;
 			// The caller receives the nectar penalty in droplets; a blocked contact returns zero.
@@ -619,9 +619,9 @@ public class Bird : BLGameObject, GameObjectProtocol, EnemyProtocol
 		if( active_ && contactDelay_ <= 0.0f ) {
 			resetContactDelay();
 			Player player = Player.currentPlayer();
-			contactEffect_.showAtRotation( player.BeeLeaderSprite.position, physicsSprite_.rotation );
-			contactEffector_.applyFromBodyToBody( physicsSprite_.body, player.BeeLeaderBody );
-			contactSoundEffect_.play();
+			if( contactEffect_ != null ) { contactEffect_.showAtRotation( player.BeeLeaderSprite.position, physicsSprite_.rotation ); }
+			if( contactEffector_ != null ) { contactEffector_.applyFromBodyToBody( physicsSprite_.body, player.BeeLeaderBody ); }
+			if( contactSoundEffect_ != null ) { contactSoundEffect_.play(); }
 			playContactAnimation();
 			player.StatBirdHits++;
 			return NectarDropletsPenalty;
