@@ -377,12 +377,12 @@ public class GroundEnemy : BLGameObject, GameObjectProtocol, EnemyProtocol
 			firingPosition = CGPointExtension.ccpAdd(firingPosition, offset);
 		} 
 		
-		// Must not be reached without a projectile and projectile effect; both fields are null
+		// Must not be reached without a projectile; it and the optional projectile effect are null
 		// unless their data is present.
 		Projectile projectile = Projectile.InstantiateWithType<Projectile>(projectile_.Type, firingPosition, BeeLeader.NODE_TO_WORLD_ROTATION(physicsSprite_.rotation), 1, 1);
 		Level.currentLevel().addProjectile(projectile);
 		
-		projectileEffect_.showAtRotation(firingPosition, physicsSprite_.rotation);
+		if (projectileEffect_ != null) { projectileEffect_.showAtRotation(firingPosition, physicsSprite_.rotation); }
 		
 		b2Body target = BeeLeaderGameLayer.currentGameLayer().beeLeader.body;
 		
