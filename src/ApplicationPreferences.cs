@@ -387,7 +387,7 @@ public class ApplicationPreferences : NSBehaviour
         {
             if (sharedInstanceApplicationPreferences == null)
             {
-                sharedInstanceApplicationPreferences = (ApplicationPreferences)GameObjectExtension.Instantiate<ApplicationPreferences>(true);
+                sharedInstanceApplicationPreferences = GameObjectExtension.Instantiate<ApplicationPreferences>(true);
             }
         }
         return sharedInstanceApplicationPreferences;

@@ -108,12 +108,12 @@ public class Balloon : BLGameObject {
 			priority_ = 2;
 		}
 		
-		loadPhysicsSettingsFrom((NSDictionary)balloonObjectData, ref initPhysicsBalloon, true);
-		loadPhysicsSettingsFrom((NSDictionary)basketObjectData, ref initPhysicsBasket, true);
+		loadPhysicsSettingsFrom(balloonObjectData, ref initPhysicsBalloon, true);
+		loadPhysicsSettingsFrom(basketObjectData, ref initPhysicsBasket, true);
 		if (!usesRope_) {
-			loadPhysicsSettingsFrom((NSDictionary)wireObjectData, ref initPhysicsWire, true);
+			loadPhysicsSettingsFrom(wireObjectData, ref initPhysicsWire, true);
 		}
-		loadPhysicsSettingsFrom((NSDictionary)rockObjectData, ref initPhysicsRock, true);
+		loadPhysicsSettingsFrom(rockObjectData, ref initPhysicsRock, true);
 		
 		// Only type 1005 builds bodies and sprites; any other type logs a warning and leaves all
 		// sprite fields null.

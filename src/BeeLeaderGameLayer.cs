@@ -1739,7 +1739,7 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 	{
 		// This is the share of the reference honey, clamped to 0..1. For example, 150 of 200 gives
 		// 0.75.
-		float linePerc = UnityEngine.Mathf.Max(0.0f, UnityEngine.Mathf.Min((float) this.player.HiveHoney / (float) this.level.ReferenceHoney, 1.0f));
+		float linePerc = UnityEngine.Mathf.Max(0.0f, UnityEngine.Mathf.Min(this.player.HiveHoney / (float) this.level.ReferenceHoney, 1.0f));
 		this.hud.setEndGameMessageForPerc(linePerc);
 
 		string nextLevelId = Levels.sharedInstance().getNextLevelId(this.level.LevelId);

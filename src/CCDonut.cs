@@ -435,7 +435,7 @@ public class CCDonut : CCNode, CCRGBAProtocol, CCBlendProtocol, CCTextureProtoco
 
 		// Positive when startAngle is greater than endAngle, so the points run clockwise; a
 		// negative span runs them the other way.
-		float spanDegrees = (float)(startAngle - endAngle);
+		float spanDegrees = startAngle - endAngle;
 
 		// distance to outer vertexes
 		for (int i = 0; i < subDivisions_+1; i++)

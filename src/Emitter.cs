@@ -165,7 +165,7 @@ public class Emitter : BLGameObject {
                 obj = fireProjectiles();
                 break;
             default:
-                ccMacros.CCLOGWARN("Emitter emit type %i not supported!", (int)emitType_);
+                ccMacros.CCLOGWARN("Emitter emit type %i not supported!", emitType_);
                 break;
         }
         

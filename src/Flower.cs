@@ -137,7 +137,7 @@ public class Flower : BLGameObject, GameObjectProtocol, FlowerProtocol {
 			if(isSleeping_){
 				// Both frame numbers are pinned to the sleep index so the next
 				// showFrameForDroplets sees a change and swaps back to a fill frame when woken.
-				this.nextFrameNumber = (int)(this.frameNumber = (int)FLOWER_SLEEP_FRAME);
+				this.nextFrameNumber = this.frameNumber = (int)FLOWER_SLEEP_FRAME;
 				physicsSprite_.setDisplayFrame(((CCAnimationFrame)blAnimation.frames.objectAtIndex((int)FLOWER_SLEEP_FRAME)).spriteFrame);
 				OffsetByHeadPos();
 			}else{
@@ -217,7 +217,7 @@ public class Flower : BLGameObject, GameObjectProtocol, FlowerProtocol {
 		// Flowers start full.
 		maxDroplets_ = (uint)BeeLeader.NECTAR_TO_DROPLETS(gameObjectData.objectForKey("nectar").floatValue());
 		droplets_ = maxDroplets_;
-		regrowDropletsRate_ = (float)BeeLeader.NECTAR_TO_DROPLETS(gameObjectData.objectForKey("regrow_rate").floatValue());
+		regrowDropletsRate_ = BeeLeader.NECTAR_TO_DROPLETS(gameObjectData.objectForKey("regrow_rate").floatValue());
 		
 		Vector2 headAnchor = ApplicationServices.CGGeometry.CGPointFromString((string)gameObjectData.objectForKey("head_anchor_position"));
 		Vector2 jointAnchor = ApplicationServices.CGGeometry.CGPointFromString((string)gameObjectData.objectForKey("joint_anchor_position"));

@@ -355,7 +355,7 @@ public class PhysicsUtils : Foundation.NSObject {
             isSensor = fixture.objectForKey("is_sensor").boolValue() ? true : false;
         }
         
-        var count = (int) vertices.count();
+        var count = vertices.count();
         
         // The buffer has 8 slots, matching Box2D's default polygon vertex limit, so the data must
         // supply no more than 8 vertices. Only the first count slots are filled and passed to Set.
@@ -432,7 +432,7 @@ public class PhysicsUtils : Foundation.NSObject {
             isSensor = fixture.objectForKey("is_sensor").boolValue() ? true : false;
         }
         
-        var count = (int) vertices.count();
+        var count = vertices.count();
         
         // Sized to the data's vertex count; the auto-close step shortens count without resizing,
         // and only the first count entries are used.

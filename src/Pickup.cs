@@ -581,7 +581,7 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
                 CCSpriteFrame spriteFrame =
                   CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName((string)spriteFrameNames_.objectAtIndex((int)spriteNameAvailableIndex_));
 
-                ((PhysicsSprite)(physicsSprite_)).setDisplayFrame(spriteFrame);
+                physicsSprite_.setDisplayFrame(spriteFrame);
 
                 if (destructionSoundEffect_ != null) destructionSoundEffect_.play();
             }
@@ -595,9 +595,9 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
                 uint damagedImageIndex = spriteNameDamageIndexStart_ +
                     (uint)(Mathf.RoundToInt(hitPointsPerc_ * spriteNameDamageIndexRange_));
 
-                CCSpriteFrame spriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName((string)(string)spriteFrameNames_.objectAtIndex((int)(damagedImageIndex)));
+                CCSpriteFrame spriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName((string)spriteFrameNames_.objectAtIndex((int)(damagedImageIndex)));
 
-                ((PhysicsSprite)(physicsSprite_)).setDisplayFrame(spriteFrame);
+                physicsSprite_.setDisplayFrame(spriteFrame);
 
                 if (damageSoundEffect_ != null) damageSoundEffect_.play();
             }
@@ -631,7 +631,7 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
             // frame.
             CCSpriteFrame spriteFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName((string)spriteFrameNames_.objectAtIndex((int)spriteNameConsumedIndex_));
 
-            ((PhysicsSprite)(physicsSprite_)).setDisplayFrame(spriteFrame);
+            physicsSprite_.setDisplayFrame(spriteFrame);
         }
 
         //Reset damaging data.

@@ -46,7 +46,7 @@ public class Rank : NSObject
 	/// </summary>
 	private int getCurrentRank()
 	{
-		float fillPerc = (float)Levels.sharedInstance().getGlobalFillPerc();
+		float fillPerc = Levels.sharedInstance().getGlobalFillPerc();
 		return Mathf.Clamp(Mathf.FloorToInt(fillPerc * RANK_MAX), RANK_MIN, RANK_MAX);
 	}
 

@@ -417,7 +417,7 @@ public class Rooster : BLGameObject, GameObjectProtocol, EnemyProtocol
 				// running.
 				isStriking_ = false;				
 			}
-			else if (strikeAnimation.elapsed / (float)strikeAnimation.animation.duration > 0.5f)
+			else if (strikeAnimation.elapsed / strikeAnimation.animation.duration > 0.5f)
 			{
 				disableStrikeSensor(0);
 			}

@@ -143,7 +143,7 @@ public class VRope : NSObject {
 		numPoints = (int)(distance / segmentLen);
 		
 		Vector2 ptDiff = CGPointExtension.ccpSub(pointB, pointA);
-		float dx = (float)distance / (float)(numPoints - 1);
+		float dx = distance / (float)(numPoints - 1);
 		
 		// Points are laid out at 90% of dx, 23.4 in the example. The sticks take that shorter
 		// length as their rest length, so the rope pulls taut instead of sagging.
@@ -200,7 +200,7 @@ public class VRope : NSObject {
 		float distance = CGPointExtension.ccpDistance(pointA, pointB);
 
 		Vector2 ptDiff = CGPointExtension.ccpSub(pointB, pointA);
-		float dx = (float)distance / (float)(numPoints - 1);
+		float dx = distance / (float)(numPoints - 1);
 		
 		for(int i = 0; i < numPoints; ++i)
 		{	

@@ -240,7 +240,7 @@ namespace Cocos2D {
 		}
 		
 		public void setRunningDevice( int platform) {
-			runningDevice_ = (int) platform;
+			runningDevice_ = platform;
 		}
 		
 		/// <summary>
@@ -324,7 +324,7 @@ namespace Cocos2D {
 				
 				string file = relPath.lastPathComponent();
 				string directory = relPath.stringByDeletingLastPathComponent();
-				fullpath = this.bundle.pathForResource(file,(string) null,directory);
+				fullpath = this.bundle.pathForResource(file,null,directory);
 			}
 			if (fullpath == null) {
 				fullpath = relPath;

@@ -447,7 +447,7 @@ namespace Cocos2D
 					
 					fontChar.setContentSize(rect.width, rect.height);
 					
-					int yOffset = (int)(configuration_.commonHeight_ - fontDef.yOffset);
+					int yOffset = configuration_.commonHeight_ - fontDef.yOffset;
 					// Centre x = pen + xOffset + half the pixel width + kerning: pen 0, xOffset 2,
 					// width 10 and kerning -1 give 6. The y part is scaled back to pixels because
 					// the whole point is converted to points next.

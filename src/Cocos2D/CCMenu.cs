@@ -80,7 +80,7 @@ namespace Cocos2D
 			
 			// z counts up from 0, so each later item is drawn above the earlier ones.
 			foreach (CCMenuItem item in arrayOfItems) {
-				addChild((CCNode)item,z);
+				addChild(item,z);
 				z++;
 			}
 			

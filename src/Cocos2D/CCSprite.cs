@@ -570,9 +570,9 @@ namespace Cocos2D
 
 		public void setDisplayFrameWithAnimationNameIndex(string animationName, int frameIndex)
 		{
-			CCAnimation a = (CCAnimation)CCAnimationCache.sharedAnimationCache().animationByName(animationName);
+			CCAnimation a = CCAnimationCache.sharedAnimationCache().animationByName(animationName);
 			// frameIndex must lie within the animation's frame list.
-			CCAnimationFrame frame = (CCAnimationFrame)((CCAnimation)a).frames.objectAtIndex(frameIndex);
+			CCAnimationFrame frame = (CCAnimationFrame)a.frames.objectAtIndex(frameIndex);
 			
 			setDisplayFrame(frame.spriteFrame);
 		}
@@ -719,7 +719,7 @@ namespace Cocos2D
 		public override void sortAllChildren()
 		{	
 			if (isReorderChildDirty_) {
-				int 	i=0,j=0,length=(int)children.count();
+				int 	i=0,j=0,length=children.count();
 				NSArray childrenArray = children;
 				for (i = 1; i < length; i++) {
 					CCNode tempItem = (CCNode)childrenArray[i];

@@ -221,7 +221,7 @@ namespace Cocos2D
 			set
 			{
 				// An unchanged anchor point returns early, with no recomputation or repositioning.
-				if(CGGeometry.CGPointEqualToPoint((Vector2)value, (Vector2)anchorPoint))
+				if(CGGeometry.CGPointEqualToPoint(value, anchorPoint))
 					return;
 				
 				anchorPoint_ = value;
@@ -234,7 +234,7 @@ namespace Cocos2D
 		
 		public Vector2 anchorPointInPoints	{	get	{	return anchorPointInPoints_;	}	}
 
-		public CGSize contentSize()	{	return (CGSize)contentSize_;	}
+		public CGSize contentSize()	{	return contentSize_;	}
 		public void setContentSize(float width, float height)
 		{
 			if( width != contentSize_.width || height != contentSize_.height)
@@ -247,7 +247,7 @@ namespace Cocos2D
 		
 		public virtual void setContentSize(CGSize value)
 		{
-			if(!CGGeometry.CGSizeEqualToSize(value, (CGSize)contentSize_))
+			if(!CGGeometry.CGSizeEqualToSize(value, contentSize_))
 			{
 				contentSize_ = value;
 				// The offset is recomputed here, but the gameObject is not repositioned.

@@ -63,7 +63,7 @@ namespace Cocos2D
         private void AddConfiguration(CCBMFontConfiguration config, string file)
         {
             var fullPath = CCFileUtils.sharedFileUtils().fullPathFromRelativePath(config.atlasName);
-            var textureFile = NSResources.SharedListing.firstKeyForObject(fullPath) as string;
+            var textureFile = NSResources.SharedListing.firstKeyForObject(fullPath);
             // Every glyph is registered in the sprite frame cache under its GetFrameName name,
             // which is the name GetFrame looks up later.
             foreach (tCCFontDefHashElement currentFontDef in config.fontDefDictionary_.Values)
