@@ -1470,14 +1470,11 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 				// move into world space through the world camera, subtract the bee's position,
 				// rotate into the bee's local "up from planet" frame, then scale.
 				touchPos -= this.worldCamera.NativeResolution / 2;
-				float v = touchPos.y;
-				float v1 = 1f;
-				float v2 = 2 * tk2dCameraSetupForCc2d.BottomEdge;
 				CGSize viewSize = CCDirector.sharedDirector().winSize();
 				
 				// y is scaled by 1 + 2·BottomEdge/height, so with BottomEdge 0 the value is
 				// unchanged.
-				touchPos.y = v * (v1 + v2 / viewSize.height);
+				touchPos.y *= 1f + 2 * tk2dCameraSetupForCc2d.BottomEdge / viewSize.height;
 
 				touchPos = this.worldCamera.transform.TransformPoint(touchPos);
 
@@ -1508,12 +1505,9 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 			{
 				UnityEngine.Vector2 touchPos = touch.locationInView(touch.view);
 				touchPos -= this.worldCamera.NativeResolution / 2;
-				float v = touchPos.y;
-				float v1 = 1f;
-				float v2 = 2 * tk2dCameraSetupForCc2d.BottomEdge;
 				CGSize viewSize = CCDirector.sharedDirector().winSize();
 				
-				touchPos.y = v * (v1 + v2 / viewSize.height);
+				touchPos.y *= 1f + 2 * tk2dCameraSetupForCc2d.BottomEdge / viewSize.height;
 
 				touchPos = this.worldCamera.transform.TransformPoint(touchPos);
 				touchPos = Cocos2D.CGPointExtension.ccpSub(touchPos, this.beeLeader.transform.position);

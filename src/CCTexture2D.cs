@@ -152,7 +152,6 @@ private void initWithString (String String, CGSize dimensions, CCTextAlignment h
 	uint POTWide_ = (uint)ccUtils.ccNextPOT((ulong)dimensions.width);
 	uint POTHigh_ = (uint)ccUtils.ccNextPOT((ulong)dimensions.height);
 
-	Texture2D tNULL = null;
 	Rect drawArea;
 	// For middle and bottom alignment, the text's real height is measured first, so the draw area
 	// can be placed at the bottom or centred vertically.
@@ -178,7 +177,7 @@ private void initWithString (String String, CGSize dimensions, CCTextAlignment h
 
 
 	String.drawInRect(drawArea, uifont, linebreaks[(int)lineBreakMode], alignments[(int)hAlignment]);
-	this.initWithData(string.Empty, tNULL, CCTexture2DPixelFormat.A8, POTWide_, POTHigh_, dimensions);
+	this.initWithData(string.Empty, null, CCTexture2DPixelFormat.A8, POTWide_, POTHigh_, dimensions);
 }
 
 private void initWithString(string String, string name, float size)

@@ -457,8 +457,7 @@ public class GameKitHelper : NSObject, GKAchievementViewControllerDelegate, GKGa
 		object dataScores = NSKeyedUnarchiver.unarchiveObjectWithFile(scoresPath);
 		// A missing or unreadable archive starts an empty cache rather than failing.
 		if (dataScores is NSDictionary) {
-			NSDictionary temp = (NSDictionary)dataScores;
-			cachedScores = temp;
+			cachedScores = (NSDictionary)dataScores;
 		} else {
 			cachedScores = new NSDictionary();
 		}
@@ -466,8 +465,7 @@ public class GameKitHelper : NSObject, GKAchievementViewControllerDelegate, GKGa
 		string achievementsPath = cachedAchievementsFilePath();
 		object dataAchievements = NSKeyedUnarchiver.unarchiveObjectWithFile(achievementsPath);
 		if (dataAchievements is NSDictionary) {
-			NSDictionary temp = (NSDictionary)dataAchievements;
-			cachedAchievements = temp;
+			cachedAchievements = (NSDictionary)dataAchievements;
 		} else {
 			cachedAchievements = new NSDictionary();
 		}

@@ -393,10 +393,9 @@ public class GroundEnemy : BLGameObject, GameObjectProtocol, EnemyProtocol
 			targetPosition = targetPosition + projectile_.TargetLeadTime * target.GetLinearVelocity();
 		}
 
-		Vector2 rotatedOffset = projectile_.TargetOffset;
 		// TargetOffset is rotated by the target's angle from the origin less 90 degrees, so it
 		// turns with the target's direction from the world origin.
-		Vector2 targetOffset = MathUtils.rotateVec2AroundPivotByAngle(rotatedOffset, Vector2.zero, MathUtils.angleRadsAtXY(targetPosition.x, targetPosition.y) - (float)(Math.PI / 2.0));
+		Vector2 targetOffset = MathUtils.rotateVec2AroundPivotByAngle(projectile_.TargetOffset, Vector2.zero, MathUtils.angleRadsAtXY(targetPosition.x, targetPosition.y) - (float)(Math.PI / 2.0));
 		targetPosition = targetPosition + targetOffset;
 
 		Vector2 directionVector = targetPosition - projectile.PhysicsSprite.body.GetPosition();

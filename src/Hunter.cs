@@ -680,12 +680,7 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
 
         
         // Apply our velocity changes
-        CGPoint force = acceleration;
-        
-        var yForce = UnityEngine.Vector2.zero;
-        yForce.Set(force.x, force.y);
-        
-        physicsSprite_.body.ApplyForce(yForce, physicsSprite_.body.GetWorldCenter());
+        physicsSprite_.body.ApplyForce(acceleration, physicsSprite_.body.GetWorldCenter());
         
         // To simulate thrust, we use torque (deltaTheta) to rotate the ship to face the direction it is going to travel (either normalise movement, or target, depending on current state)
         float destRotationRadians;
@@ -695,13 +690,13 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
         // A force weaker than min_rotation_force (compared squared) gives no stable heading. The
         // hunter then faces along the local horizontal, world right or left depending on
         // facingRight, instead of spinning toward a noisy angle.
-        if(yForce.SqrMagnitude() < minRotationForceSquared)
+        if(acceleration.SqrMagnitude() < minRotationForceSquared)
         {
             destRotationRadians =  facingRight ? tempRightRotationRadians : tempRightRotationRadians + 3.1415927f;
         }
         else
         {
-            destRotationRadians = Mathf.Atan2(yForce.y, yForce.x);
+            destRotationRadians = Mathf.Atan2(acceleration.y, acceleration.x);
         }
         
         float torque = PhysicsSystemUtils.torqueToRotateBodyToAngle(physicsSprite_.body, destRotationRadians, rotationTorque);

@@ -16,8 +16,7 @@ namespace Cocos2D
 		}
 		private static CCAnimation Instantiate()
 		{
-			var kh_temp = new CCAnimation();
-			return kh_temp;
+			return new CCAnimation();
 		}
 		
 		#region Properties
@@ -77,9 +76,9 @@ namespace Cocos2D
 		#region Constructors
 		public static CCAnimation ccAnimation()
 		{
-			CCAnimation kh_temp = Instantiate();
-			kh_temp.initWithSpriteFrames(null);
-			return kh_temp;
+			CCAnimation animation = Instantiate();
+			animation.initWithSpriteFrames(null);
+			return animation;
 		}
 		
 		/** Creates an animation with a given time between frames, and a whole bunch of frames.
@@ -89,9 +88,9 @@ namespace Cocos2D
 		 */
 		public static CCAnimation animationWithSpriteFrames(NSArray frames)
 		{
-			CCAnimation kh_temp = Instantiate();
-			kh_temp.initWithSpriteFrames(frames);
-			return kh_temp;
+			CCAnimation animation = Instantiate();
+			animation.initWithSpriteFrames(frames);
+			return animation;
 		}
 		
 		/** Creates an animation with a given time between frames, and a whole bunch of frames.
@@ -102,9 +101,9 @@ namespace Cocos2D
 		 */
 		public static CCAnimation animationWithSpriteFrames(NSArray frames, float delay)
 		{
-			CCAnimation kh_temp = Instantiate();
-			kh_temp.initWithSpriteFrames(frames, delay);
-			return kh_temp;
+			CCAnimation animation = Instantiate();
+			animation.initWithSpriteFrames(frames, delay);
+			return animation;
 		}
 		
 		/** Initializes an animation with an array of CCAnimationFrame
@@ -112,9 +111,9 @@ namespace Cocos2D
 		 */
 		public static CCAnimation animationWithAnimationFrames(NSArray arrayOfAnimationFrames, float delayPerUnit, uint loops)
 		{
-			CCAnimation kh_temp = Instantiate();
-			kh_temp.initWithAnimationFrames(arrayOfAnimationFrames, delayPerUnit, loops);
-			return kh_temp;
+			CCAnimation animation = Instantiate();
+			animation.initWithAnimationFrames(arrayOfAnimationFrames, delayPerUnit, loops);
+			return animation;
 		}
 		
 		#endregion

@@ -85,9 +85,7 @@ namespace Cocos2D
 	/// </summary>
 	public override Vector2 convertToGL(Vector2 uiPoint)
 	{
-		float newY = uiPoint.y;
-
-		return CGPointExtension.ccp(uiPoint.x, newY);
+		return CGPointExtension.ccp(uiPoint.x, uiPoint.y);
 	}
 
 	private Vector2 convertTouchToGL(UITouch touch)

@@ -81,8 +81,7 @@ namespace Cocos2D
 			{
 				if (value != fntFile_)
 				{
-					CCBMFontConfiguration newConf = FNTConfigCache.FNTConfigLoadFile(value);
-					configuration_ = newConf;
+					configuration_ = FNTConfigCache.FNTConfigLoadFile(value);
 					fntFile_ = value;
 					texture = CCTextureCache.sharedTextureCache().addImage(configuration_.atlasName);
 					updateLabel();
@@ -114,8 +113,7 @@ namespace Cocos2D
 			CCTexture2D curTexture = null;
 			if (fntFile != null)
 			{
-				CCBMFontConfiguration newConf = FNTConfigCache.FNTConfigLoadFile(fntFile);
-				configuration_ = newConf;
+				configuration_ = FNTConfigCache.FNTConfigLoadFile(fntFile);
 				
 				fntFile_ = fntFile;
 				curTexture = CCTextureCache.sharedTextureCache().addImage(configuration_.atlasName);
