@@ -87,7 +87,7 @@ public class BLAnimation : BLGameObject
         sprite_.scaleY = initBasic.scaleY;
         
         // The batch is chosen by texture, so the sprite must already exist; 3 is the sprite layer.
-        CCSpriteBatchNode  batchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(sprite_.texture, 3);
+        CCSpriteBatchNode  batchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(sprite_.texture, SpriteLayer.GameWorld_Foreground);
         batchNode.addChild(sprite_);
         
         

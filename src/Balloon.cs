@@ -210,10 +210,10 @@ public class Balloon : BLGameObject {
 			CCTexture2D ropeTexture = CCTextureCache.sharedTextureCache().addImage(ropeTextureName);
 			// The rope reuses a batch node already on sprite layer 3 for this texture and only
 			// makes and attaches a new one when none exists.
-			ropeSpriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(ropeTexture, 3);
+			ropeSpriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(ropeTexture, SpriteLayer.GameWorld_Foreground);
 			if (ropeSpriteBatchNode == null) {
 				ropeSpriteBatchNode = CCSpriteBatchNode.batchNodeWithTexture(ropeTexture);
-				CCNode spriteLayerNode = Level.currentLevel().getSpriteLayerNode(3);
+				CCNode spriteLayerNode = Level.currentLevel().getSpriteLayerNode(SpriteLayer.GameWorld_Foreground);
 				spriteLayerNode.addChild(ropeSpriteBatchNode);
 			}
 		}
@@ -415,7 +415,7 @@ public class Balloon : BLGameObject {
 		
 		// The balloon's texture was copied from the basket, so this lookup finds the batch node
 		// that holds the basket, balloon, rock and wire sprites.
-		CCSpriteBatchNode spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSpriteBalloon_.texture, 3);
+		CCSpriteBatchNode spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSpriteBalloon_.texture, SpriteLayer.GameWorld_Foreground);
 
 		if (!usesRope_) {
 			spriteBatchNode.addChild(physicsSpriteWire_);

@@ -201,7 +201,7 @@ public class Cart : BLGameObject {
 		
 		// The batch node is chosen by the deck texture. The wheel frames are assumed to come from
 		// the same texture.
-		CCSpriteBatchNode spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSpriteDeck_.texture, 3);
+		CCSpriteBatchNode spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSpriteDeck_.texture, SpriteLayer.GameWorld_Foreground);
 		bool wheelsOnTop = NSValueExtensions.boolValue(wheelsObjectData.objectForKey("on_top"));
 		// Batch children draw in insertion order. Adding the wheels last draws them over the deck.
 		if(wheelsOnTop == true) {

@@ -147,7 +147,7 @@ public class Dynamic : BLGameObject {
         
         // Adds the sprite to the batch node on layer 3 that matches its texture. The sprite's
         // texture must be that node's texture.
-        CCSpriteBatchNode levelBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+        CCSpriteBatchNode levelBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         levelBatchNode.addChild(physicsSprite_);
     }
     
@@ -184,7 +184,7 @@ public class Dynamic : BLGameObject {
 
         physicsSprite_.synchronise();
         
-        CCSpriteBatchNode levelBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+        CCSpriteBatchNode levelBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         levelBatchNode.addChild(physicsSprite_);
     }
 }

@@ -368,7 +368,7 @@ public class Flower : BLGameObject, GameObjectProtocol, FlowerProtocol {
 		
 		physicsSprite_.synchronise();
 		
-		CCSpriteBatchNode flowerSpritebatch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+		CCSpriteBatchNode flowerSpritebatch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
 		if(flowerSpritebatch == null){
 			ccMacros.CCLOGWARN("Flower foreground spritebatchnode not found for flower type " + type_ + "!");
 		}else{

@@ -337,7 +337,7 @@ public class GroundEnemy : BLGameObject, GameObjectProtocol, EnemyProtocol
 			BeeLeaderGameLayer.currentGameLayer().autoStopController.addBody(body);
 		}
 
-		CCSpriteBatchNode containerSpriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+		CCSpriteBatchNode containerSpriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
 		containerSpriteBatchNode.addChild(physicsSprite_);
 	}
 	

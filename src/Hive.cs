@@ -91,7 +91,7 @@ public class Hive : BLGameObject, GameMessagePositionProtocol
 		this.honey.anchorPoint = CGPointExtension.ccp(0, 0);
 		this.bg.addChild(this.honey);
 		
-		CCSpriteBatchNode containerSpriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(fg.texture, 3);
+		CCSpriteBatchNode containerSpriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(fg.texture, SpriteLayer.GameWorld_Foreground);
 		if (containerSpriteBatchNode == null) {
 			ccMacros.CCLOGWARN(String.Format("Hive foreground spritebatchnode not found type {0}!", type_));
 		} else {

@@ -471,7 +471,7 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
         // before it is added to batch layer 3.
         physicsSprite_.synchronise();
 
-        CCSpriteBatchNode spriteBatch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+        CCSpriteBatchNode spriteBatch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         spriteBatch.addChild(physicsSprite_);
 
     }
@@ -545,7 +545,7 @@ public class Pickup : BLGameObject, GameObjectProtocol, DestructableProtocol, Pi
         
         physicsSprite_.synchronise();
 
-        CCSpriteBatchNode spriteBatch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+        CCSpriteBatchNode spriteBatch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         spriteBatch.addChild(physicsSprite_);
     }
 

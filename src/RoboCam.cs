@@ -439,7 +439,7 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
         physicsSprite_.synchronise();
 
         // Add child to sprite batch node
-        var spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+        var spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         spriteBatchNode.addChild(physicsSprite_);
 
         ccMacros.CCLOG(String.Format("RoboCam type {0} created at {1},{2}", type_, initBasic.position.x, initBasic.position.y));

@@ -383,7 +383,7 @@ public class Rooster : BLGameObject, GameObjectProtocol, EnemyProtocol
 		}
 		
 		// Add to scene.
-		CCSpriteBatchNode spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+		CCSpriteBatchNode spriteBatchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
 		spriteBatchNode.addChild(physicsSprite_);
 
 		ccMacros.CCLOG("Rooster type %i created at %.2f,%.2f", type_, initBasic.position.x, initBasic.position.y);

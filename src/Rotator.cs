@@ -255,7 +255,7 @@ public class Rotator: BLGameObject
 
 		// Layer 3 of the level batch nodes holds the rotators; the batch is chosen by texture, so
 		// every child sprite must come from the same atlas.
-		CCSpriteBatchNode batch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+		CCSpriteBatchNode batch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         batch.addChild(physicsSprite_);
 
 		ccMacros.CCLOG(string.Format("Rotator type {0} created at {1},{2}", type_, initBasic.position.x, initBasic.position.y));
@@ -371,7 +371,7 @@ public class Rotator: BLGameObject
 		
 		physicsSprite_.synchronise();
 
-		CCSpriteBatchNode batch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+		CCSpriteBatchNode batch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         batch.addChild(physicsSprite_);
 
 		ccMacros.CCLOG(string.Format("Rotator type {0} created at {1},{2}", type_, initBasic.position.x, initBasic.position.y));
@@ -421,7 +421,7 @@ public class Rotator: BLGameObject
 		
 		physicsSprite_.synchronise();
 			
-		CCSpriteBatchNode batch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, 3);
+		CCSpriteBatchNode batch = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
 		batch.addChild(physicsSprite_);
 
 		ccMacros.CCLOG(string.Format("Rotator type {0} created at {1},{2}", type_, initBasic.position.x, initBasic.position.y));

@@ -344,7 +344,7 @@ public class SteamCloud : BLGameObject, GameObjectProtocol, EnemyProtocol
         CCSpriteBatchNode batchParent = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(this.physicsSprite_.texture, 2);
         if (batchParent == null)
         {
-            batchParent = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(this.physicsSprite_.texture, 3);
+            batchParent = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(this.physicsSprite_.texture, SpriteLayer.GameWorld_Foreground);
         }
         batchParent.addChild(this.physicsSprite_);
     }

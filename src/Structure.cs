@@ -264,11 +264,11 @@ public class Structure : BLGameObject, GameObjectProtocol, StructureProtocol
 
         string textureName = string.Format("{0}.png", ropeImageName);
         CCTexture2D ropeTexture = CCTextureCache.sharedTextureCache().addImage(textureName);
-        CCSpriteBatchNode batchParent = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(ropeTexture, 3);
+        CCSpriteBatchNode batchParent = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(ropeTexture, SpriteLayer.GameWorld_Foreground);
         if (batchParent == null)
         {
             batchParent = CCSpriteBatchNode.batchNodeWithTexture(ropeTexture);
-            var spriteLayerNode = Level.currentLevel().getSpriteLayerNode(3);
+            var spriteLayerNode = Level.currentLevel().getSpriteLayerNode(SpriteLayer.GameWorld_Foreground);
             spriteLayerNode.addChild(batchParent);
         }
 

@@ -209,7 +209,7 @@ public class Wheel : BLGameObject
 	   // Layer 3 is the sprite layer for wheels, and batching requires the sprite to use the batch
 	   // node's texture.
 	   CCSpriteBatchNode batchNode = Level.currentLevel().getSpriteBatchNodeForTextureSpriteLayer(physicsSprite_.texture,
-		  3);
+		  SpriteLayer.GameWorld_Foreground);
 	   batchNode.addChild(physicsSprite_);
 	
 	   ccMacros.CCLOG(string.Format("Wheel type {0} created at {1},{2}", type_, initBasic.position.x, initBasic.position.y));
