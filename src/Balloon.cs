@@ -256,7 +256,7 @@ public class Balloon : BLGameObject {
 		physicsSpriteBalloon_.body = balloonBody;
 		
 		NSArray balloonFixtures = (NSArray)balloonObjectData.objectForKey("fixtures");
-		PhysicsUtils.parseFixturesForBody(balloonBody, balloonFixtures, null, initPhysicsBalloon.density, initPhysicsBalloon.friction, initPhysicsBalloon.restitution, 0, 1, 32531);
+		PhysicsUtils.parseFixturesForBody(balloonBody, balloonFixtures, null, initPhysicsBalloon.density, initPhysicsBalloon.friction, initPhysicsBalloon.restitution, 0, 1, (ushort)ContactMaskBits.CMB_LEVEL);
 
 		// add the body for the basket
 		b2BodyDef basketDef = b2BodyDef.Allocate();
@@ -273,7 +273,7 @@ public class Balloon : BLGameObject {
 		physicsSpriteBasket_.body = basketBody;
 		
 		NSArray basketFixtures = (NSArray)basketObjectData.objectForKey("fixtures");
-		PhysicsUtils.parseFixturesForBody(basketBody, basketFixtures, null, initPhysicsBasket.density, initPhysicsBasket.friction, initPhysicsBasket.restitution, 0, 1, 32531);
+		PhysicsUtils.parseFixturesForBody(basketBody, basketFixtures, null, initPhysicsBasket.density, initPhysicsBasket.friction, initPhysicsBasket.restitution, 0, 1, (ushort)ContactMaskBits.CMB_LEVEL);
 		// Sensor fixtures on the basket get the hide sensor's binding as user data, so contacts
 		// with them are handled as that sensor, not as the basket.
 		b2Fixture fixture = basketBody.GetFixtureList();
@@ -299,7 +299,7 @@ public class Balloon : BLGameObject {
 		physicsSpriteRock_.body = rockBody;
 		
 		NSArray rockFixtures = (NSArray)rockObjectData.objectForKey("fixtures");
-		PhysicsUtils.parseFixturesForBody(rockBody, rockFixtures, null, initPhysicsRock.density, initPhysicsRock.friction, initPhysicsRock.restitution, 0, 1, 32531);
+		PhysicsUtils.parseFixturesForBody(rockBody, rockFixtures, null, initPhysicsRock.density, initPhysicsRock.friction, initPhysicsRock.restitution, 0, 1, (ushort)ContactMaskBits.CMB_LEVEL);
 		
 		// add the body for the wire
 		b2Body wireBody = null;
@@ -341,7 +341,7 @@ public class Balloon : BLGameObject {
 			physicsSpriteWire_.body = wireBody;
 			
 			NSArray wireFixtures = (NSArray)wireObjectData.objectForKey("fixtures");
-			PhysicsUtils.parseFixturesForBody(wireBody, wireFixtures, null, fixtureScale, fixtureWidth, initPhysicsWire.density, initPhysicsWire.friction, initPhysicsWire.restitution, 0, 1, 32531);
+			PhysicsUtils.parseFixturesForBody(wireBody, wireFixtures, null, fixtureScale, fixtureWidth, initPhysicsWire.density, initPhysicsWire.friction, initPhysicsWire.restitution, 0, 1, (ushort)ContactMaskBits.CMB_LEVEL);
 			wireBody.SetMassData(massData);
 		}
 		

@@ -142,7 +142,7 @@ public class Cart : BLGameObject {
 		// The deck and both wheels share the same filter arguments. Deck-wheel contact is stopped
 		// by the joints themselves, since a Box2D joint disables collision between its two bodies
 		// by default.
-		PhysicsUtils.parseFixturesForBody(cartBody, cartFixtures, null, initPhysicsDeck.density, initPhysicsDeck.friction, initPhysicsDeck.restitution, (short)(0), (ushort)(1), (ushort)(32531));
+		PhysicsUtils.parseFixturesForBody(cartBody, cartFixtures, null, initPhysicsDeck.density, initPhysicsDeck.friction, initPhysicsDeck.restitution, (short)(0), (ushort)(1), (ushort)ContactMaskBits.CMB_LEVEL);
 		Vector2 frontWheelPosition = new Vector2(PhysicsSystem.PIXELS_TO_PHYSICS(frontWheelDelta.x), PhysicsSystem.PIXELS_TO_PHYSICS(frontWheelDelta.y));
 		// GetWorldPoint applies the deck's position and angle. A rotated cart therefore places its
 		// wheels along the rotated deck, not along the world axes.
@@ -169,9 +169,9 @@ public class Cart : BLGameObject {
 		
 		NSArray wheelFixtures = (NSArray)wheelsObjectData.objectForKey("fixtures");
 		// FRONT WHEEL FIXTURE
-		PhysicsUtils.parseFixturesForBody(wheel1Body, wheelFixtures, null, initPhysicsWheel.density, initPhysicsWheel.friction, initPhysicsWheel.restitution, (short)(0), (ushort)(1), (ushort)(32531));
+		PhysicsUtils.parseFixturesForBody(wheel1Body, wheelFixtures, null, initPhysicsWheel.density, initPhysicsWheel.friction, initPhysicsWheel.restitution, (short)(0), (ushort)(1), (ushort)ContactMaskBits.CMB_LEVEL);
 		// REAR WHEEL FIXTURE
-		PhysicsUtils.parseFixturesForBody(wheel2Body, wheelFixtures, null, initPhysicsWheel.density, initPhysicsWheel.friction, initPhysicsWheel.restitution, (short)(0), (ushort)(1), (ushort)(32531));
+		PhysicsUtils.parseFixturesForBody(wheel2Body, wheelFixtures, null, initPhysicsWheel.density, initPhysicsWheel.friction, initPhysicsWheel.restitution, (short)(0), (ushort)(1), (ushort)ContactMaskBits.CMB_LEVEL);
 		
 		// One joint def serves both wheels. Initialize resets the bodies and anchors but keeps the
 		// motor settings, so both wheels get the same torque and speed.

@@ -252,7 +252,7 @@ public class Crane : BLGameObject
 			                              initPhysicsHolder.restitution,
 			                              0,
 			                              1,
-			                              32531);
+			                              (ushort)ContactMaskBits.CMB_LEVEL);
 		
 		var hookBodyDef = b2BodyDef.Allocate();
 		hookBodyDef.type = b2BodyType.b2_dynamicBody;
@@ -273,7 +273,7 @@ public class Crane : BLGameObject
 			                              initPhysicsHook.restitution,
 			                              0,
 			                              1,
-			                              32531);
+			                              (ushort)ContactMaskBits.CMB_LEVEL);
 		
 		// scales tex coords -> logic size
 		CGSize platformSize = CGGeometry.CGSizeFromString((string)platformObjectData.objectForKey("size"));
@@ -332,7 +332,7 @@ public class Crane : BLGameObject
 			                              initPhysicsPlatform.restitution,
 			                              0,
 			                              1,
-			                              32531);
+			                              (ushort)ContactMaskBits.CMB_LEVEL);
 		
 		// === wire ===
 		Vector2	wireStartPoint = new Vector2(0.5f*(holderPoint.x + hookPoint.x),
@@ -375,7 +375,7 @@ public class Crane : BLGameObject
 			                              initPhysicsWire.restitution,
 			                              0,
 			                              1,
-			                              32531);
+			                              (ushort)ContactMaskBits.CMB_LEVEL);
 		wireBody.SetMassData(massData);
 		
 		

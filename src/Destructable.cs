@@ -227,7 +227,7 @@ public class Destructable : BLGameObject, GameObjectProtocol, DestructableProtoc
 				initPhysics.restitution,
 				6,
 				1024,
-				32531);
+				(ushort)ContactMaskBits.CMB_LEVEL);
 		}
 		
 		// Static bodies are kept out of gravity and sync because they never move.
@@ -288,7 +288,7 @@ public class Destructable : BLGameObject, GameObjectProtocol, DestructableProtoc
 				                              initPhysics.restitution,
 				                              6,
 				                              1024,
-				                              32531);
+				                              (ushort)ContactMaskBits.CMB_LEVEL);
 		}
 		
 		if (usesGravity_) {

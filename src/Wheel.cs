@@ -172,7 +172,7 @@ public class Wheel : BLGameObject
 		  angleModifier.SetIdentity();
 		  angleModifier.q.Set(-ccMacros.CC_DEGREES_TO_RADIANS(p * (360f / wheelObjectSegmentCount)));
 		  PhysicsUtils.parseFixturesForBody(wheelObjectBody, wheelObjectFixtures, angleModifier, initBasic.scaleX, initBasic.scaleY,
-					 initPhysicsWheel.density, initPhysicsWheel.friction, initPhysicsWheel.restitution, 0, 4096, 32531);
+					 initPhysicsWheel.density, initPhysicsWheel.friction, initPhysicsWheel.restitution, 0, 4096, (ushort)ContactMaskBits.CMB_LEVEL);
 	   }
       
 		// change display sensors
