@@ -824,7 +824,7 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 		this.worldCamera.nativeResolutionHeight = templateTk2dCamera.nativeResolutionHeight;
 		this.worldCamera.CameraSettings.orthographicOrigin = tk2dCameraSettings.OrthographicOrigin.Center;
 		this.worldCamera.camera.clearFlags = UnityEngine.CameraClearFlags.Nothing;
-		this.worldCamera.camera.cullingMask = (1 << 8); // 8
+		this.worldCamera.camera.cullingMask = 1 << (int) BeeLeaderLayer.Game;
 		this.worldCamera.camera.depth = 1;
 
 		// The top limit keeps a fully zoomed-out half screen (1/zoomMin × half height) below the

@@ -1071,18 +1071,18 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 		// offered, and 0–3 and 4–5 only with an accelerometer or touch.
 		if (ApplicationPreferences.HasAccelerometer) 
 		{
-			gameControlTypes.addObject(0);
-			gameControlTypes.addObject(1);
-			gameControlTypes.addObject(2);
-			gameControlTypes.addObject(3);
+			gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_TILT_HORIZONTAL);
+			gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_TILT_SITTING);
+			gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_TILT_VERTICAL);
+			gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_TILT_LAYING);
 		}
 		if (ApplicationPreferences.HasTouch) 
 		{
-			gameControlTypes.addObject(4);
-			gameControlTypes.addObject(5);
+			gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_JOYSTICK_LEFT);
+			gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_JOYSTICK_RIGHT);
 		}
-		gameControlTypes.addObject(6);
-		gameControlTypes.addObject(7);
+		gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_JOYSTICK_RELATIVE);
+		gameControlTypes.addObject(ApplicationPreferences.PREF_GAME_CONTROLS_TOUCH);
 		gameControlsSprite = CCSprite.node();
 		gameControlsSelectedSprite = CCSprite.node();
 		// These holders take the batch node's texture, since children of a sprite batch node must
@@ -1107,28 +1107,28 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 		foreach (var gameControl in allGameControls) 
 		{
 			switch (gameControl) {
-				case 0:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_TILT_HORIZONTAL:
 					addMenuItem(gameControl, "controls_tilt_horizontal", gameControlsSprite, gameControlsSelectedSprite);
 					break;
-				case 1:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_TILT_SITTING:
 					addMenuItem(gameControl, "controls_tilt_normal", gameControlsSprite, gameControlsSelectedSprite);
 					break;
-				case 2:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_TILT_VERTICAL:
 					addMenuItem(gameControl, "controls_tilt_vertical", gameControlsSprite, gameControlsSelectedSprite);
 					break;
-				case 3:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_TILT_LAYING:
 					addMenuItem(gameControl, "controls_tilt_upsidedown", gameControlsSprite, gameControlsSelectedSprite);
 					break;
-				case 4:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_JOYSTICK_LEFT:
 					addMenuItem(gameControl, "controls_joystick_left", gameControlsSprite, gameControlsSelectedSprite);
 					break;
-				case 5:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_JOYSTICK_RIGHT:
 					addMenuItem(gameControl, "controls_joystick_right", gameControlsSprite, gameControlsSelectedSprite);
 					break;
-				case 6:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_JOYSTICK_RELATIVE:
 					addMenuItem(gameControl, "controls_joystick_relative", gameControlsSprite, gameControlsSelectedSprite);
 					break;
-				case 7:
+				case ApplicationPreferences.PREF_GAME_CONTROLS_TOUCH:
 					addMenuItem(gameControl, "controls_touch", gameControlsSprite, gameControlsSelectedSprite);
 					break;
 			}

@@ -52,7 +52,7 @@ public class CCRibbonFadeSegment: NSBehaviour {
 		
 		transform.parent = ribbon.transform.parent;
 		
-		gameObject.layer = 8;
+		gameObject.layer = (int) BeeLeaderLayer.Game;
 		
 		initRenderer(ribbon.texture);
 		initMesh();
