@@ -190,7 +190,7 @@ public class Cloud : BLGameObject, GameObjectProtocol, EnemyProtocol {
 		// Types 213–215 get their own binding type and collision filter (group -3, category 32) in
 		// place of group -2 and category 64. Both filters collide only with category 2.
 		if(type_ == 213 || type_ == 214 || type_ == 215) {
-			physicsSprite_.physicsSystemBinding.type = 3;
+			physicsSprite_.physicsSystemBinding.type = PhysicsSystemBindingType.HideSensor;
 		}
 		else {
 			physicsSprite_.physicsSystemBinding.type = 8;

@@ -81,11 +81,11 @@ public class GameContactListener : PhysicsSystemContactListener
                   enemyVisionContactList.Add((EnemyProtocol)sensorBinding.gameObject);
                   hasEnemyVisionContacts = true;
                   break;
-               case 3:
+               case PhysicsSystemBindingType.HideSensor:
                   // hide sensor will auto include this sensor so no need to add it here
                   gameLayer_.hideSensor.activate();
                   break;
-               case 2:
+               case PhysicsSystemBindingType.HiveSensor:
                   gameLayer_.hiveSensor.activate();
                   break;
                default:
@@ -118,7 +118,7 @@ public class GameContactListener : PhysicsSystemContactListener
                         hasPickupContacts = true;
                      }
                      break;
-                  case 12:
+                  case PhysicsSystemBindingType.Projectile:
                      Projectile projectile = (Projectile)binding.gameObject;
                      if (projectile.canHit)
                      {
@@ -166,7 +166,7 @@ public class GameContactListener : PhysicsSystemContactListener
             // test for projectiles that can hit other objects
             // projectile hits step this projectiles contact method for each
             // contact it needs to handle for team iFF & physics behaviour
-            if (fixture_a.GetFilterData().categoryBits == 8192 &&
+            if (fixture_a.GetFilterData().categoryBits == (ushort)ContactCategoryBits.CCB_PROJECTILE &&
                 !fixture_b.IsSensor())
             {
                PhysicsSystemBinding binding = (PhysicsSystemBinding)fixture_a.GetBody().GetUserData();
@@ -180,7 +180,7 @@ public class GameContactListener : PhysicsSystemContactListener
                }
             }
 
-            if (fixture_b.GetFilterData().categoryBits == 8192 &&
+            if (fixture_b.GetFilterData().categoryBits == (ushort)ContactCategoryBits.CCB_PROJECTILE &&
                 !fixture_a.IsSensor())
             {
                PhysicsSystemBinding binding = (PhysicsSystemBinding)fixture_b.GetBody().GetUserData();
@@ -232,11 +232,11 @@ public class GameContactListener : PhysicsSystemContactListener
                      enemyVisionContactList.Remove((EnemyProtocol)binding.gameObject);
                      hasEnemyVisionContacts = enemyVisionContactList.Count > 0;
                      break;
-                  case 3:
+                  case PhysicsSystemBindingType.HideSensor:
                      // hide sensor will auto remove this sensor so no need to remove it here
                      gameLayer_.hideSensor.deactivate();
                      break;
-                  case 2:
+                  case PhysicsSystemBindingType.HiveSensor:
                      // At night the hive sensor is left active when the player leaves it.
                      if (gameLayer_.level.TimeState == TimeState.Night)
                      {
@@ -313,7 +313,7 @@ public class GameContactListener : PhysicsSystemContactListener
          // Binding types 7 and 10 are treated as destructable, and only those that can currently
          // be damaged are counted.
          if (binding_a.type == 7 ||
-             binding_a.type == 10) {
+             binding_a.type == PhysicsSystemBindingType.GameObject) {
             destructable_a = (DestructableProtocol)binding_a.gameObject;
             if (!destructable_a.CanBeDamaged) {
                destructable_a = null;
@@ -323,7 +323,7 @@ public class GameContactListener : PhysicsSystemContactListener
 
       if (binding_b != null) {
          if (binding_b.type == 7 ||
-             binding_b.type == 10) {
+             binding_b.type == PhysicsSystemBindingType.GameObject) {
             destructable_b = (DestructableProtocol)binding_b.gameObject;
             if (!destructable_b.CanBeDamaged) {
                destructable_b = null;
