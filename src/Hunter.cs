@@ -477,7 +477,7 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
                 // turn, so Offset's own direction is not used.
                 float offsetAmount = MathUtils.MBRANDOM_0_1() * projectile_.Offset.ccpLength();
                 offset = projectile_.Offset.ccpNormalize() * offsetAmount;
-                offset = offset.ccpRotateByAngle(ApplicationServices.CGGeometry.CGPointZero, MathUtils.MBRANDOM_0_1() * 6.2831855f);
+                offset = offset.ccpRotateByAngle(ApplicationServices.CGGeometry.CGPointZero, MathUtils.MBRANDOM_0_1() * MathUtils.TWO_PI);
             }
             // The offset needs to rotate with the sprite, do this based on turret or body
             else if(turretSprite_ != null)
@@ -520,7 +520,7 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
         // TargetOffset is given in the player's local frame. Rotating it by the radial angle minus
         // pi/2 makes its y axis point away from the world centre.
         CGPoint worldRotated = MathUtils.rotateVec2AroundPivotByAngle(targetOffset, UnityEngine.Vector2.zero,
-                                                            MathUtils.angleRadsAtXY(forecastPosition.x, forecastPosition.y) - 1.57079633f );
+                                                            MathUtils.angleRadsAtXY(forecastPosition.x, forecastPosition.y) - MathUtils.HALF_PI );
         
         
         forecastPosition += worldRotated;
@@ -686,13 +686,13 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
         float destRotationRadians;
         
         // Turns out that whenever we have 0 force, we don't want to turn around 360, call that world right.
-        var tempRightRotationRadians = angleRadsAtPoint - 1.57079633f;
+        var tempRightRotationRadians = angleRadsAtPoint - MathUtils.HALF_PI;
         // A force weaker than min_rotation_force (compared squared) gives no stable heading. The
         // hunter then faces along the local horizontal, world right or left depending on
         // facingRight, instead of spinning toward a noisy angle.
         if(acceleration.SqrMagnitude() < minRotationForceSquared)
         {
-            destRotationRadians =  facingRight ? tempRightRotationRadians : tempRightRotationRadians + 3.1415927f;
+            destRotationRadians =  facingRight ? tempRightRotationRadians : tempRightRotationRadians + MathUtils.PI;
         }
         else
         {

@@ -12,9 +12,9 @@ public static class MathUtils
 
 	public const float		PI = 3.14159265358979323846264338327950288f;
 
-	public const float  	TWO_PI = (2.0f * 3.14159265358979323846264338327950288f);
-	public const float  	HALF_PI = (0.5f * 3.14159265358979323846264338327950288f);
-	public const float		ONE_AND_A_HALF_PI = (1.5f * 3.14159265358979323846264338327950288f);
+	public const float  	TWO_PI = (2.0f * PI);
+	public const float  	HALF_PI = (0.5f * PI);
+	public const float		ONE_AND_A_HALF_PI = (1.5f * PI);
 
 	public const float 		FLT_EPSILON = 1e-05f;
 

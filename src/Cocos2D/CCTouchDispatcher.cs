@@ -78,7 +78,7 @@ namespace Cocos2D
 		/// <summary>
 		/// Indexed by phase (kCCTouch, 0..3); touchesWithEvent turns its flag into that index.
 		/// </summary>
-		[SerializeField] ccTouchHandlerHelperData[] handlerHelperData = new ccTouchHandlerHelperData[4];
+		[SerializeField] ccTouchHandlerHelperData[] handlerHelperData = new ccTouchHandlerHelperData[(int) kCCTouch.Max];
 
 		public static bool ReceiveInput = true;
 
@@ -228,10 +228,10 @@ namespace Cocos2D
 
 			locked = false;
 
-			handlerHelperData[0] = new ccTouchHandlerHelperData("ccTouchesBeganWithEvent", "ccTouchBeganWithEvent", ccTouchSelectorFlag.BeganBit);
-			handlerHelperData[1] = new ccTouchHandlerHelperData("ccTouchesMovedWithEvent", "ccTouchMovedWithEvent", ccTouchSelectorFlag.MovedBit);
-			handlerHelperData[2] = new ccTouchHandlerHelperData("ccTouchesEndedWithEvent", "ccTouchEndedWithEvent", ccTouchSelectorFlag.EndedBit);
-			handlerHelperData[3] = new ccTouchHandlerHelperData("ccTouchesCancelledWithEvent", "ccTouchCancelledWithEvent", ccTouchSelectorFlag.CancelledBit);
+			handlerHelperData[(int) kCCTouch.Began] = new ccTouchHandlerHelperData("ccTouchesBeganWithEvent", "ccTouchBeganWithEvent", ccTouchSelectorFlag.BeganBit);
+			handlerHelperData[(int) kCCTouch.Moved] = new ccTouchHandlerHelperData("ccTouchesMovedWithEvent", "ccTouchMovedWithEvent", ccTouchSelectorFlag.MovedBit);
+			handlerHelperData[(int) kCCTouch.Ended] = new ccTouchHandlerHelperData("ccTouchesEndedWithEvent", "ccTouchEndedWithEvent", ccTouchSelectorFlag.EndedBit);
+			handlerHelperData[(int) kCCTouch.Cancelled] = new ccTouchHandlerHelperData("ccTouchesCancelledWithEvent", "ccTouchCancelledWithEvent", ccTouchSelectorFlag.CancelledBit);
 		}
 
 	    

@@ -160,7 +160,7 @@ namespace ObjectAL {
 				// A timer is scheduled only when none is currently scheduled.
 				if(stepTimer == null) {
 					// Schedule stepTimer to step all actions
-					stepTimer = NSTimer.scheduledTimerWithTimeInterval(1.0f/30.0f, // step every 1/30th of second
+					stepTimer = NSTimer.scheduledTimerWithTimeInterval(ObjectALConfig.kActionStepInterval,
 						this,
 						step,
 						null,true);

@@ -22,7 +22,7 @@ namespace Box2D.Collision
 		{
 			m_type = b2Shape.Type.e_chain;
 			// Fixed skin thickness applied to every edge.
-			m_radius = 0.01f;
+			m_radius = b2Settings.b2_polygonRadius;
 			m_vertices = null;
 			m_count = 0;
 			m_hasPrevVertex = false;
