@@ -683,10 +683,10 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 			this.gradientBackground.endColor = this.level.SkyColourCurrentTop;
 		}
 
-		float playerPosAngle = Cocos2D.CGPointExtension.ccpLength(this.blCamera.position);
+		float cameraRadius = Cocos2D.CGPointExtension.ccpLength(this.blCamera.position);
 		// This is the camera's height through the sky band, clamped to 0..1. For example, with
 		// bottom 1000, range 2000 and camera radius 2000, the value is 0.5.
-		float percToUse = UnityEngine.Mathf.Max(0.0f, UnityEngine.Mathf.Min((playerPosAngle - this.gradientBackgroundBottom) / this.gradientBackgroundRange, 1.0f));
+		float percToUse = UnityEngine.Mathf.Max(0.0f, UnityEngine.Mathf.Min((cameraRadius - this.gradientBackgroundBottom) / this.gradientBackgroundRange, 1.0f));
 
 		this.gradientBackground.scale = this.blCamera.scale;
 		// The gradient slides down by up to half a screen as the camera climbs, from centred above
@@ -874,8 +874,8 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 				// A non-positive dot product means the look-ahead target lies on the far half of
 				// the planet from the player. The ground height is then sampled under the player
 				// instead of under the target.
-				float dotPlayerWorldAccel = playerPos.x * posTarget.x + playerPos.y * posTarget.y;
-				if (dotPlayerWorldAccel <= 0.0f)
+				float dotPlayerTarget = playerPos.x * posTarget.x + playerPos.y * posTarget.y;
+				if (dotPlayerTarget <= 0.0f)
 				{
 					// The level's local camera floor can only lower the bottom limit, never raise
 					// it above the global cameraBottom.
@@ -893,14 +893,13 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 		// and settles rather than snapping.
 		MathUtils.MB_APPLY_SPRING(ref newCameraPos, posTarget, ref this.cameraVelocity, 5.0f, 30, dt);
 
-		// Despite its name, this is the distance from the planet centre (the radius), not an
-		// angle. The camera is clamped between the bottom and top radii.
-		float playerPosAngle = Cocos2D.CGPointExtension.ccpLength(newCameraPos);
-		if (playerPosAngle < cameraBottomToUse)
+		// The camera's distance from the planet centre is clamped between the bottom and top radii.
+		float cameraRadius = Cocos2D.CGPointExtension.ccpLength(newCameraPos);
+		if (cameraRadius < cameraBottomToUse)
 		{
 			// A zero-length vector cannot be normalised, so a camera at the exact centre is placed
 			// straight up at the floor radius.
-			if (playerPosAngle <= 0.00001f)
+			if (cameraRadius <= 0.00001f)
 			{
 				newCameraPos = Cocos2D.CGPointExtension.ccp(0.0f, cameraBottomToUse);
 			}
@@ -909,11 +908,11 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 				newCameraPos = Cocos2D.CGPointExtension.ccpMult(Cocos2D.CGPointExtension.ccpNormalize(newCameraPos), cameraBottomToUse);
 			}
 			
-			playerPosAngle = cameraBottomToUse;
+			cameraRadius = cameraBottomToUse;
 		}
-		else if (playerPosAngle > this.cameraTop)
+		else if (cameraRadius > this.cameraTop)
 		{
-			playerPosAngle = this.cameraTop;
+			cameraRadius = this.cameraTop;
 			newCameraPos = Cocos2D.CGPointExtension.ccpMult(Cocos2D.CGPointExtension.ccpNormalize(newCameraPos), this.cameraTop);
 		}
 
@@ -923,7 +922,7 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
 
 		// Zoom falls linearly from max at the bottom height to min at the top height, clamped. On
 		// iPhone (1.0 to 0.5), halfway up the range gives 0.75.
-		this.cameraZoom = Cocos2D.CGPointExtension.clampf(this.cameraZoomMin, this.cameraZoomMax - (((playerPosAngle - this.cameraZoomBottomHeight) / this.cameraZoomHeightRange) * this.cameraZoomRange), this.cameraZoomMax);
+		this.cameraZoom = Cocos2D.CGPointExtension.clampf(this.cameraZoomMin, this.cameraZoomMax - (((cameraRadius - this.cameraZoomBottomHeight) / this.cameraZoomHeightRange) * this.cameraZoomRange), this.cameraZoomMax);
 		this.blCamera.setPosition(newCameraPos, this.cameraTangentAngle, this.cameraZoom);
 
 		// Update camera object
@@ -2025,12 +2024,12 @@ public class BeeLeaderGameLayer : CCLayer, GameKitHelperProtocol
         public int up;
         public int down;
 
-        public DPADState(int a, int b, int c, int d)
+        public DPADState(int left, int right, int up, int down)
         {
-            left = a;
-            right = b;
-            up = c;
-            down = d;
+            this.left = left;
+            this.right = right;
+            this.up = up;
+            this.down = down;
         }
     }
 

@@ -524,8 +524,8 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 		
 		// Start at the title screen
 		currentScreenIndex = getScreenIndex("title");
-		var screenra = getScreenData(currentScreenIndex);
-		currentAngle = screenra.Angle;
+		var titleScreen = getScreenData(currentScreenIndex);
+		currentAngle = titleScreen.Angle;
 		destinationAngle = currentAngle;
 		isTransitioning = false;
 		transitionSpeed = 0.0f;
@@ -536,7 +536,7 @@ public class BeeLeaderMenuLayer : CCLayer, GameKitHelperProtocol, UIActionSheetD
 		// Camera
 		createCamera ();
 		
-		tintGradientBackgroundBottomColourFadeTime(screenra.BgGradientTop, screenra.BgGradientBottom, 0.0f);
+		tintGradientBackgroundBottomColourFadeTime(titleScreen.BgGradientTop, titleScreen.BgGradientBottom, 0.0f);
 		
 		// Init hives
 		fillHives();

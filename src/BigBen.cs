@@ -102,14 +102,14 @@ public class BigBen : BLGameObject {
 		// Hour hand: 0.5 degrees per minute over a 12-hour cycle, starting from -90. At 3:30,
 		// (3*60+30)*0.5 = 105, minus 90 gives 15. Hours past 12 wrap visually, so 15:30 gives 375,
 		// the same angle.
-		var bigHandRotation = -90 + (hour*60+minute)*(1f/12/60)*360;
+		var hourHandRotation = -90 + (hour*60+minute)*(1f/12/60)*360;
 		// Minute hand: 0.1 degrees per second over one hour, starting from -90. At 30:00, 1800*0.1
 		// = 180, minus 90 gives 90.
-		var smallHandRotation = -90 + (minute*60 + second) * (1f/60/60)*360;
+		var minuteHandRotation = -90 + (minute*60 + second) * (1f/60/60)*360;
 		
 		// The hour angle goes to smallHandSprite_ and the minute angle to bigHandSprite_.
-		smallHandSprite_.rotation = bigHandRotation;
-		bigHandSprite_.rotation = smallHandRotation;
+		smallHandSprite_.rotation = hourHandRotation;
+		bigHandSprite_.rotation = minuteHandRotation;
 	}
 	
 }

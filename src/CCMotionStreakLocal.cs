@@ -61,11 +61,11 @@ public class CCMotionStreakLocal : CCNode, CCBlendProtocol, CCTextureProtocol
 		// fixed where they were laid down.
 		ribbon_.position = CGPointExtension.ccp(-1*currentLocation.x, -1 * currentLocation.y);
 
-		float tmp = CGPointExtension.ccpLength(CGPointExtension.ccpSub(lastLocation_, currentLocation));
+		float distance = CGPointExtension.ccpLength(CGPointExtension.ccpSub(lastLocation_, currentLocation));
 		
 		// Only movement beyond the threshold adds a point, keeping the number of ribbon quads
 		// bounded by distance rather than frame rate.
-		if (tmp > segThreshold_)
+		if (distance > segThreshold_)
 		{
 			ribbon_.addPointAt(currentLocation, width_);
 			lastLocation_ = currentLocation;

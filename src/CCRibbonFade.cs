@@ -129,11 +129,11 @@ public class CCRibbonFade : CCNode, CCBlendProtocol, CCTextureProtocol
 		Vector2 disVector = CGPointExtension.ccpSub(lastLocation_, location);
 		
 		// get the tangent of the current point
-		float degrees = CGPointExtension.ccpToAngle(disVector) + (Mathf.PI/2); // + for the ccw of the ribbon to the tangent, because theta values are counterclockwise from the +X axis
+		float radians = CGPointExtension.ccpToAngle(disVector) + (Mathf.PI/2); // + for the ccw of the ribbon to the tangent, because theta values are counterclockwise from the +X axis
 		
 		// since we have removed the global rotation effect from the ribbon, we need to position the ribbon's vertices locally
-		Vector2 vertAdd = rotatePoint(CGPointExtension.ccp(-w,0), degrees);
-		Vector2 vert2Add = rotatePoint(CGPointExtension.ccp(w,0), degrees);
+		Vector2 vertAdd = rotatePoint(CGPointExtension.ccp(-w,0), radians);
+		Vector2 vert2Add = rotatePoint(CGPointExtension.ccp(w,0), radians);
 		
 		Vector2 pt1 = CGPointExtension.ccpAdd(vertAdd, location);
 		Vector2 pt2 = CGPointExtension.ccpAdd(vert2Add, location);
@@ -201,8 +201,8 @@ public class CCRibbonFade : CCNode, CCBlendProtocol, CCTextureProtocol
 		// first quad has a start.
 		if (lastSegment.end == 0)
 		{
-			Vector2 lastVertAdd2 = rotatePoint(CGPointExtension.ccp(-lastWidth_, 0), degrees);
-			Vector2 lastVert2Add2 = rotatePoint(CGPointExtension.ccp(lastWidth_,0), degrees);
+			Vector2 lastVertAdd2 = rotatePoint(CGPointExtension.ccp(-lastWidth_, 0), radians);
+			Vector2 lastVert2Add2 = rotatePoint(CGPointExtension.ccp(lastWidth_,0), radians);
 
 			
 			Vector2 prev1 = CGPointExtension.ccpAdd(lastVertAdd2, lastLocation_);

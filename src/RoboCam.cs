@@ -573,15 +573,15 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
                 movement_.update(dt);
 
                 // Update physics body: store sprite position, update pivot body
-                var beeLeaderPosition = pivotBody_.GetPosition();
-                var beeLeaderRotation = BeeLeader.WORLD_TO_NODE_ROTATION(ccMacros.CC_RADIANS_TO_DEGREES(pivotBody_.GetAngle()));
+                var pivotPosition = pivotBody_.GetPosition();
+                var pivotRotation = BeeLeader.WORLD_TO_NODE_ROTATION(ccMacros.CC_RADIANS_TO_DEGREES(pivotBody_.GetAngle()));
 
                 // Gives the pivot the velocity that reaches the movement node's position in one
                 // physics step. For example, a 0.1 unit gap at 60 steps per second becomes 6 units
                 // per second.
                 var velocity = new Vector2(
-                    (PhysicsSystem.PIXELS_TO_PHYSICS(movementNode_.position.x) - beeLeaderPosition.x),
-                    (PhysicsSystem.PIXELS_TO_PHYSICS(movementNode_.position.y) - beeLeaderPosition.y));
+                    (PhysicsSystem.PIXELS_TO_PHYSICS(movementNode_.position.x) - pivotPosition.x),
+                    (PhysicsSystem.PIXELS_TO_PHYSICS(movementNode_.position.y) - pivotPosition.y));
                 velocity *= Constants.PHYSICS_SYSTEM_TIMESTEPS_PER_SEC;
 
                 // Uses the normalised shortest signed angle difference, so a turn from 350 to 10
@@ -589,7 +589,7 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
                 // the turn closes in one step.
                 var angularVelocity =
                     ccMacros.CC_DEGREES_TO_RADIANS(BeeLeader.NODE_TO_WORLD_ROTATION(
-                        MathUtils.normalisedDiffAngleDegs(beeLeaderRotation, movementNode_.rotation))) *
+                        MathUtils.normalisedDiffAngleDegs(pivotRotation, movementNode_.rotation))) *
                     Constants.PHYSICS_SYSTEM_TIMESTEPS_PER_SEC;
 
                 pivotBody_.SetLinearVelocity(velocity);

@@ -176,11 +176,11 @@ public class SneakyJoystick : CCNode, CCTargetedTouchDelegate
 	{
         float x = point.x;
         float y = point.y;
-		float dt = x * x + y * y;
+		float distanceSq = x * x + y * y;
 		
 		// Only deadRadiusSq decides this; hasDeadzone is not read. With deadRadius 0, only an
 		// exact centre touch lands here.
-		if (dt <= deadRadiusSq) {
+		if (distanceSq <= deadRadiusSq) {
 			velocity = CGGeometry.CGPointZero;
 			degrees = 0.0f;
 			stickPosition = point;
@@ -206,7 +206,7 @@ public class SneakyJoystick : CCNode, CCTargetedTouchDelegate
 		
 		// Beyond the rim, or always in d-pad mode, the stick is pushed to the rim, so d-pad
 		// velocity always has length 1.
-		if (dt > joystickRadiusSq || isDPad) {
+		if (distanceSq > joystickRadiusSq || isDPad) {
             x = cosAngle * joystickRadius;
             y = sinAngle * joystickRadius;
 		}
@@ -248,9 +248,9 @@ public class SneakyJoystick : CCNode, CCTargetedTouchDelegate
 			return false;
 		}
 		
-		float dt = touchPoint.x * touchPoint.x + touchPoint.y * touchPoint.y;
+		float distanceSq = touchPoint.x * touchPoint.x + touchPoint.y * touchPoint.y;
 		// The touch must be strictly inside the circle.
-		if (joystickRadiusSq > dt) {
+		if (joystickRadiusSq > distanceSq) {
 			isActive = true;
 			updateVelocity(touchPoint);
 			return true;

@@ -81,86 +81,86 @@ public class Tower : BLGameObject, GameObjectProtocol, StructureProtocol
 
 		children = new List<BLGameObject>(towerSegmentCount);
 
-		Vector2 wheel1Loc = localToGlobalPosition(CGPointExtension.ccp(0.0f, 48.0f), initBasic.position, initBasic.rotation);
-		float wheel1Rot = localToGlobalRotation(-45.0f, initBasic.rotation);
+		Vector2 part1Loc = localToGlobalPosition(CGPointExtension.ccp(0.0f, 48.0f), initBasic.position, initBasic.rotation);
+		float part1Rot = localToGlobalRotation(-45.0f, initBasic.rotation);
 
 		// Parts 1 and 2 share a centre at height 48 and are crossed at -45 and +45 degrees to form
 		// an X.
-		Vector2 wheel2Loc = wheel1Loc;
-		float wheel2Rot = localToGlobalRotation(45.0f, initBasic.rotation);
+		Vector2 part2Loc = part1Loc;
+		float part2Rot = localToGlobalRotation(45.0f, initBasic.rotation);
 
-		Vector2 wheel3Loc = localToGlobalPosition(CGPointExtension.ccp(0.0f, 144.0f), initBasic.position, initBasic.rotation);
-		float wheel3Rot = localToGlobalRotation(-45.0f, initBasic.rotation);
+		Vector2 part3Loc = localToGlobalPosition(CGPointExtension.ccp(0.0f, 144.0f), initBasic.position, initBasic.rotation);
+		float part3Rot = localToGlobalRotation(-45.0f, initBasic.rotation);
 
 		// Parts 3 and 4 form a second X at height 144, one storey above the first.
-		Vector2 wheel4Loc = wheel3Loc;
-		float wheel4Rot = localToGlobalRotation(45.0f, initBasic.rotation);
+		Vector2 part4Loc = part3Loc;
+		float part4Rot = localToGlobalRotation(45.0f, initBasic.rotation);
 
 		// Parts 5 to 8 are upright at x = -40 and x = 40 on both storeys; part 9 lies across the
 		// top at height 200, turned 90 degrees.
-		Vector2 wheel5Loc = localToGlobalPosition(CGPointExtension.ccp(-40.0f, 48.0f), initBasic.position, initBasic.rotation);
-		float wheel5Rot = localToGlobalRotation(0.0f, initBasic.rotation);
+		Vector2 part5Loc = localToGlobalPosition(CGPointExtension.ccp(-40.0f, 48.0f), initBasic.position, initBasic.rotation);
+		float part5Rot = localToGlobalRotation(0.0f, initBasic.rotation);
 
-		Vector2 wheel6Loc = localToGlobalPosition(CGPointExtension.ccp(-40.0f, 144.0f), initBasic.position, initBasic.rotation);
-		float wheel6Rot = localToGlobalRotation(0.0f, initBasic.rotation);
+		Vector2 part6Loc = localToGlobalPosition(CGPointExtension.ccp(-40.0f, 144.0f), initBasic.position, initBasic.rotation);
+		float part6Rot = localToGlobalRotation(0.0f, initBasic.rotation);
 
-		Vector2 wheel7Loc = localToGlobalPosition(CGPointExtension.ccp(40.0f, 48.0f), initBasic.position, initBasic.rotation);
-		float wheel7Rot = localToGlobalRotation(0.0f, initBasic.rotation);
+		Vector2 part7Loc = localToGlobalPosition(CGPointExtension.ccp(40.0f, 48.0f), initBasic.position, initBasic.rotation);
+		float part7Rot = localToGlobalRotation(0.0f, initBasic.rotation);
 
-		Vector2 wheel8Loc = localToGlobalPosition(CGPointExtension.ccp(40.0f, 144.0f), initBasic.position, initBasic.rotation);
-		float wheel8Rot = localToGlobalRotation(0.0f, initBasic.rotation);
+		Vector2 part8Loc = localToGlobalPosition(CGPointExtension.ccp(40.0f, 144.0f), initBasic.position, initBasic.rotation);
+		float part8Rot = localToGlobalRotation(0.0f, initBasic.rotation);
 
-		Vector2 wheel9Loc = localToGlobalPosition(CGPointExtension.ccp(0.0f, 200.0f), initBasic.position, initBasic.rotation);
-		float wheel9Rot = localToGlobalRotation(90.0f, initBasic.rotation);
+		Vector2 part9Loc = localToGlobalPosition(CGPointExtension.ccp(0.0f, 200.0f), initBasic.position, initBasic.rotation);
+		float part9Rot = localToGlobalRotation(90.0f, initBasic.rotation);
 
-		Destructable wheel1 = BLGameObject.InstantiateWithType<Destructable>(456, wheel1Loc, wheel1Rot, 1.0f, 1.0f);
-		Destructable wheel2 = BLGameObject.InstantiateWithType<Destructable>(456, wheel2Loc, wheel2Rot, 1.0f, 1.0f);
-		Destructable wheel3 = BLGameObject.InstantiateWithType<Destructable>(456, wheel3Loc, wheel3Rot, 1.0f, 1.0f);
-		Destructable wheel4 = BLGameObject.InstantiateWithType<Destructable>(456, wheel4Loc, wheel4Rot, 1.0f, 1.0f);
+		Destructable part1 = BLGameObject.InstantiateWithType<Destructable>(456, part1Loc, part1Rot, 1.0f, 1.0f);
+		Destructable part2 = BLGameObject.InstantiateWithType<Destructable>(456, part2Loc, part2Rot, 1.0f, 1.0f);
+		Destructable part3 = BLGameObject.InstantiateWithType<Destructable>(456, part3Loc, part3Rot, 1.0f, 1.0f);
+		Destructable part4 = BLGameObject.InstantiateWithType<Destructable>(456, part4Loc, part4Rot, 1.0f, 1.0f);
 		
-		Destructable wheel5 = BLGameObject.InstantiateWithType<Destructable>(452, wheel5Loc, wheel5Rot, 1.0f, 1.0f);
-		Destructable wheel6 = BLGameObject.InstantiateWithType<Destructable>(452, wheel6Loc, wheel6Rot, 1.0f, 1.0f);
-		Destructable wheel7 = BLGameObject.InstantiateWithType<Destructable>(452, wheel7Loc, wheel7Rot, 1.0f, 1.0f);
-		Destructable wheel8 = BLGameObject.InstantiateWithType<Destructable>(452, wheel8Loc, wheel8Rot, 1.0f, 1.0f);
-		Destructable wheel9 = BLGameObject.InstantiateWithType<Destructable>(452, wheel9Loc, wheel9Rot, 1.0f, 1.0f);
+		Destructable part5 = BLGameObject.InstantiateWithType<Destructable>(452, part5Loc, part5Rot, 1.0f, 1.0f);
+		Destructable part6 = BLGameObject.InstantiateWithType<Destructable>(452, part6Loc, part6Rot, 1.0f, 1.0f);
+		Destructable part7 = BLGameObject.InstantiateWithType<Destructable>(452, part7Loc, part7Rot, 1.0f, 1.0f);
+		Destructable part8 = BLGameObject.InstantiateWithType<Destructable>(452, part8Loc, part8Rot, 1.0f, 1.0f);
+		Destructable part9 = BLGameObject.InstantiateWithType<Destructable>(452, part9Loc, part9Rot, 1.0f, 1.0f);
 
 		// Each X brace is pinned by revolute joints to the uprights on both sides near its ends,
 		// so the frame can flex at those points.
-		joinRevoluteBodyWithBodyAtPosition(wheel5.PhysicsSprite.body, wheel1.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part5.PhysicsSprite.body, part1.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(-40.0f, 8.25f), initBasic.position, initBasic.rotation));
-		joinRevoluteBodyWithBodyAtPosition(wheel5.PhysicsSprite.body, wheel2.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part5.PhysicsSprite.body, part2.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(-40.0f, 87.5f), initBasic.position, initBasic.rotation));
 
-		joinRevoluteBodyWithBodyAtPosition(wheel6.PhysicsSprite.body, wheel3.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part6.PhysicsSprite.body, part3.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(-40.0f, 104.0f), initBasic.position, initBasic.rotation));
-		joinRevoluteBodyWithBodyAtPosition(wheel6.PhysicsSprite.body, wheel4.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part6.PhysicsSprite.body, part4.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(-40.0f, 184.0f), initBasic.position, initBasic.rotation));
 
-		joinRevoluteBodyWithBodyAtPosition(wheel7.PhysicsSprite.body, wheel1.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part7.PhysicsSprite.body, part1.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(40.0f, 88.0f), initBasic.position, initBasic.rotation));
-		joinRevoluteBodyWithBodyAtPosition(wheel7.PhysicsSprite.body, wheel2.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part7.PhysicsSprite.body, part2.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(40.0f, 8.25f), initBasic.position, initBasic.rotation));
 
-		joinRevoluteBodyWithBodyAtPosition(wheel8.PhysicsSprite.body, wheel3.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part8.PhysicsSprite.body, part3.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(40.0f, 184.0f), initBasic.position, initBasic.rotation));
-		joinRevoluteBodyWithBodyAtPosition(wheel8.PhysicsSprite.body, wheel4.PhysicsSprite.body,
+		joinRevoluteBodyWithBodyAtPosition(part8.PhysicsSprite.body, part4.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(40.0f, 104.0f), initBasic.position, initBasic.rotation));
 
 		// The two halves of each X are welded at their crossing so the X acts as one rigid brace.
-		joinWeldBodyWithBodyAtPosition(wheel1.PhysicsSprite.body, wheel2.PhysicsSprite.body,
+		joinWeldBodyWithBodyAtPosition(part1.PhysicsSprite.body, part2.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(0.0f, 48.0f), initBasic.position, initBasic.rotation));
-		joinWeldBodyWithBodyAtPosition(wheel3.PhysicsSprite.body, wheel4.PhysicsSprite.body,
+		joinWeldBodyWithBodyAtPosition(part3.PhysicsSprite.body, part4.PhysicsSprite.body,
 			localToGlobalPosition(CGPointExtension.ccp(0.0f, 144.0f), initBasic.position, initBasic.rotation));
 
-		children.Add(wheel1);
-		children.Add(wheel2);
-		children.Add(wheel3);
-		children.Add(wheel4);
-		children.Add(wheel5);
-		children.Add(wheel6);
-		children.Add(wheel7);
-		children.Add(wheel8);
-		children.Add(wheel9);
+		children.Add(part1);
+		children.Add(part2);
+		children.Add(part3);
+		children.Add(part4);
+		children.Add(part5);
+		children.Add(part6);
+		children.Add(part7);
+		children.Add(part8);
+		children.Add(part9);
 
 		// Parts report back through Parent, so it must be set before any part can call
 		// removeChild.
