@@ -120,9 +120,9 @@ public class Cloud : BLGameObject, GameObjectProtocol, EnemyProtocol {
 		if(contactEffectorData != null) {
 			contactEffector_ = SimpleEffector.simpleEffectorWithDictionary(contactEffectorData);
 		}
-		NSDictionary contactSoundEffect = (NSDictionary)gameObjectData.objectForKey("contact_sound_effect");
-		if(contactSoundEffect != null) {
-			contactSoundEffect_ = SimpleSoundEffect.simpleSoundEffectWithDictionary(contactSoundEffect);
+		NSDictionary contactSoundEffectData = (NSDictionary)gameObjectData.objectForKey("contact_sound_effect");
+		if(contactSoundEffectData != null) {
+			contactSoundEffect_ = SimpleSoundEffect.simpleSoundEffectWithDictionary(contactSoundEffectData);
 		}
 		nectarDropletsPenalty_ = 0;
 		// Zero or negative penalties stay at 0 droplets. Positive values are converted from nectar

@@ -211,9 +211,9 @@ public class Crane : BLGameObject
 		string	imageNamePlatform = (string)platformObjectData.objectForKey("image_name");
 		if (imageNamePlatform == null)
 			imageNamePlatform = string.Format("{0}_platform", imageName_);
-		string	imageNameWall = (string)platformObjectData.objectForKey("wire_image_name");
-		if (imageNameWall == null)
-			imageNameWall = string.Format("{0}_wire", imageName_);
+		string	imageNamePlatformWire = (string)platformObjectData.objectForKey("wire_image_name");
+		if (imageNamePlatformWire == null)
+			imageNamePlatformWire = string.Format("{0}_wire", imageName_);
 		
 		physicsSpriteHolder_ = PhysicsSprite.spriteWithSpriteFrameName(String.Format("{0}.png", imageNameHolder));
 		physicsSpriteWire_ = PhysicsSprite.spriteWithSpriteFrameName(String.Format("{0}.png", imageNameWire));
@@ -223,11 +223,11 @@ public class Crane : BLGameObject
 		physicsSpritePlatform_ = PhysicsSprite.node();
 		physicsSpritePlatform_.texture = (physicsSpriteHook_.texture);
 		CCSprite	spritePlatform = CCSprite.spriteWithSpriteFrameName(String.Format("{0}.png", imageNamePlatform));
-		CCSprite	spriteWall1 = CCSprite.spriteWithSpriteFrameName(String.Format("{0}.png", imageNameWall));
-		CCSprite	spriteWall2 = CCSprite.spriteWithSpriteFrameName(String.Format("{0}.png", imageNameWall));
+		CCSprite	spritePlatformWire1 = CCSprite.spriteWithSpriteFrameName(String.Format("{0}.png", imageNamePlatformWire));
+		CCSprite	spritePlatformWire2 = CCSprite.spriteWithSpriteFrameName(String.Format("{0}.png", imageNamePlatformWire));
 		
-		physicsSpritePlatform_.addChild(spriteWall1);
-		physicsSpritePlatform_.addChild(spriteWall2);
+		physicsSpritePlatform_.addChild(spritePlatformWire1);
+		physicsSpritePlatform_.addChild(spritePlatformWire2);
 		physicsSpritePlatform_.addChild(spritePlatform);
 		
 		
@@ -300,15 +300,15 @@ public class Crane : BLGameObject
 		float	wirePlatformAngle1 = MathUtils.angleDegsAtPoint(wirePlatformDisplacement1) - 90.0f;
 		float	wirePlatformAngle2 = MathUtils.angleDegsAtPoint(wirePlatformDisplacement2) - 90.0f;
 		// Length divided by the sprite height stretches it end to end; e.g. 60 over a 30-pixel
-		// frame gives 2. It is applied to scaleY despite the name.
-		float	wirePlatformScaleX1 = wirePlatformDisplacement1.ccpLength() / (spriteWall1.contentSize().height);
-		float	wirePlatformScaleX2 = wirePlatformDisplacement2.ccpLength() / (spriteWall2.contentSize().height);
-		spriteWall1.scaleY = wirePlatformScaleX1;
-		spriteWall2.scaleY = wirePlatformScaleX2;
-		spriteWall1.position = platformWireStartPoint1;
-		spriteWall2.position = platformWireStartPoint2;
-		spriteWall1.rotation = BeeLeader.WORLD_TO_NODE_ROTATION(wirePlatformAngle1);
-		spriteWall2.rotation = BeeLeader.WORLD_TO_NODE_ROTATION(wirePlatformAngle2);
+		// frame gives 2.
+		float	wirePlatformScaleY1 = wirePlatformDisplacement1.ccpLength() / (spritePlatformWire1.contentSize().height);
+		float	wirePlatformScaleY2 = wirePlatformDisplacement2.ccpLength() / (spritePlatformWire2.contentSize().height);
+		spritePlatformWire1.scaleY = wirePlatformScaleY1;
+		spritePlatformWire2.scaleY = wirePlatformScaleY2;
+		spritePlatformWire1.position = platformWireStartPoint1;
+		spritePlatformWire2.position = platformWireStartPoint2;
+		spritePlatformWire1.rotation = BeeLeader.WORLD_TO_NODE_ROTATION(wirePlatformAngle1);
+		spritePlatformWire2.rotation = BeeLeader.WORLD_TO_NODE_ROTATION(wirePlatformAngle2);
 		
 		// === platform ===
 		var	bodyDefFloor = b2BodyDef.Allocate();

@@ -190,10 +190,10 @@ public class Flower : BLGameObject, GameObjectProtocol, FlowerProtocol {
 	
 	public void createFlowerWithGameData(NSDictionary flowerGameData)
 	{
-		BLGameObject.GameObjectBasicData gameObjectData = new BLGameObject.GameObjectBasicData();
-		loadGameObjectSettingsFrom(flowerGameData, ref gameObjectData, false);
+		BLGameObject.GameObjectBasicData basicData = new BLGameObject.GameObjectBasicData();
+		loadGameObjectSettingsFrom(flowerGameData, ref basicData, false);
 		
-		createFlower(gameObjectData.position, gameObjectData.rotation, gameObjectData.scaleX, gameObjectData.scaleY, null, true);
+		createFlower(basicData.position, basicData.rotation, basicData.scaleX, basicData.scaleY, null, true);
 	}
 	
 	public void createFlower(Vector2 position, float rotation, float scaleX, float scaleY, b2Body targetBody, bool offsetToBase)

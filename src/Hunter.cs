@@ -709,20 +709,20 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
         
         float angleOfMovementDiff = Mathf.Abs(MathUtils.normalisedDiffAngleDegs(rotationDegs, angleOfMovementDegs));
         
-        bool shouldFaceRight = false;
+        bool shouldFlipFacing = false;
         // Hysteresis: the facing flips only once the body's rotation is more than 100 degrees from
         // local right (when facing right) or within 80 degrees (when facing left). This stops
         // flicker near 90.
         if(facingRight && angleOfMovementDiff >= (90f + HUNTER_DIRECTION_CHANGE_SLOP_ANGLE))
         {
-            shouldFaceRight = true;
+            shouldFlipFacing = true;
         }
         else if(!facingRight && angleOfMovementDiff <= (90f - HUNTER_DIRECTION_CHANGE_SLOP_ANGLE))
         {
-            shouldFaceRight = true;
+            shouldFlipFacing = true;
         }
         
-        if(shouldFaceRight)
+        if(shouldFlipFacing)
         {
             facingRight = !facingRight;
             
@@ -850,10 +850,10 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
         {
             // Turret origin in the body's parent space, the same space as the player sprite
             // position, so their difference is a valid aiming vector.
-            CGPoint turretToBodyVector =  
+            CGPoint turretPosition =  
                 physicsSprite_.parent.convertToNodeSpaceAR(turretSprite_.convertToWorldSpaceAR(ApplicationServices.CGGeometry.CGPointZero));
             CGPoint playerRelativeVector = 
-                Player.currentPlayer().BeeLeaderSprite.position - turretToBodyVector;
+                Player.currentPlayer().BeeLeaderSprite.position - turretPosition;
 
             turretSprite_.rotation = BeeLeader.WORLD_TO_NODE_ROTATION(
                                              MathUtils.angleDegsAtPoint(playerRelativeVector)) 

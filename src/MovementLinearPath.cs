@@ -602,25 +602,25 @@ public class MovementLinearPath : NSObject, MovementProtocol {
                 }
                 // A cosine below zero means the two angles differ by more than 90 degrees. The
                 // small tolerance keeps an exactly perpendicular facing unflipped.
-                bool flipYDirty = MathUtils.cosf(nodeRotRangeRads - gravRotRangeRads) < -0.00001f;
+                bool newFlipY = MathUtils.cosf(nodeRotRangeRads - gravRotRangeRads) < -0.00001f;
                 // The dirty flag is raised only on a change, so the scale is negated once per
                 // reversal rather than every frame.
-                if (flipY_ != flipYDirty) {
-                    flipY_ = flipYDirty;
+                if (flipY_ != newFlipY) {
+                    flipY_ = newFlipY;
                     flipYDirty_ = true;
                 }
             }
             else if (orientToNormal_ == true) {
-                bool flipXDirty = MathUtils.cosf(MathUtils.angleRadsAtPoint(velocity_) - (useInvertedNormal_ == false ? MathUtils.angleRadsAtXY(pathPosition_.normal.y, -pathPosition_.normal.x) : MathUtils.angleRadsAtXY(-pathPosition_.normal.y, pathPosition_.normal.x))) < -0.00001f;
-                if (flipX_ != flipXDirty) {
-                    flipX_ = flipXDirty;
+                bool newFlipX = MathUtils.cosf(MathUtils.angleRadsAtPoint(velocity_) - (useInvertedNormal_ == false ? MathUtils.angleRadsAtXY(pathPosition_.normal.y, -pathPosition_.normal.x) : MathUtils.angleRadsAtXY(-pathPosition_.normal.y, pathPosition_.normal.x))) < -0.00001f;
+                if (flipX_ != newFlipX) {
+                    flipX_ = newFlipX;
                     flipXDirty_ = true;
                 }
             }
             else {
-                bool flipXDirty = MathUtils.cosf(MathUtils.angleRadsAtPoint(velocity_) - MathUtils.angleRadsAtXY(pathPosition_.position.y, -pathPosition_.position.x)) < -0.00001f;
-                if (flipX_ != flipXDirty) {
-                    flipX_ = flipXDirty;
+                bool newFlipX = MathUtils.cosf(MathUtils.angleRadsAtPoint(velocity_) - MathUtils.angleRadsAtXY(pathPosition_.position.y, -pathPosition_.position.x)) < -0.00001f;
+                if (flipX_ != newFlipX) {
+                    flipX_ = newFlipX;
                     flipXDirty_ = true;
                 }
             }

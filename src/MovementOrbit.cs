@@ -795,12 +795,11 @@ public class MovementOrbit : NSObject, MovementProtocol {
 			if (orientToPath_) {
 				float rotation = ccMacros.CC_DEGREES_TO_RADIANS(BeeLeader.NODE_TO_WORLD_ROTATION(rotation_));
 				float gravityRotation = orientToGravity_ ? MathUtils.angleRadsAtXY(position_.y, -position_.x) : 0.0f;
-				bool newFlipX = MathUtils.cosf(rotation - gravityRotation) < -1e-05f;
-				// The flag computed here is named newFlipX but it drives flipY_, so a
-				// path-oriented sprite is mirrored vertically when its heading, measured against
+				bool newFlipY = MathUtils.cosf(rotation - gravityRotation) < -1e-05f;
+				// A path-oriented sprite is mirrored vertically when its heading, measured against
 				// the gravity direction at its position, points backwards (cosine below zero).
-				if (flipY_ != newFlipX) {
-					flipY_ = newFlipX;
+				if (flipY_ != newFlipY) {
+					flipY_ = newFlipY;
 					flipYDirty_ = true;
 				}
 			}
