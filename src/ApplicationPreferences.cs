@@ -12,8 +12,8 @@ public class ApplicationPreferences : NSBehaviour
     #region Constants
 
     private static String[] cachedControlNames = null;
-    public static Boolean _hasAcceleratorSetExternally = false;
-    public static Boolean _hasAccelerator = false;
+    public static Boolean _hasAccelerometerSetExternally = false;
+    public static Boolean _hasAccelerometer = false;
 
     #endregion
 
@@ -77,10 +77,10 @@ public class ApplicationPreferences : NSBehaviour
         get
         {
             // Reports an accelerometer unless a flag was set externally, in which case
-            // _hasAccelerator decides.
-            if (_hasAcceleratorSetExternally)
+            // _hasAccelerometer decides.
+            if (_hasAccelerometerSetExternally)
             {
-                return _hasAccelerator;
+                return _hasAccelerometer;
             }
             return true;
         }

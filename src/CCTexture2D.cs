@@ -128,13 +128,13 @@ public class CCTexture2D : NSObject
 
 
 
-internal void initWithString(String String)
+internal void initWithString(String text)
 {
-	initWithString(String, string.Empty, 0);
+	initWithString(text, string.Empty, 0);
 }
 
 
-private void initWithString (String String, CGSize dimensions, CCTextAlignment hAlignment, CCVerticalTextAlignment vAlignment, CCLineBreakMode lineBreakMode, UIFont uifont)
+private void initWithString (String text, CGSize dimensions, CCTextAlignment hAlignment, CCVerticalTextAlignment vAlignment, CCLineBreakMode lineBreakMode, UIFont uifont)
 {
 	// This array is indexed by the line break mode's enum value, so its order must match that
 	// enum. An out-of-range value throws.
@@ -160,7 +160,7 @@ private void initWithString (String String, CGSize dimensions, CCTextAlignment h
 	    drawArea = CGGeometry.CGRectMake(0, 0, dimensions.width, dimensions.height);
 	}
 	else {
-	    CGSize realDimensions = String.sizeWithFont(uifont, dimensions, linebreaks[(int)lineBreakMode]);
+	    CGSize realDimensions = text.sizeWithFont(uifont, dimensions, linebreaks[(int)lineBreakMode]);
 	    if (vAlignment == CCVerticalTextAlignment.Bottom)
 	        drawArea = CGGeometry.CGRectMake(0, dimensions.height - realDimensions.height, dimensions.width, realDimensions.height);
 	    else
@@ -176,11 +176,11 @@ private void initWithString (String String, CGSize dimensions, CCTextAlignment h
 	};
 
 
-	String.drawInRect(drawArea, uifont, linebreaks[(int)lineBreakMode], alignments[(int)hAlignment]);
+	text.drawInRect(drawArea, uifont, linebreaks[(int)lineBreakMode], alignments[(int)hAlignment]);
 	this.initWithData(string.Empty, null, CCTexture2DPixelFormat.A8, POTWide_, POTHigh_, dimensions);
 }
 
-private void initWithString(string String, string name, float size)
+private void initWithString(string text, string name, float size)
 {
 	CGSize dimensions;
 	UIFont uifont = UIFont.fontWithName(name, size);
@@ -194,18 +194,18 @@ private void initWithString(string String, string name, float size)
 	// explicit line breaks.
 	CGSize constrain = CGGeometry.CGSizeMake(float.MaxValue, float.MaxValue);
 
-	dimensions = String.sizeWithFont(uifont, constrain, NSLineBreakMode.WordWrapping);
+	dimensions = text.sizeWithFont(uifont, constrain, NSLineBreakMode.WordWrapping);
 
-	initWithString(String, dimensions, CCTextAlignment.Center, CCVerticalTextAlignment.Top, CCLineBreakMode.WordWrap, uifont);
+	initWithString(text, dimensions, CCTextAlignment.Center, CCVerticalTextAlignment.Top, CCLineBreakMode.WordWrap, uifont);
 }
 
 
-private void initWithString(string String, string name, float size, CGSize dimensions, CCTextAlignment alignment, CCVerticalTextAlignment vAlignment)
+private void initWithString(string text, string name, float size, CGSize dimensions, CCTextAlignment alignment, CCVerticalTextAlignment vAlignment)
 {
-	initWithString(String, name, size, dimensions, alignment, vAlignment, CCLineBreakMode.WordWrap);
+	initWithString(text, name, size, dimensions, alignment, vAlignment, CCLineBreakMode.WordWrap);
 }
 
-private void initWithString(string String, string name, float size, CGSize dimensions, CCTextAlignment hAlignment, CCVerticalTextAlignment vAlignment, CCLineBreakMode lineBreakMode)
+private void initWithString(string text, string name, float size, CGSize dimensions, CCTextAlignment hAlignment, CCVerticalTextAlignment vAlignment, CCLineBreakMode lineBreakMode)
 {
 	UIFont uifont = UIFont.fontWithName(name, size);
 	if (uifont == null)
@@ -213,7 +213,7 @@ private void initWithString(string String, string name, float size, CGSize dimen
 	    ccMacros.CCLOG("cocos2d: Texture2d: Invalid Font: %@. Verify the .ttf name", name);
 	    return;
 	}
-	initWithString(String, dimensions, hAlignment, vAlignment, lineBreakMode, uifont);
+	initWithString(text, dimensions, hAlignment, vAlignment, lineBreakMode, uifont);
 }
 
 

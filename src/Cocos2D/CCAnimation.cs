@@ -149,11 +149,11 @@ namespace Cocos2D
 				frames = NSArray.arrayWithCapacity(array.count());
 				
 				// for bug #594, the NSMutableArray (array) might be reordered as CCSpriteFrames are being added
-				foreach (NSObject object_temp in array)
+				foreach (NSObject item in array)
 				{
 					// Every element must be a CCSpriteFrame, or this cast throws
 					// InvalidCastException.
-					CCSpriteFrame frame = (CCSpriteFrame)object_temp;
+					CCSpriteFrame frame = (CCSpriteFrame)item;
 					CCAnimationFrame animFrame = new CCAnimationFrame();
 					animFrame.initWithSpriteFrame(frame, 1, null);
 					frames.addObject(animFrame); 

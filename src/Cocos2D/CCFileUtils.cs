@@ -262,10 +262,10 @@ namespace Cocos2D {
 				string lastWithoutSuffix = last.stringByReplacingOccurrencesOfString(suffix,string.Empty);
 				// strip off last component from path
 				// path = /full/path/to/HelloWorld.png -> /full/path/to
-				string lastPathComponent = path.stringByDeletingLastPathComponent();
+				string pathWithoutLastComponent = path.stringByDeletingLastPathComponent();
 				// append the last path component (without suffix) to the path
 				// path = /full/path/to -> /full/path/to/HelloWorld.png
-				pathWithoutSuffix = lastPathComponent.stringByAppendingPathComponent(lastWithoutSuffix);
+				pathWithoutSuffix = pathWithoutLastComponent.stringByAppendingPathComponent(lastWithoutSuffix);
 			}
 			return pathWithoutSuffix;
 		}

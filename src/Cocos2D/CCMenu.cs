@@ -377,14 +377,14 @@ namespace Cocos2D
 			set {
 				if(value != this.normalImage_) {
 					if( value is CCNode ) {
-						var normal_ = value as CCNode;
+						var normal = value as CCNode;
 						var previous = normalImage as CCNode;
 						// The image is anchored at its corner so it fills the item's content box
 						// from the origin.
-						normal_.anchorPoint = CGPointExtension.ccp(0, 0);
+						normal.anchorPoint = CGPointExtension.ccp(0, 0);
 						removeChild(previous, true);
 						
-						addChild(normal_);
+						addChild(normal);
 					}
 					normalImage_ = value;
 					// The item takes its size from the normal image.
@@ -400,12 +400,12 @@ namespace Cocos2D
 			set {
 				if(value != selectedImage_) {
 					if( value is CCNode ) {
-						var normal_ = value as CCNode;
+						var image = value as CCNode;
 						var previous = selectedImage as CCNode;
-						normal_.anchorPoint = CGPointExtension.ccp(0, 0);
+						image.anchorPoint = CGPointExtension.ccp(0, 0);
 						removeChild(previous, true);
 						
-						addChild(normal_);
+						addChild(image);
 					}
 					selectedImage_ = value;
 					updateImagesVisibility();
@@ -419,12 +419,12 @@ namespace Cocos2D
 			set {
 				if(value != disabledImage_) {
 					if( value is CCNode ) {
-						var normal_ = value as CCNode;
+						var image = value as CCNode;
 						var previous = disabledImage as CCNode;
-						normal_.anchorPoint = CGPointExtension.ccp(0, 0);
+						image.anchorPoint = CGPointExtension.ccp(0, 0);
 						removeChild(previous, true);
 						
-						addChild(normal_);
+						addChild(image);
 					}
 					disabledImage_ = value;
 					updateImagesVisibility();

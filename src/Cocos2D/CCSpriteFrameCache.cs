@@ -258,9 +258,9 @@ namespace Cocos2D
             // relative spelling of the same file would be loaded again.
             if (loadedFilenames_.member(plist) == null)
             {
-                string test = CCFileUtils.sharedFileUtils().fullPathFromRelativePath(plist);
+                string path = CCFileUtils.sharedFileUtils().fullPathFromRelativePath(plist);
 
-                NSDictionary dict = NSDictionary.dictionaryWithContentsOfFile(test);
+                NSDictionary dict = NSDictionary.dictionaryWithContentsOfFile(path);
 
 
                 string texturePath = null;
@@ -319,8 +319,8 @@ namespace Cocos2D
         {
             if (loadedFilenames_.member(plist) == null)
             {
-                string test = CCFileUtils.sharedFileUtils().fullPathFromRelativePath(plist);
-                NSDictionary dict = NSDictionary.dictionaryWithContentsOfFile(test);
+                string path = CCFileUtils.sharedFileUtils().fullPathFromRelativePath(plist);
+                NSDictionary dict = NSDictionary.dictionaryWithContentsOfFile(path);
                 addSpriteFramesWithDictionary(dict, textureReference);
                 loadedFilenames_.addObject(plist);
             }

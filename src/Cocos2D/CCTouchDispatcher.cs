@@ -188,12 +188,12 @@ namespace Cocos2D
 		/// </summary>
 		private static Vector2 screenToWorld(Vector2 position)
 		{
-			float screenYInWorldCC = position.y / Screen.height;
+			float screenYFraction = position.y / Screen.height;
 			
-			float yRelativeToBottom = screenYInWorldCC - 0.5f;
+			float yRelativeToBottom = screenYFraction - 0.5f;
 			
 			return new Vector2( position.x * CCDirector.sharedDirector().winSize().width / Screen.width,
-			            			screenYInWorldCC * CCDirector.sharedDirector().winSize().height - tk2dCameraSetupForCc2d.BottomEdge * 2 * yRelativeToBottom);
+			            			screenYFraction * CCDirector.sharedDirector().winSize().height - tk2dCameraSetupForCc2d.BottomEdge * 2 * yRelativeToBottom);
 		}
 
 		public bool DispatchEvents {
@@ -465,9 +465,9 @@ namespace Cocos2D
 		}
 		
 		/// <summary>
-		/// idx selects the phase and must be a ccTouchSelectorFlag value.
+		/// flag selects the phase and must be a ccTouchSelectorFlag value.
 		/// </summary>
-		void touchesWithEvent(NSSet touches, UIEvent Event, int idx)
+		void touchesWithEvent(NSSet touches, UIEvent Event, int flag)
 		{
 			// Standard handlers get this copy, from which swallowed touches are taken out.
 			NSSet copiedTouches = NSSet.setWithSet(touches);
@@ -478,7 +478,7 @@ namespace Cocos2D
 			int standardHandlersCount = standardHandlers.count();
 			bool bothExist = targetedHandlersCount > 0 && standardHandlersCount > 0;
 			
-			ccTouchHandlerHelperData data = handlerHelperData[System.Numerics.BitOperations.Log2((uint) idx)];
+			ccTouchHandlerHelperData data = handlerHelperData[System.Numerics.BitOperations.Log2((uint) flag)];
 			
 			// iterate over delegates
 			if (targetedHandlersCount > 0)
@@ -498,7 +498,7 @@ namespace Cocos2D
 						
 						// Only a Began claim enters ClaimedTouches; later phases reach a targeted
 						// handler only for touches it claimed.
-						if (idx == (int) ccTouchSelectorFlag.BeganBit)
+						if (flag == (int) ccTouchSelectorFlag.BeganBit)
 						{
 							isClaimed = delegat.ccTouchBegan(touch, Event);				
 							if (isClaimed)
@@ -508,7 +508,7 @@ namespace Cocos2D
 						}
 						else if (handler.ClaimedTouches.containsObject(touch))
 						{
-							switch (idx)
+							switch (flag)
 							{
 							case (int) ccTouchSelectorFlag.MovedBit:
 								isClaimed = true;

@@ -39,9 +39,9 @@ namespace ObjectAL
 		}
 		
 		/// <summary>
-		/// Despite the name, moves the source to the end of the list.
+		/// Moves the source to the end of the list.
 		/// </summary>
-		private void moveToHead(int index)
+		private void moveToEnd(int index)
 		{
 			lock(this)
 			{
@@ -65,7 +65,7 @@ namespace ObjectAL
 					{
 						// The list changes here, but the loop returns straight away, so
 						// enumeration does not continue over it.
-						moveToHead(sourceIndex);
+						moveToEnd(sourceIndex);
 						return source;
 					}
 					++sourceIndex;
@@ -78,7 +78,7 @@ namespace ObjectAL
 						if(!source.playing || source.interruptible)
 						{
 							source.stop();
-							moveToHead(sourceIndex);
+							moveToEnd(sourceIndex);
 							return source;
 						}
 						++sourceIndex;

@@ -25,7 +25,7 @@ namespace UnityEngine
 			colors32_ = new Color32[0];
 		}
 
-		public void UploadMeshData(bool markNoLogerReadable) { }
+		public void UploadMeshData(bool markNoLongerReadable) { }
 	}
 
 	public sealed class MeshFilter : Component

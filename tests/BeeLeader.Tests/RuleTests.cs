@@ -5,7 +5,7 @@ using Foundation;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Rules the jobs rest on, each of which a slip of the first commit broke.</summary>
+/// <summary>Small rules the game rests on: random bounds, string cuts, stamina and ray casts.</summary>
 public class RuleTests
 {
 	[Fact]
