@@ -114,8 +114,8 @@ public class Hunter : BLGameObject, GameObjectProtocol, EnemyProtocol
     
     public override void dealloc()
     {
-        // Bodies and listener entries are only removed when the physics sprite does not destroy
-        // bodies itself. The sprite is always detached.
+        // Bodies and listener entries are only removed when the physics sprite destroys bodies
+        // itself, as during play; at the level's teardown it does not. The sprite is always detached.
         if(global::PhysicsSprite.autoDestroyAllBodies())
         {
         	BeeLeaderGameLayer.currentPhysicsSystem().removeBodySync(physicsSprite_.body);

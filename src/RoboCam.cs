@@ -91,8 +91,8 @@ public class RoboCam : BLGameObject, GameObjectProtocol, EnemyProtocol
         if (PhysicsSprite.autoDestroyAllBodies())
         {
             // The dealloc steps undo the registrations made in createRoboCam: gravity, sync,
-            // auto-stop, the contact lists and the pivot body. They run only when the sprite does
-            // not destroy its bodies automatically.
+            // auto-stop, the contact lists and the pivot body. They run only when the sprite
+            // destroys its bodies automatically, as during play, not at the level's teardown.
             BeeLeaderGameLayer.currentGameLayer().gravityController.removeBody(physicsSprite_.body);
             BeeLeaderGameLayer.currentPhysicsSystem().removeBodySync(physicsSprite_.body);
 

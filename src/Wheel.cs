@@ -42,8 +42,8 @@ public class Wheel : BLGameObject
 
 	public override void dealloc ()
 	{
-		// The physics system gets its sync entry removed only when the sprite does not destroy its
-		// bodies on its own.
+		// The physics system gets its sync entry removed only when the sprite destroys its bodies
+		// on its own, as during play, not at the level's teardown.
 		if (PhysicsSprite.autoDestroyAllBodies()) {
 			BeeLeaderGameLayer.currentPhysicsSystem().removeBodySync(physicsSprite_.body);
 		}
