@@ -260,8 +260,6 @@ public class Flower : BLGameObject, GameObjectProtocol, FlowerProtocol {
 			// With a single image the same frame is added twice, giving index 0 as the fill frame
 			// and index 1 as the sleep frame, matching FLOWER_SLEEP_FRAME when frameCount is 1.
 			if(frameCount <= 1){
-				frameCount = 1;
-				
 				string frameStr = imageName_ + ".png";
 				animationFrame = CCSpriteFrameCache.sharedSpriteFrameCache().spriteFrameByName(frameStr);
 				blAnimation.addSpriteFrame(animationFrame);
