@@ -106,11 +106,11 @@ namespace Cocos2D
 			for(var i=0; i<children.count(); i++)
 			{
 				child = (CCNode)children[i];
-				// Each child's z is -2 times (arrival order + this node's zOrder), so
+				// Each child's z is -2 times (arrival order + the child's zOrder), so
 				// later-arriving or higher-ordered children get a more negative z. For example,
-				// arrival 3 under a parent with zOrder 1 gives (3+1)*-2 = -8. The long cast keeps
+				// arrival 3 with zOrder 1 gives (3+1)*-2 = -8. The long cast keeps
 				// a negative zOrder from being mixed into unsigned arithmetic.
-				child.vertexZ = (child.orderOfArrival + (long)zOrder_)*(-2);		// this ensures that the z value of the gameObject incorporates its zOrder & sibling number
+				child.vertexZ = (child.orderOfArrival + (long)child.zOrder)*(-2);		// this ensures that the z value of the gameObject incorporates its zOrder & sibling number
 			}
 		}
 		/// <summary>
@@ -907,10 +907,6 @@ namespace Cocos2D
 		
         private void reorderChild(CCParticleSystem child, int z)
         {
-			// An unchanged z returns with no move.
-			if(z == child.zOrder)
-				return;
-
 			// With one child there is nothing to reorder.
 			if(children_.count() > 1)
 			{
@@ -927,7 +923,10 @@ namespace Cocos2D
 					child.updateWithNoTime();	// resorted positioning the particle in the gameObjectTransform for rendering order
 				}
 			}
-			child.zOrder = z;
+			// The zOrder setter stores z before it calls back into reorderChild, so z is set here only
+			// when it differs; the call back then finds the child in place.
+			if(z != child.zOrder)
+				child.zOrder = z;
 		}
 		
 		public override void reorderChild(CCNode child, int z) { if(child is CCParticleSystem) reorderChild(child as CCParticleSystem, z); }
