@@ -169,11 +169,10 @@ public class CCLayerColor : CCLayer, CCRGBAProtocol, CCBlendProtocol
 			
 			for(int i = 0; i < squareVertices_.Length; ++i)
 			{
-				// The anchor shift uses contentSize() as it was before this call;
-				// base.setContentSize stores the new size only at the end.
+				// The anchor shift uses the new size; base.setContentSize stores it only at the end.
 				vertexPositions[i] = new Vector3(
-					squareVertices_[i].x - contentSize().width * anchorPoint.x,
-					squareVertices_[i].y - contentSize().height * anchorPoint.y,
+					squareVertices_[i].x - value.width * anchorPoint.x,
+					squareVertices_[i].y - value.height * anchorPoint.y,
 					0);
 			}
 			
