@@ -155,11 +155,11 @@ public class Destructable : BLGameObject, GameObjectProtocol, DestructableProtoc
 					minImpulseToDamage_ = minImpulseToDamage;
 				}
 			}
-			
-			spriteFrameNames_ = (NSArray)gameObjectData.objectForKey("image_names");
-			// The sprite starts on the last frame, which is the undamaged look.
-			lastSpriteFrameIndex_ = (uint)(spriteFrameNames_.count() - 1);
 		}
+		
+		spriteFrameNames_ = (NSArray)gameObjectData.objectForKey("image_names");
+		// The sprite starts on the last frame, which is the undamaged look.
+		lastSpriteFrameIndex_ = (uint)(spriteFrameNames_.count() - 1);
 		
 		damageSoundEffect_ = SimpleSoundEffect.simpleSoundEffectWithDictionary((NSDictionary)gameObjectData.objectForKey("damage_sound_effect"));
 		destructionSoundEffect_ = SimpleSoundEffect.simpleSoundEffectWithDictionary((NSDictionary)gameObjectData.objectForKey("destruction_sound_effect"));
@@ -319,8 +319,9 @@ public class Destructable : BLGameObject, GameObjectProtocol, DestructableProtoc
 	public void	applyDamage()
 	{
 		// The impulse collected since the last call is applied at once and then always reset, so
-		// small hits below the minimum never add up across calls.
-		if (accumulatedImpulse_ >= minImpulseToDamage_) {
+		// small hits below the minimum never add up across calls. Without hit points the object
+		// takes no damage.
+		if (maxHitPoints_ > 0.0f && accumulatedImpulse_ >= minImpulseToDamage_) {
 			ccMacros.CCLOG(string.Format("Destructable damage impulse:{0} to hitpoints:{1}", accumulatedImpulse_, hitPoints_));
 			hitPoints_ = Mathf.Max(0.0f, hitPoints_ - accumulatedImpulse_);
 			hitPointsPerc_ = (hitPoints_ / maxHitPoints_);
