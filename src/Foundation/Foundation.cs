@@ -171,11 +171,9 @@ namespace Foundation
 
 		public static string stringByDeletingLastPathComponent(this string s)
 		{
-			// Replaces every occurrence of the file name, not only the trailing one, so "a\\a"
-			// becomes empty.
-			s = s.Replace(lastPathComponent(s), string.Empty);
-			// Trims only backslashes, so a path separated by '/' keeps its trailing slash.
-			return s.TrimEnd(new char[] { '\\' });
+			// Cuts only the trailing file name, so "a/a" becomes "a".
+			s = s.Substring(0, s.Length - lastPathComponent(s).Length);
+			return s.TrimEnd(new char[] { '\\', '/' });
 		}
 
 		public static string stringByDeletingPathExtension(this string s)
@@ -226,9 +224,9 @@ namespace Foundation
 			{
 				return default(NSRange);
 			}
-			// When nothing is found, IndexOf returns -1, which the uint cast turns into 4294967295
-			// rather than NSNotFound.
-			return new NSRange((uint)s.IndexOf(aString), (uint)aString.Length);
+			// When nothing is found, the location is NSNotFound.
+			int location = s.IndexOf(aString);
+			return new NSRange(location < 0 ? (uint)NSObjCRuntime.NSNotFound : (uint)location, (uint)aString.Length);
 		}
 
 		public static string stringByReplacingOccurrencesOfString(this string s, string target, string replacement)

@@ -25,6 +25,13 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void APathLosesOnlyItsLastNameAndAMissingStringIsNotFound()
+	{
+		Assert.Equal("menu", "menu/menu".stringByDeletingLastPathComponent());
+		Assert.Equal((uint)NSObjCRuntime.NSNotFound, "abc".rangeOfString(" ").location);
+	}
+
+	[Fact]
 	public void StaminaDrawsItsFirstPeriodSoAnActiveStartKeepsGoing()
 	{
 		Stamina stamina = new Stamina(2.0f, 1.0f, true);
