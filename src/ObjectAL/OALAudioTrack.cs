@@ -35,10 +35,9 @@ namespace ObjectAL
 					
 		public NSURL currentlyLoadedUrl { get { return m_CurrentlyLoadedUrl; } private set { m_CurrentlyLoadedUrl = value;} }
 		/// <summary>
-		/// While muted, any gain written is forced to 0 on the AudioSource, so reading gain back
-		/// then returns 0.
+		/// The unmuted gain is kept so unmuting restores it; the AudioSource gets 0 while muted.
 		/// </summary>
-		public float gain { get { return player.volume; } set { if(muted) value = 0; player.volume = value; } }
+		public float gain { get { return m_Gain; } set { m_Gain = value; if(muted) value = 0; player.volume = value; } }
 		public float volume { get { return gain; } set { gain = value; } }
 		
 		public float pan { get { return player.pan; } set { player.pan = value; } }
@@ -254,6 +253,9 @@ namespace ObjectAL
 		
 		[SerializeField]
 		private bool m_Paused;
+
+		[SerializeField]
+		private float m_Gain;
 
 
 		private OALAction gainAction;
