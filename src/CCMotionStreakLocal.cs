@@ -70,7 +70,8 @@ public class CCMotionStreakLocal : CCNode, CCBlendProtocol, CCTextureProtocol
 			ribbon_.addPointAt(currentLocation, width_);
 			lastLocation_ = currentLocation;
 		}
-		ribbon_.update(delta);
+		// The ribbon advances its own time in its FixedUpdate, so it is only redrawn here.
+		ribbon_.draw();
 	}
 	
 	public CCTexture2D texture
