@@ -167,8 +167,10 @@ public class CCTextureCache : NSBehaviour
 			return tex;
 		}
 
+		ccResolutionType resolutionType;
+		string fullpath = Cocos2D.CCFileUtils.sharedFileUtils().fullPathFromRelativePath(path, out resolutionType);
 		tex = new CCTexture2D();
-		tex.initWithString(path);
+		tex.initWithCGImage(new UIImage(fullpath).CGImage, resolutionType);
 
 		if (tex != null)
 			textures_.setObject(tex,path);
