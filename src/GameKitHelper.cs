@@ -547,9 +547,9 @@ public class GameKitHelper : NSObject, GKAchievementViewControllerDelegate, GKGa
 
 		// cache only one score for this category
 		GKScore existingScore = (GKScore)cachedScores.objectForKey(score.category);
-		// Only the lowest value is kept per category: a new score replaces the cached one only
-		// when the cached value is greater, so with 120 cached, 90 replaces it but 150 is dropped.
-		if (existingScore == null || existingScore.value > score.value) {
+		// Only the best value is kept per category: a new score replaces the cached one only
+		// when the cached value is lower, so with 120 cached, 150 replaces it but 90 is dropped.
+		if (existingScore == null || existingScore.value < score.value) {
 			cachedScores.setObject(score, score.category);
 		}
 		// The cache is saved after every change, so pending items survive a crash.
