@@ -506,7 +506,9 @@ namespace Cocos2D
 				}
 			} else {
 				normalImage_.setVisible(true);
-				selectedImage_.setVisible(false);
+				if (selectedImage_ != null){
+					selectedImage_.setVisible(false);
+				}
 				if (disabledImage_ != null){
 					disabledImage_.setVisible(false);
 				}

@@ -148,13 +148,12 @@ namespace Cocos2D
 		}
 		
 		/// <summary>
-		/// The whole array is inserted while totalQuads grows by amount, so the two agree only when
-		/// amount equals quads.Length.
+		/// The first amount quads of the array are inserted, and totalQuads grows by as many.
 		/// </summary>
 		public void insertQuads(ccV3F_C4B_T2F_Quad[] quads, int index, int amount)
 		{
 			totalQuads += amount;
-			quads_.InsertRange(index, quads);
+			quads_.InsertRange(index, new System.ArraySegment<ccV3F_C4B_T2F_Quad>(quads, 0, amount));
 		}
 		
 		/// <summary>
