@@ -67,11 +67,11 @@ namespace Foundation
 		}
 
 		/// <summary>
-		/// Exact type match only: a subclass instance compared against its base type yields false.
+		/// True for aClass and for every class it derives from.
 		/// </summary>
 		public bool isKindOfClass(System.Type aClass)
 		{
-			return GetType() == aClass;
+			return aClass != null && aClass.IsInstanceOfType(this);
 		}
 
 		public virtual string description()
@@ -558,8 +558,8 @@ namespace Foundation
 
 		public static string stringWithCapacity(uint capacity)
 		{
-			// Gives a string already made of capacity null characters, not an empty string.
-			return new string('\0', (int)capacity);
+			// The capacity is only a hint; the string starts empty.
+			return string.Empty;
 		}
 	}
 

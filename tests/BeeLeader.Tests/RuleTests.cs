@@ -32,6 +32,13 @@ public class RuleTests
 	}
 
 	[Fact]
+	public void AnObjectIsOfItsBaseKindAndAStringWithCapacityStartsEmpty()
+	{
+		Assert.True(new NSError().isKindOfClass(typeof(NSObject)));
+		Assert.Equal("", NSString.stringWithCapacity(8));
+	}
+
+	[Fact]
 	public void StaminaDrawsItsFirstPeriodSoAnActiveStartKeepsGoing()
 	{
 		Stamina stamina = new Stamina(2.0f, 1.0f, true);
